@@ -1,0 +1,2 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="Includes_Controles_RalsaraNumerico" %>
+<asp:TextBox ID="txtNumero" runat="server" CssClass="numero" onkeypress="return SoloNumeros(event);"></asp:TextBox>

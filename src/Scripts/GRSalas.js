@@ -1,0 +1,30 @@
+// Funciones de cliente comunes a las páginas de GRSalas.
+
+// Lanza en el servidor el evento indicado: las páginas lo leen en ExecuteEvent(__EVENTTARGET_FNC, __EVENTARGUMENT_FNC).
+function LanzarEvento(evento, argumento) {
+    var formulario = document.forms[0];
+    formulario.__EVENTTARGET_FNC.value = evento;
+    formulario.__EVENTARGUMENT_FNC.value = (argumento === undefined || argumento === null) ? '' : argumento;
+    formulario.submit();
+}
+
+// Fila de una rejilla de búsqueda pulsada.
+function FilaSeleccionada(indice) {
+    LanzarEvento('filaSeleccionada', indice);
+}
+
+// Abre una página en una ventana emergente (un marco modal) del alto y ancho indicados.
+function AbrirEmergente(url, alto, ancho) {
+    $.modal('<iframe src="' + url + '" style="border:0;width:' + ancho + 'px;height:' + alto + 'px"></iframe>',
+        { containerCss: { width: ancho + 'px', height: alto + 'px' } });
+}
+
+// Muestra un aviso o un mensaje de error (html) en una ventana emergente.
+function MostrarMensaje(tipo, mensaje, ancho, alto) {
+    var estilo = { width: (ancho ? ancho : 450) + 'px' };
+    if (alto) estilo.height = alto + 'px';
+    $(function () {
+        $.modal('<div class="mensaje ' + tipo + '"><div class="texto">' + mensaje + '</div>' +
+            '<input type="button" value="Aceptar" onclick="$.modal.close();" /></div>', { containerCss: estilo });
+    });
+}
