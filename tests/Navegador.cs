@@ -1,0 +1,122 @@
+namespace GRSalas.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Net;
+    using System.Net.Http;
+    using System.Text.RegularExpressions;
+
+    /// <summary>
+    /// Una página recibida: su dirección final y su html.
+    /// </summary>
+    public class Pagina
+    {
+        public Uri Url;
+        public string Html;
+        public HttpResponseMessage Respuesta;
+
+        /// <summary>
+        /// Campos ocultos del formulario (__VIEWSTATE, __EVENTVALIDATION, ...) con sus valores.
+        /// </summary>
+        public Dictionary<string, string> CamposOcultos()
+        {
+            Dictionary<string, string> campos = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(Html, "<input[^>]*type=\"hidden\"[^>]*>"))
+            {
+                Match nombre = Regex.Match(input.Value, "name=\"([^\"]*)\"");
+                Match valor = Regex.Match(input.Value, "value=\"([^\"]*)\"");
+                if (nombre.Success)
+                    campos[WebUtility.HtmlDecode(nombre.Groups[1].Value)] = valor.Success ? WebUtility.HtmlDecode(valor.Groups[1].Value) : string.Empty;
+            }
+            return campos;
+        }
+
+        /// <summary>
+        /// Texto de los mensajes (avisos y errores) que la página muestra con MostrarMensaje.
+        /// </summary>
+        public string[] Mensajes()
+        {
+            return Regex.Matches(Html, @"MostrarMensaje\('\w+', '((?:[^'\\]|\\.)*)'")
+                .Cast<Match>().Select(m => Regex.Unescape(m.Groups[1].Value)).ToArray();
+        }
+
+        /// <summary>
+        /// Texto del elemento con el id indicado.
+        /// </summary>
+        public string Texto(string id)
+        {
+            Match m = Regex.Match(Html, "id=\"" + Regex.Escape(id) + "\"[^>]*>([^<]*)<");
+            return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
+        }
+
+        /// <summary>
+        /// Valor del campo input con el nombre indicado.
+        /// </summary>
+        public string Valor(string nombre)
+        {
+            Match input = Regex.Match(Html, "<input[^>]*name=\"" + Regex.Escape(nombre) + "\"[^>]*>");
+            Match valor = Regex.Match(input.Value, "value=\"([^\"]*)\"");
+            return valor.Success ? WebUtility.HtmlDecode(valor.Groups[1].Value) : null;
+        }
+    }
+
+    /// <summary>
+    /// Un usuario con su navegador: conserva las cookies (la sesión) y envía los formularios como el navegador.
+    /// </summary>
+    public class Navegador : IDisposable
+    {
+        private readonly HttpClient cliente;
+
+        public Navegador(bool seguirRedirecciones = true)
+        {
+            HttpClientHandler manejador = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = seguirRedirecciones };
+            cliente = new HttpClient(manejador) { BaseAddress = new Uri(Sitio.Url) };
+        }
+
+        public Pagina Get(string url)
+        {
+            return Leer(cliente.GetAsync(url).Result);
+        }
+
+        /// <summary>
+        /// Envía el formulario de la página con sus campos ocultos y los campos indicados (el botón pulsado, los valores escritos).
+        /// </summary>
+        public Pagina Post(Pagina pagina, IDictionary<string, string> campos)
+        {
+            Dictionary<string, string> datos = pagina.CamposOcultos();
+            foreach (KeyValuePair<string, string> campo in campos)
+                datos[campo.Key] = campo.Value;
+            return Leer(cliente.PostAsync(pagina.Url, new FormUrlEncodedContent(datos)).Result);
+        }
+
+        /// <summary>
+        /// Lanza en la página el evento de ExecuteEvent, como lo hace su script con __EVENTTARGET_FNC y __EVENTARGUMENT_FNC.
+        /// </summary>
+        public Pagina Evento(Pagina pagina, string evento, string argumento, IDictionary<string, string> campos = null)
+        {
+            Dictionary<string, string> datos = campos == null ? new Dictionary<string, string>() : new Dictionary<string, string>(campos);
+            datos["__EVENTTARGET_FNC"] = evento;
+            datos["__EVENTARGUMENT_FNC"] = argumento;
+            return Post(pagina, datos);
+        }
+
+        /// <summary>
+        /// Entra en el sitio con el correo de un usuario.
+        /// </summary>
+        public Pagina Entrar(string email = "ana.garcia@ralvavex.es")
+        {
+            return Post(Get("Login.aspx"), new Dictionary<string, string> { { "txtEmail", email }, { "btnEntrar", "Entrar" } });
+        }
+
+        private static Pagina Leer(HttpResponseMessage respuesta)
+        {
+            return new Pagina { Url = respuesta.RequestMessage.RequestUri, Html = respuesta.Content.ReadAsStringAsync().Result, Respuesta = respuesta };
+        }
+
+        public void Dispose()
+        {
+            cliente.Dispose();
+        }
+    }
+}
