@@ -72,6 +72,7 @@ namespace GRSalas.Tests
         {
             HttpClientHandler manejador = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = seguirRedirecciones };
             cliente = new HttpClient(manejador) { BaseAddress = new Uri(Sitio.Url) };
+            cliente.DefaultRequestHeaders.UserAgent.ParseAdd("Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36");
         }
 
         public Pagina Get(string url)

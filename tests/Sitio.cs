@@ -13,7 +13,10 @@ namespace GRSalas.Tests
     /// </summary>
     public class Sitio : IDisposable
     {
-        public const int Puerto = 8095;
+        /// <summary>
+        /// Puerto del sitio de las pruebas: 8095, o el de la variable PUERTO_PRUEBAS.
+        /// </summary>
+        public static readonly int Puerto = int.Parse(Environment.GetEnvironmentVariable("PUERTO_PRUEBAS") ?? "8095");
         public static readonly string Url = "http://127.0.0.1:" + Puerto + "/";
 
         public string Repositorio { get; private set; }
