@@ -1,7 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Text;

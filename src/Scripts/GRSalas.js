@@ -28,3 +28,9 @@ function MostrarMensaje(tipo, mensaje, ancho, alto) {
             '<input type="button" value="Aceptar" onclick="$.modal.close();" /></div>', { containerCss: estilo });
     });
 }
+
+// Pregunta si se da de baja el registro que no se puede eliminar porque otros lo usan; si se acepta, lanza "darBaja".
+function ConfirmarBaja() {
+    if (confirm('El registro está en uso y no se puede eliminar. ¿Desea darlo de baja?'))
+        LanzarEvento('darBaja');
+}

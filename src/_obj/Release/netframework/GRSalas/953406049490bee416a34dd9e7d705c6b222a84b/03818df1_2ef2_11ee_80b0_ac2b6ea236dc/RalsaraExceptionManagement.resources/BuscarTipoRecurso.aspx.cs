@@ -62,9 +62,9 @@ public partial class TipoRecurso {
     /// <remarks>
     /// Auto-generated property.
     /// </remarks>
-    protected global::ASP.global_asax ApplicationInstance {
+    protected Global ApplicationInstance {
         get {
-            return ((global::ASP.global_asax)(this.Context.ApplicationInstance));
+            return ((Global)(this.Context.ApplicationInstance));
         }
     }
 }
