@@ -103,11 +103,11 @@ namespace RALVAVEX.GRSalas.BC
         #region Grabación
 
         /// <summary>
-        /// Graba el tipo de recurso y sus descripciones; todas son obligatorias.
+        /// Graba el tipo de recurso y sus descripciones; cada idioma necesita la suya.
         /// </summary>
         public void Guardar()
         {
-            if (TIPO_RECURSO_IDIOMA.Count == 0 || TIPO_RECURSO_IDIOMA.Any(d => string.IsNullOrWhiteSpace(d.DESC_TIPO_RECURSO)))
+            if (IDIOMA.ListaByID().Any(i => !TIPO_RECURSO_IDIOMA.Any(d => d.ID_IDIOMA == i.ID_IDIOMA && !string.IsNullOrWhiteSpace(d.DESC_TIPO_RECURSO))))
                 throw new BusinessException("Debe indicar la descripción del tipo de recurso en todos los idiomas.");
 
             if (ID_TIPO_RECURSO == 0)
