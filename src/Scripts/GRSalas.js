@@ -28,3 +28,20 @@ function MostrarMensaje(tipo, mensaje, ancho, alto) {
             '<input type="button" value="Aceptar" onclick="$.modal.close();" /></div>', { containerCss: estilo });
     });
 }
+
+// Elimina el registro de la página de edición tras confirmarlo (el servidor lo recibe en ExecuteEvent como "EliminarRegistro").
+function EliminarRegistro() {
+    LanzarEvento('EliminarRegistro', '');
+}
+
+// Búsqueda abierta en modo lista (TipoBusqueda=lista) en una ventana emergente: la página que la abrió recibe el registro
+// elegido como el evento indicado en su ExecuteEvent.
+function ActualizaBusquedaAbogado(id, evento) {
+    LanzarEvento(evento, id);
+}
+
+// Solo deja escribir dígitos (control numérico de Ralsara).
+function SoloNumeros(e) {
+    var tecla = e.which || e.keyCode;
+    return tecla < 32 || (tecla >= 48 && tecla <= 57);
+}

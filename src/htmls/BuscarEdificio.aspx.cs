@@ -2,7 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web;
 using System.Web.Security;
 using System.Web.UI;
@@ -294,14 +294,14 @@ public partial class BuscarEdificio : PageBase
 
     protected void Excel_Click(object sender, EventArgs e)
     {
-        if (GetSessionObject("ListadoSala") == null)
+        if (GetSessionObject("ListadoEdificio") == null)
         {
             MostrarMensajeError("No se ha encontrado la fuente de datos para exportar a Excel");
         }
         else
         {
             //Configuración del datasource se ejecutará al abrir la ventana hija en el evento "page_load" del navegador
-            this.Session.Add("__dataToExportToExcel__", GetSessionObject("ListadoUsuario"));
+            this.Session.Add("__dataToExportToExcel__", GetSessionObject("ListadoEdificio"));
 
             StringBuilder sb = new StringBuilder();
             StringWriter sw = new StringWriter(sb);
