@@ -1,3 +1,6 @@
+// Las pruebas comparten el sitio y el DataDirectory de BC: se pasan una tras otra
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GRSalas.Tests
 {
     using System;
