@@ -28,3 +28,11 @@ function MostrarMensaje(tipo, mensaje, ancho, alto) {
             '<input type="button" value="Aceptar" onclick="$.modal.close();" /></div>', { containerCss: estilo });
     });
 }
+
+// Persona elegida en el buscador de usuarios (BuscarUsuarioGesusu.aspx), que la llama en la página que lo abrió (Reserva.aspx):
+// la deja como solicitante y la página la recoge en su evento "ActualizarSolicitante" ("nombre,email").
+function ActualizaUsuario(nombre, email) {
+    $('[id$=hdnNombreSolicitante]').val(nombre);
+    $('[id$=txtSolicitante_textBoxResultado]').val(email);
+    LanzarEvento('ActualizarSolicitante', nombre + ',' + email);
+}

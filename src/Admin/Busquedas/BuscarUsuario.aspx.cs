@@ -2,7 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web;
 using System.Web.Security;
 using System.Web.UI;
@@ -40,9 +40,9 @@ public class BuscarUsuario : PageBase, System.Web.SessionState.IRequiresSessionS
     {
         get { return (DefaultProfile)this.Context.Profile; }
     }
-    protected new ASP.global_asax ApplicationInstance
+    protected new Global ApplicationInstance
     {
-        get { return (ASP.global_asax)this.Context.ApplicationInstance; }
+        get { return (Global)this.Context.ApplicationInstance; }
     }
     #endregion
 
