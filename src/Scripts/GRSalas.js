@@ -48,4 +48,10 @@ function ActualizaBusquedaAbogado(id, evento) {
 function SoloNumeros(e) {
     var tecla = e.which || e.keyCode;
     return tecla < 32 || (tecla >= 48 && tecla <= 57);
+// Persona elegida en el buscador de usuarios (BuscarUsuarioGesusu.aspx), que la llama en la página que lo abrió (Reserva.aspx):
+// la deja como solicitante y la página la recoge en su evento "ActualizarSolicitante" ("nombre,email").
+function ActualizaUsuario(nombre, email) {
+    $('[id$=hdnNombreSolicitante]').val(nombre);
+    $('[id$=txtSolicitante_textBoxResultado]').val(email);
+    LanzarEvento('ActualizarSolicitante', nombre + ',' + email);
 }
