@@ -33,6 +33,8 @@ function MostrarMensaje(tipo, mensaje, ancho, alto) {
 function ConfirmarBaja() {
     if (confirm('El registro está en uso y no se puede eliminar. ¿Desea darlo de baja?'))
         LanzarEvento('darBaja');
+}
+
 // Elimina el registro de la página de edición tras confirmarlo (el servidor lo recibe en ExecuteEvent como "EliminarRegistro").
 function EliminarRegistro() {
     LanzarEvento('EliminarRegistro', '');
