@@ -5,6 +5,7 @@ namespace GRSalas.Tests
     using System.Linq;
     using System.Net;
     using System.Net.Http;
+    using System.Net.Http.Headers;
     using System.Text.RegularExpressions;
 
     /// <summary>
@@ -89,6 +90,44 @@ namespace GRSalas.Tests
             foreach (KeyValuePair<string, string> campo in campos)
                 datos[campo.Key] = campo.Value;
             return Leer(cliente.PostAsync(pagina.Url, new FormUrlEncodedContent(datos)).Result);
+        }
+
+        /// <summary>
+        /// Envía el formulario de la página como multipart/form-data, como el navegador cuando tiene un FileUpload, con el fichero
+        /// indicado en el campo dado.
+        /// </summary>
+        public Pagina PostFichero(Pagina pagina, IDictionary<string, string> campos, string campoFichero, string nombreFichero, byte[] contenido)
+        {
+            Dictionary<string, string> valores = pagina.CamposOcultos();
+            foreach (KeyValuePair<string, string> campo in campos)
+                valores[campo.Key] = campo.Value;
+            MultipartFormDataContent datos = new MultipartFormDataContent();
+            foreach (KeyValuePair<string, string> valor in valores)
+                datos.Add(Parte(new StringContent(valor.Value), valor.Key, null));
+            datos.Add(Parte(new ByteArrayContent(contenido), campoFichero, nombreFichero));
+            return Leer(cliente.PostAsync(pagina.Url, datos).Result);
+        }
+
+        private static HttpContent Parte(HttpContent parte, string nombre, string nombreFichero)
+        {
+            parte.Headers.ContentType = nombreFichero == null ? null : new MediaTypeHeaderValue("application/octet-stream");
+            parte.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data")
+            {
+                Name = "\"" + nombre + "\"",
+                FileName = nombreFichero == null ? null : "\"" + nombreFichero + "\""
+            };
+            return parte;
+        }
+
+        /// <summary>
+        /// Campos del botón pulsado en la barra de herramientas indicada de la página, añadidos a los campos dados.
+        /// </summary>
+        public static Dictionary<string, string> Boton(string barra, string boton, Dictionary<string, string> campos = null)
+        {
+            Dictionary<string, string> datos = campos ?? new Dictionary<string, string>();
+            datos["__EVENTTARGET"] = "ctl00$ContentPlaceHolder1$" + barra + "$Link" + boton;
+            datos["__EVENTARGUMENT"] = string.Empty;
+            return datos;
         }
 
         /// <summary>

@@ -2,8 +2,6 @@ namespace GRSalas.Tests
 {
     using System;
     using System.Collections.Generic;
-    using System.Data.Common;
-    using System.IO;
     using System.Linq;
     using System.Net;
     using System.Text.RegularExpressions;
@@ -26,14 +24,6 @@ namespace GRSalas.Tests
         }
 
         #region Ayudas
-
-        private static Dictionary<string, string> Boton(string barra, string boton, Dictionary<string, string> campos = null)
-        {
-            Dictionary<string, string> datos = campos ?? new Dictionary<string, string>();
-            datos["__EVENTTARGET"] = C + barra + "$Link" + boton;
-            datos["__EVENTARGUMENT"] = string.Empty;
-            return datos;
-        }
 
         private static Dictionary<string, string> Filtro(string nombre, string pais = "", string zona = "", bool baja = false)
         {
@@ -62,31 +52,8 @@ namespace GRSalas.Tests
 
         private static Pagina Buscar(Navegador navegador, Dictionary<string, string> filtro)
         {
-            return navegador.Post(navegador.Get("BuscarEdificio.aspx"), Boton("ToolbarBusqueda", "Buscar", filtro));
+            return navegador.Post(navegador.Get("BuscarEdificio.aspx"), Navegador.Boton("ToolbarBusqueda", "Buscar", filtro));
         }
-
-        /// <summary>
-        /// Ejecuta sentencias en la base de datos del sitio (datos que las páginas de este issue no crean: salas, muchas filas).
-        /// </summary>
-        private void Sql(string sql)
-        {
-            using (DbConnection conexion = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
-            {
-                conexion.ConnectionString = "Data Source=" + Path.Combine(sitio.Raiz, "App_Data", "GRSalas.db") + ";Version=3";
-                conexion.Open();
-                using (DbCommand comando = conexion.CreateCommand())
-                {
-                    comando.CommandText = sql;
-                    comando.ExecuteNonQuery();
-                }
-            }
-        }
-
-        private static string Unico(string nombre)
-        {
-            return nombre + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
-        }
-
         #endregion
 
         #region Páginas
@@ -94,11 +61,11 @@ namespace GRSalas.Tests
         [Fact]
         public void BuscarPorFiltrosOrdenarYPaginar()
         {
-            string n = Unico("Busca");
+            string n = Sitio.Unico("Busca");
             for (int i = 1; i <= 11; i++)
-                Sql(string.Format("INSERT INTO EDIFICIO (DESC_EDIFICIO, DIRECCION, ID_PAIS, ID_TIME_ZONE) VALUES ('{0} {1:00}', 'Calle {2:00}', 1, 1)", n, i, 12 - i));
-            Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, DIRECCION, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + " Chile', 'Calle 99', 3, 3)");
-            Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE, BAJA) VALUES ('" + n + " Baja', 1, 1, 1)");
+                sitio.Sql(string.Format("INSERT INTO EDIFICIO (DESC_EDIFICIO, DIRECCION, ID_PAIS, ID_TIME_ZONE) VALUES ('{0} {1:00}', 'Calle {2:00}', 1, 1)", n, i, 12 - i));
+            sitio.Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, DIRECCION, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + " Chile', 'Calle 99', 3, 3)");
+            sitio.Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE, BAJA) VALUES ('" + n + " Baja', 1, 1, 1)");
 
             using (Navegador navegador = new Navegador())
             {
@@ -128,17 +95,17 @@ namespace GRSalas.Tests
         [Fact]
         public void CrearAbrirCambiarYVolverALaBusqueda()
         {
-            string n = Unico("Torre");
+            string n = Sitio.Unico("Torre");
             using (Navegador navegador = new Navegador())
             {
                 navegador.Entrar();
-                Pagina edicion = navegador.Post(navegador.Get("BuscarEdificio.aspx"), Boton("ToolbarBusqueda", "Nuevo"));
+                Pagina edicion = navegador.Post(navegador.Get("BuscarEdificio.aspx"), Navegador.Boton("ToolbarBusqueda", "Nuevo"));
                 Assert.EndsWith("/Edificio.aspx", edicion.Url.AbsolutePath);
 
-                Pagina respuesta = navegador.Post(edicion, Boton("ToolbarEdicion", "Guardar", Edicion(n, "1", "")));
+                Pagina respuesta = navegador.Post(edicion, Navegador.Boton("ToolbarEdicion", "Guardar", Edicion(n, "1", "")));
                 Assert.Equal(new[] { "Debe seleccionar la zona horaria del edificio." }, respuesta.Mensajes());
 
-                respuesta = navegador.Post(respuesta, Boton("ToolbarEdicion", "Guardar", Edicion(n, "1", "1", "Calle Mayor 1")));
+                respuesta = navegador.Post(respuesta, Navegador.Boton("ToolbarEdicion", "Guardar", Edicion(n, "1", "1", "Calle Mayor 1")));
                 Assert.EndsWith("/BuscarEdificio.aspx", respuesta.Url.AbsolutePath);
 
                 Pagina lista = Buscar(navegador, Filtro(n, "1"));
@@ -146,7 +113,7 @@ namespace GRSalas.Tests
                 Assert.EndsWith("/Edificio.aspx", edicion.Url.AbsolutePath);
                 Assert.Equal("Calle Mayor 1", edicion.Valor(C + "txtDireccion$textBoxResultado"));
 
-                lista = navegador.Post(edicion, Boton("ToolbarEdicion", "Guardar", Edicion(n + " II", "1", "2", "Calle Mayor 2")));
+                lista = navegador.Post(edicion, Navegador.Boton("ToolbarEdicion", "Guardar", Edicion(n + " II", "1", "2", "Calle Mayor 2")));
                 Assert.Equal(n, lista.Valor(C + "txtNombre$textBoxResultado"));
                 Assert.Contains("<option selected=\"selected\" value=\"1\">España</option>", WebUtility.HtmlDecode(lista.Html));
                 Assert.Equal(new[] { n + " II" }, Filas(lista));
@@ -157,21 +124,21 @@ namespace GRSalas.Tests
         [Fact]
         public void EliminarTrasConfirmarYConSalasTrasLaSegundaConfirmacion()
         {
-            string n = Unico("Borra");
-            Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + " A', 1, 1)");
-            Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + " B', 1, 1)");
-            Sql("INSERT INTO SALA (ID_EDIFICIO, DESC_SALA) SELECT ID_EDIFICIO, 'Sala 1' FROM EDIFICIO WHERE DESC_EDIFICIO = '" + n + " B'");
+            string n = Sitio.Unico("Borra");
+            sitio.Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + " A', 1, 1)");
+            sitio.Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + " B', 1, 1)");
+            sitio.Sql("INSERT INTO SALA (ID_EDIFICIO, DESC_SALA) SELECT ID_EDIFICIO, 'Sala 1' FROM EDIFICIO WHERE DESC_EDIFICIO = '" + n + " B'");
 
             using (Navegador navegador = new Navegador())
             {
                 navegador.Entrar();
                 Pagina edicion = navegador.Evento(Buscar(navegador, Filtro(n)), "filaSeleccionada", "0");
                 Assert.Contains("return confirm('¿Desea eliminar el edificio?')", WebUtility.HtmlDecode(edicion.Html));
-                Pagina lista = navegador.Post(edicion, Boton("ToolbarEdicion", "Eliminar"));
+                Pagina lista = navegador.Post(edicion, Navegador.Boton("ToolbarEdicion", "Eliminar"));
                 Assert.Equal(new[] { n + " B" }, Filas(lista));
 
                 edicion = navegador.Evento(lista, "filaSeleccionada", "0");
-                Pagina aviso = navegador.Post(edicion, Boton("ToolbarEdicion", "Eliminar"));
+                Pagina aviso = navegador.Post(edicion, Navegador.Boton("ToolbarEdicion", "Eliminar"));
                 Assert.EndsWith("/Edificio.aspx", aviso.Url.AbsolutePath);
                 Assert.Contains("if(confirm('Existen salas en este edificio. ¿Desea eliminarlo de todos modos?')){ EliminarRegistro();}", aviso.Html);
                 lista = navegador.Evento(aviso, "EliminarRegistro", "");
@@ -184,12 +151,12 @@ namespace GRSalas.Tests
         [Fact]
         public void ExportarAExcelElListadoMostrado()
         {
-            string n = Unico("Excel");
-            Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, DIRECCION, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + "', 'Rua Augusta 5', 2, 2)");
+            string n = Sitio.Unico("Excel");
+            sitio.Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, DIRECCION, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + "', 'Rua Augusta 5', 2, 2)");
             using (Navegador navegador = new Navegador())
             {
                 navegador.Entrar();
-                Pagina lista = navegador.Post(Buscar(navegador, Filtro(n)), Boton("ToolbarBusqueda", "Excel"));
+                Pagina lista = navegador.Post(Buscar(navegador, Filtro(n)), Navegador.Boton("ToolbarBusqueda", "Excel"));
                 Assert.Empty(lista.Mensajes());
                 Assert.Contains("window.open('Includes/ExcelReport.aspx', 'FrmExcelReport'", lista.Html);
 
@@ -205,8 +172,8 @@ namespace GRSalas.Tests
         [Fact]
         public void BusquedaEnModoListaDevuelveElEdificioALaVentanaPadre()
         {
-            string n = Unico("Lista");
-            Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + "', 3, 3)");
+            string n = Sitio.Unico("Lista");
+            sitio.Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + "', 3, 3)");
             using (Navegador navegador = new Navegador())
             {
                 navegador.Entrar();
@@ -214,7 +181,7 @@ namespace GRSalas.Tests
                 Assert.Contains("<body class=\"emergente\">", lista.Html);
                 Assert.DoesNotContain("class=\"menu\"", lista.Html);
 
-                lista = navegador.Evento(navegador.Post(lista, Boton("ToolbarBusqueda", "Buscar", Filtro(n))), "filaSeleccionada", "0");
+                lista = navegador.Evento(navegador.Post(lista, Navegador.Boton("ToolbarBusqueda", "Buscar", Filtro(n))), "filaSeleccionada", "0");
                 string id = Regex.Match(lista.Html, "value=\"(\\d+)\"[^>]*txtCodigo").Groups[1].Value;
                 Assert.Contains("window.parent.ActualizaBusquedaAbogado(" + id + ",'ActualizaAbogado');", lista.Html);
                 Assert.Contains("window.parent.$.modal.close();", lista.Html);
@@ -235,7 +202,7 @@ namespace GRSalas.Tests
         [Fact]
         public void ListarFiltraPorNombreBajaPaisYZonaYOrdena()
         {
-            string n = Unico("Reglas");
+            string n = Sitio.Unico("Reglas");
             Nuevo(n + " Oporto", 2, 2, "B");
             Nuevo(n + " Lisboa", 2, 2, "C");
             Nuevo(n + " Madrid", 1, 1, "A");
@@ -256,7 +223,7 @@ namespace GRSalas.Tests
             BusinessException error = Assert.Throws<BusinessException>(() => new EDIFICIO { DESC_EDIFICIO = " ", ID_PAIS = -1, ID_TIME_ZONE = -1 }.Guardar());
             Assert.Equal("El nombre del edificio es obligatorio.<br/>Debe seleccionar el país del edificio.<br/>Debe seleccionar la zona horaria del edificio.", error.Message);
 
-            EDIFICIO edificio = Nuevo(Unico("Guarda"), 3, 3);
+            EDIFICIO edificio = Nuevo(Sitio.Unico("Guarda"), 3, 3);
             Assert.True(edificio.ID_EDIFICIO > 0);
             edificio.DIRECCION = "Avenida Providencia 1";
             edificio.REPETICION_DIAS = 30;
@@ -272,12 +239,12 @@ namespace GRSalas.Tests
         [Fact]
         public void BorrarDaDeBajaConYSinSalas()
         {
-            EDIFICIO sinSalas = Nuevo(Unico("SinSalas"), 1, 1);
+            EDIFICIO sinSalas = Nuevo(Sitio.Unico("SinSalas"), 1, 1);
             Assert.False(sinSalas.ExisteRelaciones());
             sinSalas.Borrar();
             Assert.True(new EDIFICIO(sinSalas.ID_EDIFICIO).BAJA);
 
-            EDIFICIO conSalas = Nuevo(Unico("ConSalas"), 1, 1);
+            EDIFICIO conSalas = Nuevo(Sitio.Unico("ConSalas"), 1, 1);
             AccesoDatos.Ejecutar("INSERT INTO SALA (ID_EDIFICIO, DESC_SALA) VALUES (@p0, 'Sala 1')", conSalas.ID_EDIFICIO);
             Assert.True(conSalas.ExisteRelaciones());
             conSalas.Borrar();

@@ -1,6 +1,7 @@
 namespace GRSalas.Tests
 {
     using System;
+    using System.Data.Common;
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
@@ -31,6 +32,7 @@ namespace GRSalas.Tests
             Raiz = Path.Combine(copia, "src");
             Copiar(Path.Combine(Repositorio, "src"), Raiz);
             Copiar(Path.Combine(Repositorio, "stubs", "MaestroDatos"), Path.Combine(copia, "stubs", "MaestroDatos"));
+            Copiar(Path.Combine(Repositorio, "stubs", "Office365"), Path.Combine(copia, "stubs", "Office365"));
 
             ProcessStartInfo info = new ProcessStartInfo("bash", "iniciar.sh") { WorkingDirectory = Repositorio, UseShellExecute = false };
             info.EnvironmentVariables["PUERTO"] = Puerto.ToString();
@@ -75,6 +77,31 @@ namespace GRSalas.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(nuevo));
                 File.Copy(fichero, nuevo);
             }
+        }
+
+        /// <summary>
+        /// Ejecuta sentencias en la base de datos del sitio (datos que las páginas probadas no crean).
+        /// </summary>
+        public void Sql(string sql)
+        {
+            using (DbConnection conexion = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
+            {
+                conexion.ConnectionString = "Data Source=" + Path.Combine(Raiz, "App_Data", "GRSalas.db") + ";Version=3";
+                conexion.Open();
+                using (DbCommand comando = conexion.CreateCommand())
+                {
+                    comando.CommandText = sql;
+                    comando.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>
+        /// El nombre con un sufijo único, para que cada prueba encuentre solo sus filas.
+        /// </summary>
+        public static string Unico(string nombre)
+        {
+            return nombre + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
         }
 
         /// <summary>

@@ -54,11 +54,11 @@ public class Sala : PageBase
             return ((DefaultProfile)(this.Context.Profile));
         }
     }
-    protected new ASP.global_asax ApplicationInstance
+    protected new Global ApplicationInstance
     {
         get
         {
-            return ((ASP.global_asax)(this.Context.ApplicationInstance));
+            return ((Global)(this.Context.ApplicationInstance));
         }
     }
 

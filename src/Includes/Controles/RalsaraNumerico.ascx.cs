@@ -3,19 +3,20 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 /// <summary>
-/// Control numérico de Ralsara: una caja de texto que solo admite enteros; vacía es null.
+/// Control numérico de Ralsara: una caja de texto que solo admite dígitos; vacía es null. Numero es double? como el de Ralsara
+/// (Sala.aspx le asigna la capacidad de Office 365 con double.Parse).
 /// </summary>
 public class Includes_Controles_RalsaraNumerico : UserControl
 {
     public TextBox txtNumero;
 
     #region Propiedades
-    public int? Numero
+    public double? Numero
     {
         get
         {
-            int valor;
-            if (int.TryParse(txtNumero.Text.Trim(), out valor))
+            double valor;
+            if (double.TryParse(txtNumero.Text.Trim(), out valor))
                 return valor;
             return null;
         }

@@ -1,0 +1,17 @@
+namespace RALVAVEX.DTO
+{
+    using System;
+
+    /// <summary>
+    /// Configuración de la conexión con Office 365 (Microsoft Graph): la aplicación registrada en el tenant y la zona horaria
+    /// de los eventos. Las páginas la llenan con los AppSettings Graph*.
+    /// </summary>
+    [Serializable]
+    public class ConfiguracionGraphDTO
+    {
+        public string tenantId { get; set; }
+        public string clientId { get; set; }
+        public string clientSecret { get; set; }
+        public string ZonaHoraria { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+namespace RALVAVEX.GRSalas.BC
+{
+    using System.Linq;
+
+    /// <summary>
+    /// Contexto de datos con el nombre del de LINQ to SQL que usan algunas páginas (new DataLinqDataContext(cadena), sus tablas
+    /// como propiedades). LINQ to SQL solo habla con SQL Server: cada tabla se lee con AccesoDatos, que usa la conexión "conex".
+    /// Solo las tablas que usan las páginas.
+    /// </summary>
+    public class DataLinqDataContext
+    {
+        #region Constructores
+
+        /// <summary>
+        /// La cadena de conexión es la de "conex", la misma que usa AccesoDatos.
+        /// </summary>
+        public DataLinqDataContext(string conexion)
+        {
+        }
+
+        #endregion
+
+        #region Tablas
+
+        public IQueryable<EDIFICIO> EDIFICIO
+        {
+            get { return AccesoDatos.Listar<EDIFICIO>("SELECT * FROM EDIFICIO ORDER BY ID_EDIFICIO").AsQueryable(); }
+        }
+
+        #endregion
+    }
+}
