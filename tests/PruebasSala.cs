@@ -227,7 +227,7 @@ namespace GRSalas.Tests
         public void SubirVerYQuitarLaFoto()
         {
             string n = Sitio.Unico("Foto");
-            Salas(n + " Torre", 1, new object[] { n, "N", 6 });
+            Salas(n + " Torre", 1, new object[] { n, "N", 6 }, new object[] { n + " Otra", "N", 6 });
             byte[] imagen = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
             using (Navegador navegador = new Navegador())
             {
@@ -244,8 +244,11 @@ namespace GRSalas.Tests
                 Assert.Equal(imagen, navegador.Get("MuestraImagen.aspx").Respuesta.Content.ReadAsByteArrayAsync().Result);
 
                 navegador.Post(sala, Navegador.Boton("ToolbarEdicion", "Guardar"));
+                Assert.Equal("MuestraImagen.aspx", Foto(Abrir(navegador, n)));
+                navegador.Post(Abrir(navegador, n + " Otra"), Navegador.Boton("ToolbarEdicion", "Guardar"));
+                Assert.Equal("App_Themes/img/UI/imagen_no_disponible.png", Foto(Abrir(navegador, n + " Otra")));
+
                 sala = Abrir(navegador, n);
-                Assert.Equal("MuestraImagen.aspx", Foto(sala));
                 sala = navegador.Post(sala, Campos("imgBorrarFoto", "Quitar foto"));
                 Assert.Equal("App_Themes/img/UI/imagen_no_disponible.png", Foto(sala));
                 navegador.Post(sala, Navegador.Boton("ToolbarEdicion", "Guardar"));

@@ -99,6 +99,7 @@ public class Sala : PageBase
 			}
             
             Session.Remove("ID");
+            Session.Remove("FicheroSubido"); // la foto de otra sala abierta antes no debe grabarse en esta
             // creamos el objeto
             if (id == 0 && txtCodigo.Text == String.Empty)
             {
