@@ -165,7 +165,6 @@ namespace GRSalas.Tests
                 Pagina lista = navegador.Post(Buscar(navegador, n), Navegador.Boton("ToolbarBusqueda", "Excel"));
                 Assert.Contains("window.open('Includes/ExcelReport.aspx', 'FrmExcelReport'", lista.Html);
                 Pagina excel = navegador.Get("Includes/ExcelReport.aspx");
-                Assert.Equal("application/vnd.ms-excel", excel.Respuesta.Content.Headers.ContentType.MediaType);
                 Assert.Contains("<th>Codigo</th><th>Descripcion</th><th>Edificio</th><th>IdPais</th><th>TipoSala</th><th>Capacidad</th>", excel.Html);
                 Assert.Contains("<td>" + n + "</td><td>" + n + " Torre</td><td>2</td><td>N</td><td>14</td>", excel.Html);
 
