@@ -33,6 +33,8 @@ function MostrarMensaje(tipo, mensaje, ancho, alto) {
 function ConfirmarBaja() {
     if (confirm('El registro está en uso y no se puede eliminar. ¿Desea darlo de baja?'))
         LanzarEvento('darBaja');
+}
+
 // Elimina el registro de la página de edición tras confirmarlo (el servidor lo recibe en ExecuteEvent como "EliminarRegistro").
 function EliminarRegistro() {
     LanzarEvento('EliminarRegistro', '');
@@ -48,6 +50,8 @@ function ActualizaBusquedaAbogado(id, evento) {
 function SoloNumeros(e) {
     var tecla = e.which || e.keyCode;
     return tecla < 32 || (tecla >= 48 && tecla <= 57);
+}
+
 // Persona elegida en el buscador de usuarios (BuscarUsuarioGesusu.aspx), que la llama en la página que lo abrió (Reserva.aspx):
 // la deja como solicitante y la página la recoge en su evento "ActualizarSolicitante" ("nombre,email").
 function ActualizaUsuario(nombre, email) {

@@ -54,11 +54,11 @@ public class Sala : PageBase
             return ((DefaultProfile)(this.Context.Profile));
         }
     }
-    protected new ASP.global_asax ApplicationInstance
+    protected new Global ApplicationInstance
     {
         get
         {
-            return ((ASP.global_asax)(this.Context.ApplicationInstance));
+            return ((Global)(this.Context.ApplicationInstance));
         }
     }
 
@@ -99,6 +99,7 @@ public class Sala : PageBase
 			}
             
             Session.Remove("ID");
+            Session.Remove("FicheroSubido"); // la foto de otra sala abierta antes no debe grabarse en esta
             // creamos el objeto
             if (id == 0 && txtCodigo.Text == String.Empty)
             {
