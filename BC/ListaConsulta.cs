@@ -32,4 +32,15 @@ namespace RALVAVEX.GRSalas.BC
             get { return ((IQueryable<T>)new EnumerableQuery<T>(AsReadOnly())).Provider; }
         }
     }
+
+    public static class ListaConsulta
+    {
+        /// <summary>
+        /// Lista consultable de los elementos indicados (permite crearla con tipos anónimos).
+        /// </summary>
+        public static ListaConsulta<T> Crear<T>(IEnumerable<T> elementos)
+        {
+            return new ListaConsulta<T>(elementos);
+        }
+    }
 }

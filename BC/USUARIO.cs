@@ -57,7 +57,7 @@ namespace RALVAVEX.GRSalas.BC
         /// </summary>
         public static IQueryable Listar(string nombre, string apellidos, string email, bool activo, string ordenadoPor)
         {
-            return ListaConsultable.Crear(AccesoDatos.Listar<USUARIO>("SELECT * FROM USUARIO WHERE ACTIVO = @p0", activo)
+            return ListaConsulta.Crear(AccesoDatos.Listar<USUARIO>("SELECT * FROM USUARIO WHERE ACTIVO = @p0", activo)
                 .Where(u => Contiene(u.NOMBRE, nombre) && Contiene(u.APELLIDO1 + " " + u.APELLIDO2, apellidos) && Contiene(u.EMAIL, email))
                 .Select(u => new { u.ID_USUARIO, Descripcion = (u.NOMBRE + " " + u.APELLIDO1 + " " + u.APELLIDO2).Trim(), u.EMAIL, u.ACTIVO })
                 .AsQueryable()
