@@ -27,6 +27,11 @@ namespace RALVAVEX.GRSalas.BC
             get { return AccesoDatos.Listar<EDIFICIO>("SELECT * FROM EDIFICIO ORDER BY ID_EDIFICIO").AsQueryable(); }
         }
 
+        public IQueryable<SALA> SALA
+        {
+            get { return AccesoDatos.Listar<SALA>("SELECT * FROM SALA ORDER BY ID_SALA").AsQueryable(); }
+        }
+
         #endregion
     }
 }

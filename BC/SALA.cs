@@ -3,6 +3,7 @@ namespace RALVAVEX.GRSalas.BC
     using System;
     using System.Collections.Generic;
     using System.Configuration;
+    using System.Data;
     using System.Data.Linq;
     using System.Linq;
     using System.Linq.Dynamic.Core;
@@ -66,6 +67,12 @@ namespace RALVAVEX.GRSalas.BC
         /// </summary>
         public List<SALA_TIPO_RECURSO> SALA_TIPO_RECURSO { get; set; }
 
+        /// <summary>
+        /// Reservas y repeticiones de la sala: las páginas las copian de una sala a otra; la sala no las carga.
+        /// </summary>
+        public List<RESERVA> RESERVA { get; set; }
+        public List<RESERVA_REPETICION> RESERVA_REPETICION { get; set; }
+
         #endregion
 
         #region Constructores
@@ -84,6 +91,70 @@ namespace RALVAVEX.GRSalas.BC
         #endregion
 
         #region Consultas
+
+        /// <summary>
+        /// Carga en la sala la que tiene el id indicado.
+        /// </summary>
+        public void Obtener(int id)
+        {
+            AccesoDatos.Cargar(this, "SELECT * FROM SALA WHERE ID_SALA = @p0", id);
+            SALA_TIPO_RECURSO = AccesoDatos.Listar<SALA_TIPO_RECURSO>("SELECT * FROM SALA_TIPO_RECURSO WHERE ID_SALA = @p0 ORDER BY ID_TIPO_RECURSO", id);
+        }
+
+        /// <summary>
+        /// Carga en la sala la que tiene el nombre indicado.
+        /// </summary>
+        public void Obtener(string nombre)
+        {
+            AccesoDatos.Cargar(this, "SELECT * FROM SALA WHERE DESC_SALA = @p0", nombre);
+        }
+
+        /// <summary>
+        /// Salas reservables del edificio (con videoconferencia o medios audiovisuales si se piden a true), por nombre, cada una con
+        /// las horas en que está ocupada en la fecha indicada y quién la ha pedido, sin contar la reserva que se está editando (toda,
+        /// o solo su repetición idRepeticion si no es 0). La configuración de Office 365 es para las salas de Office 365 (su issue).
+        /// </summary>
+        public static List<RETURN_SALAS_RESERVA> ListarSalasDisponibles(ConfiguracionGraphDTO configuracionGraph, int idEdificio, DateTime fecha, int idReserva,
+            int idRepeticion, bool? videoconferencia, bool? audiovisual)
+        {
+            List<RETURN_SALAS_RESERVA> salas = AccesoDatos.Listar<RETURN_SALAS_RESERVA>("SELECT ID_SALA AS Codigo, DESC_SALA AS Descripcion, CAPACIDAD AS Capacidad"
+                + " FROM SALA WHERE ID_EDIFICIO = @p0 AND BAJA = 0 AND RESERVABLE = 1 AND (@p1 IS NULL OR VIDEOCONFERENCIA = @p1)"
+                + " AND (@p2 IS NULL OR AUDIOVISUAL = @p2) ORDER BY DESC_SALA", idEdificio, videoconferencia, audiovisual);
+            DataTable ocupadas = AccesoDatos.Consultar("SELECT RR.ID_SALA, RR.HORA_INI, RR.HORA_FIN, COALESCE(R.NOMBRE_SOLICITANTE, R.EMAIL_SOLICITANTE, '') AS SOLICITANTE"
+                + " FROM RESERVA_REPETICION RR JOIN RESERVA R ON R.ID_RESERVA = RR.ID_RESERVA JOIN SALA S ON S.ID_SALA = RR.ID_SALA"
+                + " WHERE S.ID_EDIFICIO = @p0 AND RR.FECHA = @p1 AND RR.ESTADO <> 'C' AND NOT (RR.ID_RESERVA = @p2 AND (@p3 = 0 OR RR.ID_REPETICION = @p3))"
+                + " ORDER BY RR.HORA_INI", idEdificio, fecha.Date, idReserva, idRepeticion);
+            foreach (RETURN_SALAS_RESERVA sala in salas)
+                sala.Horas = ocupadas.Rows.Cast<DataRow>().Where(f => f["ID_SALA"].ToString() == sala.Codigo)
+                    .Select(f => new RETURN_SALAS_RESERVA.HORAS_SALAS_RESERVA
+                    {
+                        Hora_Ini = f["HORA_INI"].ToString().Substring(0, 5),
+                        Hora_Fin = f["HORA_FIN"].ToString().Substring(0, 5),
+                        Solicitante = f["SOLICITANTE"].ToString()
+                    }).ToList();
+            return salas;
+        }
+
+        /// <summary>
+        /// Las salas reservables del edificio con sus horas ocupadas en la fecha indicada, una fila por reserva (una sin horas si está
+        /// libre): Codigo, Descripcion, HoraIni, MinIni, HoraFin, MinFin y Solicitante.
+        /// </summary>
+        public static IQueryable ListarSalasDisponibles(int idEdificio, DateTime fecha)
+        {
+            RETURN_SALAS_RESERVA.HORAS_SALAS_RESERVA libre = new RETURN_SALAS_RESERVA.HORAS_SALAS_RESERVA { Hora_Ini = string.Empty, Hora_Fin = string.Empty, Solicitante = string.Empty };
+            return ListaConsulta.Crear(from s in ListarSalasDisponibles(null, idEdificio, fecha, 0, 0, null, null)
+                                       from h in s.Horas.DefaultIfEmpty(libre)
+                                       select new
+                                       {
+                                           s.Codigo,
+                                           s.Descripcion,
+                                           HoraIni = h.Hora_Ini.Split(':')[0],
+                                           MinIni = h.Hora_Ini.Split(':').Last(),
+                                           HoraFin = h.Hora_Fin.Split(':')[0],
+                                           MinFin = h.Hora_Fin.Split(':').Last(),
+                                           h.Solicitante
+                                       });
+        }
 
         /// <summary>
         /// Listado de la búsqueda de salas (Codigo, Descripcion, Edificio, IdPais, TipoSala, Capacidad): salas cuyo nombre contiene
@@ -198,6 +269,33 @@ namespace RALVAVEX.GRSalas.BC
             }
             AccesoDatos.Ejecutar("DELETE FROM SALA_TIPO_RECURSO WHERE ID_SALA = @p0", ID_SALA);
             AccesoDatos.Ejecutar("DELETE FROM SALA WHERE ID_SALA = @p0", ID_SALA);
+        }
+
+        #endregion
+
+        #region Salas disponibles
+
+        /// <summary>
+        /// Sala de la lista de salas disponibles para reservar: Codigo (el ID_SALA), Descripcion, Capacidad y sus horas ocupadas.
+        /// </summary>
+        [Serializable]
+        public class RETURN_SALAS_RESERVA
+        {
+            public string Codigo { get; set; }
+            public string Descripcion { get; set; }
+            public int Capacidad { get; set; }
+            public List<HORAS_SALAS_RESERVA> Horas { get; set; }
+
+            /// <summary>
+            /// Horas (hh:mm) en que la sala está ocupada por una reserva, y quién la ha pedido.
+            /// </summary>
+            [Serializable]
+            public class HORAS_SALAS_RESERVA
+            {
+                public string Hora_Ini { get; set; }
+                public string Hora_Fin { get; set; }
+                public string Solicitante { get; set; }
+            }
         }
 
         #endregion
