@@ -23,6 +23,21 @@ namespace RALVAVEX.GRSalas.BC
         public int? REPETICION_VECES { get; set; }
         public bool BAJA { get; set; }
 
+        private TIME_ZONE zonaHoraria;
+
+        /// <summary>
+        /// Zona horaria del edificio: se carga al leerla.
+        /// </summary>
+        public TIME_ZONE TIME_ZONE
+        {
+            get
+            {
+                if (zonaHoraria == null || zonaHoraria.ID_TIME_ZONE != ID_TIME_ZONE)
+                    zonaHoraria = TIME_ZONE.Lista().FirstOrDefault(z => z.ID_TIME_ZONE == ID_TIME_ZONE);
+                return zonaHoraria;
+            }
+        }
+
         #endregion
 
         #region Constructores

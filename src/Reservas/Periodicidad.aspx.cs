@@ -54,9 +54,9 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
 		get { return ((System.Web.Profile.DefaultProfile)Context.Profile); }
 	}
 
-	protected ASP.global_asax ApplicationInstance
+	protected Global ApplicationInstance
 	{
-		get {	return (ASP.global_asax)Context.ApplicationInstance; }
+		get {	return (Global)Context.ApplicationInstance; }
 	}
 	#endregion //PROPIEDADES
 
@@ -1224,7 +1224,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
             }
 			ActualizaObjDatos(objReserva);
             bool valido = false;
-            StringBuilder dias = objReserva.ValidarFinesSemanaNoReservables(ref valido);
+            StringBuilder dias = new StringBuilder(objReserva.ValidarFinesSemanaNoReservables(ref valido));
             if (dias != null && dias.Length > 0)
             {
                 StringBuilder sbMessage = new StringBuilder();

@@ -59,3 +59,156 @@ function ActualizaUsuario(nombre, email) {
     $('[id$=txtSolicitante_textBoxResultado]').val(email);
     LanzarEvento('ActualizarSolicitante', nombre + ',' + email);
 }
+
+// Reservas (Reserva.aspx y sus ventanas emergentes SeleccionarSala.aspx y Periodicidad.aspx) ------------------------------------
+
+// Fecha u hora cambiada: el servidor vuelve a calcular la disponibilidad de las salas (y pasa al campo siguiente al indicado).
+function CalcularSalas(campo) {
+    LanzarEvento('CalcularSalas', campo);
+}
+
+// Fecha de inicio cambiada: el servidor vuelve a calcular las repeticiones de la reserva y la disponibilidad de las salas.
+function CalcularPeriodicidad_Salas() {
+    LanzarEvento('CalcularPeriodicidadSalas');
+}
+
+// Filtro de videoconferencia o de medios audiovisuales cambiado.
+function CalcularPeriodicidadSalas_VideoAudio() {
+    LanzarEvento('CalcularPeriodicidadSalas_VideoAudio');
+}
+
+// Graba después de aceptar que las fechas de fin de semana no se reservan (la reserva o su periodicidad; una repetición).
+function GuardarSalir() {
+    LanzarEvento('GuardarSalir');
+}
+
+function GuardarSalirRepeticion() {
+    LanzarEvento('GuardarSalirRepeticion');
+}
+
+// Vuelta a Reserva.aspx de sus ventanas emergentes: la periodicidad (Periodicidad.aspx) o la sala elegida (SeleccionarSala.aspx)
+// ya están en la reserva de la sesión, y la página las recoge.
+function ActualizarDatos() {
+    LanzarEvento('ActualizarDatos');
+}
+
+function Actualizar() {
+    LanzarEvento('ActualizarDatos');
+}
+
+// Periodicidad.aspx: un dato cambiado vuelve a calcular las fechas.
+function CalcularDatos() {
+    LanzarEvento('calcularDatos');
+}
+
+// Deja 1 en la caja numérica que se ha vaciado (las casillas no cambian).
+function ValorDefecto(control) {
+    if (control.type === 'text' && $.trim(control.value) === '')
+        control.value = '1';
+}
+
+// Escribe como hh:mm la hora de la caja ("9" es 09:00, "930" es 09:30).
+function HoraFormat(e, formato) {
+    var caja = e.target || e.srcElement;
+    var digitos = caja.value.replace(/\D/g, '').substr(0, 4);
+    if (digitos === '')
+        return;
+    if (digitos.length <= 2)
+        digitos += '00';
+    else if (digitos.length === 3)
+        digitos = '0' + digitos;
+    caja.value = ('0' + digitos.substr(0, digitos.length - 2)).slice(-2) + ':' + digitos.substr(digitos.length - 2, 2);
+}
+
+// Rejilla de disponibilidad de las salas: se pintan las horas arrastrando sobre las celdas de una sala. Al soltar, en Reserva.aspx
+// el servidor toma la sala, la fecha y las horas ("ActualizarSalaHorario"); en SeleccionarSala.aspx las horas pasan a sus cajas.
+var celdaComienzo = null;
+
+function CeldasFila(id) {
+    return $('#' + id).closest('table[id$=rptHora]').find('div[id$=_pnl]');
+}
+
+function Principio(id) {
+    celdaComienzo = id;
+    marcarCelda(id);
+}
+
+function marcarCelda(id) {
+    if (celdaComienzo === null)
+        return;
+    var celdas = CeldasFila(celdaComienzo);
+    var desde = celdas.index($('#' + celdaComienzo)), hasta = celdas.index($('#' + id));
+    if (hasta < 0)
+        return;
+    var color = $('[id$=lblSeleccionada]').css('background-color');
+    celdas.each(function (i) {
+        var celda = $(this).add($(this).find('span'));
+        if (celda.data('color') === undefined)
+            celda.each(function () { $(this).data('color', $(this).css('background-color')); });
+        var marcada = i >= Math.min(desde, hasta) && i <= Math.max(desde, hasta);
+        celda.each(function () { $(this).css('background-color', marcada ? color : $(this).data('color')); });
+    });
+}
+
+function Final(id) {
+    if (celdaComienzo === null)
+        return;
+    var celdas = CeldasFila(celdaComienzo);
+    var desde = celdas.index($('#' + celdaComienzo)), hasta = celdas.index($('#' + id));
+    celdaComienzo = null;
+    if (hasta < 0)
+        return;
+    var horaInicio = celdas.eq(Math.min(desde, hasta)).find('span[id$=lblHora]').text().split('/')[0];
+    var horaFin = celdas.eq(Math.max(desde, hasta)).find('span[id$=lblHora]').text().split('/')[1];
+    if (horaFin === '00:00')
+        horaFin = '23:59';
+    if ($('[id$=hiddenIdSala]').length === 0) {
+        $('[id$=txtHoraInicio_TextBoxResultado]').val(horaInicio);
+        $('[id$=txtHoraFin_TextBoxResultado]').val(horaFin);
+        return;
+    }
+    $('[id$=hiddenIdSala]').val($('#' + id).closest('table[id$=rptHora]').closest('tr').find('input[id$=txtIdSala]').val());
+    $('[id$=hiddenHoraInicio]').val(horaInicio);
+    $('[id$=hiddenHoraFin]').val(horaFin);
+    $('[id$=hiddenFecha]').val($('[id$=dpFechaInicio_TextBoxResultado]').val());
+    LanzarEvento('ActualizarSalaHorario');
+}
+
+// El botón del ratón se ha soltado fuera de las celdas: no hay arrastre.
+function vaciarVariableComienzo() {
+    celdaComienzo = null;
+}
+
+// Asistentes de la reserva: al escribir el correo o el nombre se ofrecen en la lista lstPersonas las personas de arrayPersonas
+// ("[correo]Nombre Apellidos") que lo contienen; la elegida llena el correo y el nombre de la fila.
+var temporizadorPersonas = null;
+
+function AbrirUsuario(indice, caja, email, nombre) {
+    var lista = $('[id$=lstPersonas]');
+    var texto = $.trim(caja.value).toLowerCase();
+    clearTimeout(temporizadorPersonas);
+    lista.empty();
+    if (texto.length < 2 || typeof arrayPersonas === 'undefined') {
+        lista.hide();
+        return;
+    }
+    $.each(arrayPersonas, function (i, persona) {
+        if (!persona || persona.toLowerCase().indexOf(texto) < 0)
+            return;
+        var correo = persona.substring(1, persona.indexOf(']')), nombreCompleto = persona.substring(persona.indexOf(']') + 1);
+        $('<div class="persona"></div>').text(nombreCompleto + ' (' + correo + ')').appendTo(lista).click(function () {
+            email.value = correo;
+            nombre.value = nombreCompleto;
+            lista.hide();
+        });
+    });
+    var posicion = $(caja).offset();
+    lista.css({ left: posicion.left, top: posicion.top + $(caja).outerHeight() }).toggle(lista.children().length > 0);
+    lista.off('mouseenter mouseleave').hover(function () { clearTimeout(temporizadorPersonas); }, ocultar_retarda);
+}
+
+// Oculta la lista de personas al poco de salir de la caja, para que dé tiempo a elegir una.
+function ocultar_retarda() {
+    clearTimeout(temporizadorPersonas);
+    temporizadorPersonas = setTimeout(function () { $('[id$=lstPersonas]').hide(); }, 1000);
+}

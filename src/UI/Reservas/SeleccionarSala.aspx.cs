@@ -36,9 +36,9 @@ public class SeleccionarSala : PageBase
     {
         get { return (DefaultProfile)Context.Profile; }
     }
-    protected ASP.global_asax ApplicationInstance
+    protected Global ApplicationInstance
     {
-        get { return (ASP.global_asax)Context.ApplicationInstance; }
+        get { return (Global)Context.ApplicationInstance; }
     }
 
     //Aplicamos el tema personalizado.
