@@ -27,6 +27,21 @@ namespace RALVAVEX.GRSalas.BC
             get { return AccesoDatos.Listar<EDIFICIO>("SELECT * FROM EDIFICIO ORDER BY ID_EDIFICIO").AsQueryable(); }
         }
 
+        public IQueryable<SALA> SALA
+        {
+            get { return AccesoDatos.Listar<SALA>("SELECT * FROM SALA ORDER BY ID_SALA").AsQueryable(); }
+        }
+
+        public IQueryable<TIME_ZONE> TIME_ZONE
+        {
+            get { return AccesoDatos.Listar<TIME_ZONE>("SELECT * FROM TIME_ZONE ORDER BY ID_TIME_ZONE").AsQueryable(); }
+        }
+
+        public IQueryable<LOG_OPERACIONES_SALAS> LOG_OPERACIONES_SALAS
+        {
+            get { return AccesoDatos.Listar<LOG_OPERACIONES_SALAS>("SELECT * FROM LOG_OPERACIONES_SALAS ORDER BY ID_LOG_OPERACIONES_SALAS").AsQueryable(); }
+        }
+
         #endregion
     }
 }

@@ -13,16 +13,26 @@ using System.Web;
 public class Includes_ExcelReport : PageBase
 {
     #region Eventos
-    protected void Page_Load(object sender, EventArgs e)
+    protected virtual void Page_Load(object sender, EventArgs e)
     {
         IEnumerable datos = (IEnumerable)GetSessionObject("__dataToExportToExcel__");
         List<object> filas = datos.Cast<object>().ToList();
+        EnviarExcel(filas, filas.Count > 0 ? filas[0].GetType() : null, "Listado.xls");
+    }
+    #endregion
 
+    #region Métodos protegidos
+    /// <summary>
+    /// Envía las filas como el fichero de Excel indicado: una columna por cada propiedad pública del tipo de las filas
+    /// (sin tipo, una hoja vacía).
+    /// </summary>
+    protected void EnviarExcel(IEnumerable filas, Type tipoFila, string fichero)
+    {
         StringBuilder sb = new StringBuilder();
         sb.Append("<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\" /></head><body><table border=\"1\">");
-        if (filas.Count > 0)
+        if (tipoFila != null)
         {
-            PropertyInfo[] columnas = filas[0].GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
+            PropertyInfo[] columnas = tipoFila.GetProperties(BindingFlags.Public | BindingFlags.Instance);
             sb.Append("<tr>");
             foreach (PropertyInfo columna in columnas)
                 sb.Append("<th>" + HttpUtility.HtmlEncode(columna.Name) + "</th>");
@@ -40,7 +50,7 @@ public class Includes_ExcelReport : PageBase
         Response.Clear();
         Response.ContentType = "application/vnd.ms-excel";
         Response.ContentEncoding = Encoding.UTF8;
-        Response.AddHeader("Content-Disposition", "attachment; filename=Listado.xls");
+        Response.AddHeader("Content-Disposition", "attachment; filename=" + fichero);
         Response.Write(sb.ToString());
     }
     #endregion

@@ -19,6 +19,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Reflection;
 using RALVAVEX_GRSalas.UI;
+using EnumReport = RALVAVEX_GRSalas.UI.EnumReport;
 
 public partial class ExportarLogOperacionesSalas : PageBase
 {
