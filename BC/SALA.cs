@@ -201,6 +201,32 @@ namespace RALVAVEX.GRSalas.BC
         }
 
         #endregion
+
+        #region Preferencias y reservas
+
+        /// <summary>
+        /// Países de la lista indicada (los de los datos maestros) que tienen alguna sala en alguno de sus edificios (sin contar las
+        /// salas ni los edificios de baja); null si no se indica la lista.
+        /// </summary>
+        public static List<WSRalvavexBuscador.WsPais> ListarPaisesConSalas(WSRalvavexBuscador.WsPais[] paises)
+        {
+            if (paises == null)
+                return null;
+            List<int> conSalas = AccesoDatos.Consultar("SELECT DISTINCT E.ID_PAIS FROM EDIFICIO E JOIN SALA S ON S.ID_EDIFICIO = E.ID_EDIFICIO"
+                + " WHERE E.BAJA = 0 AND S.BAJA = 0").Rows.Cast<System.Data.DataRow>().Select(f => Convert.ToInt32(f[0])).ToList();
+            return paises.Where(p => conSalas.Contains(p.ID_PAIS)).ToList();
+        }
+
+        /// <summary>
+        /// Salas (no dadas de baja) del edificio indicado, por nombre; videoconferencia o audiovisual a true, solo las que los tienen.
+        /// </summary>
+        public static List<SALA> ListarSalasEdificio(int idEdificio, bool? videoconferencia, bool? audiovisual)
+        {
+            return AccesoDatos.Listar<SALA>("SELECT * FROM SALA WHERE ID_EDIFICIO = @p0 AND BAJA = 0 AND (@p1 IS NULL OR VIDEOCONFERENCIA = @p1)"
+                + " AND (@p2 IS NULL OR AUDIOVISUAL = @p2) ORDER BY DESC_SALA", idEdificio, videoconferencia, audiovisual);
+        }
+
+        #endregion
     }
 
     /// <summary>

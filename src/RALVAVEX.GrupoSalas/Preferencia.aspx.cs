@@ -24,9 +24,9 @@ public class Preferencia : PageBase, IRequiresSessionState
         get { return ((System.Web.Profile.DefaultProfile)(this.Context.Profile)); }
     }
 
-    protected new ASP.global_asax ApplicationInstance
+    protected new Global ApplicationInstance
     {
-        get { return ((ASP.global_asax)(this.Context.ApplicationInstance)); }
+        get { return ((Global)(this.Context.ApplicationInstance)); }
     }
 
     protected void Page_PreInit(object sender, EventArgs e)
