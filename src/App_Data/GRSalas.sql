@@ -118,7 +118,6 @@ CREATE TABLE RESERVA (
     DIAS_SEMANA_SU INTEGER
 );
 
-<<<<<<< HEAD
 -- Registro de las aprobaciones (OPERACION 1) y denegaciones (OPERACION 0) de las reservas de las salas: quién y cuándo, con los datos
 -- de la reserva en ese momento
 CREATE TABLE LOG_OPERACIONES_SALAS (
@@ -143,7 +142,8 @@ CREATE TABLE LOG_OPERACIONES_SALAS (
     USUARIO_MODIFICACION TEXT,
     FECHA_MODIFICACION TEXT,
     REPETICIONES INTEGER
-=======
+);
+
 -- Preferencias de cada usuario, por su correo: el edificio, la sala, la zona horaria y el idioma con que empiezan sus reservas
 CREATE TABLE PREFERENCIAS (
     EMAIL_USUARIO TEXT PRIMARY KEY,
@@ -151,7 +151,6 @@ CREATE TABLE PREFERENCIAS (
     ID_SALA INTEGER REFERENCES SALA (ID_SALA),
     ID_TIME_ZONE INTEGER NOT NULL REFERENCES TIME_ZONE (ID_TIME_ZONE),
     ID_IDIOMA INTEGER NOT NULL REFERENCES IDIOMA (ID_IDIOMA)
->>>>>>> issue7
 );
 
 INSERT INTO IDIOMA (ID_IDIOMA, CODIGO, DESC_IDIOMA, IMAGEN) VALUES (1, 'es-ES', 'Espanol', 'es.png');

@@ -48,13 +48,10 @@ namespace RALVAVEX.GRSalas.BC.WSRalvavexBuscador
         }
 
         /// <summary>
-        /// Identifica al usuario en el servicio y devuelve el token con el que se hacen las demás llamadas.
+        /// Abre una sesión del sitio en el servicio y devuelve el token con el que se hacen las demás llamadas.
         /// </summary>
         public string Token_Obtener(string email)
         {
-            bool existe = Datos().Elements("Persona").Any(p => string.Equals((string)p.Attribute("EMAIL"), email, StringComparison.OrdinalIgnoreCase));
-            if (!existe)
-                return string.Empty;
             string token = Guid.NewGuid().ToString();
             lock (tokens) tokens.Add(token);
             return token;
