@@ -1855,7 +1855,7 @@ public partial class Reserva : PageBase
                 obj = (RESERVA)GetSessionObject("RESERVA");
             }
 
-            if (obj != null && obj.ID_SALA != 0)
+            if (obj != null && obj.ID_RESERVA != -1)
             {
                 if (obj.RESERVA_CONVOCATORIA != null)
                 {
@@ -1943,7 +1943,7 @@ public partial class Reserva : PageBase
         if (GetSessionObject("RESERVA") != null)
         {
             RESERVA objDatos = (RESERVA)GetSessionObject("RESERVA");
-            if (objDatos.ID_SALA != 0)
+            if (objDatos.ID_RESERVA != -1)
             {
                 if (objDatos.RESERVA_CONVOCATORIA == null)
                     objDatos.RESERVA_CONVOCATORIA = new RESERVA_CONVOCATORIA();
@@ -2037,7 +2037,7 @@ public partial class Reserva : PageBase
                     }
                     SetSessionObject("RESERVADTO", reservasDTO);
                 }
-                else if (objDatos.ID_SALA != 0)
+                else if (objDatos.ID_RESERVA != -1)
                 {
                     if (objDatos != null)
                     {

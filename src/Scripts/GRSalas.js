@@ -125,7 +125,7 @@ function HoraFormat(e, formato) {
 var celdaComienzo = null;
 
 function CeldasFila(id) {
-    return $('#' + id).closest('table[id$=rptHora]').find('div[id$=_pnl]');
+    return $('#' + id).closest('table[id*=_rptHora]').find('div[id*=_pnl]');
 }
 
 function Principio(id) {
@@ -158,8 +158,8 @@ function Final(id) {
     celdaComienzo = null;
     if (hasta < 0)
         return;
-    var horaInicio = celdas.eq(Math.min(desde, hasta)).find('span[id$=lblHora]').text().split('/')[0];
-    var horaFin = celdas.eq(Math.max(desde, hasta)).find('span[id$=lblHora]').text().split('/')[1];
+    var horaInicio = celdas.eq(Math.min(desde, hasta)).find('span[id*=_lblHora]').text().split('/')[0];
+    var horaFin = celdas.eq(Math.max(desde, hasta)).find('span[id*=_lblHora]').text().split('/')[1];
     if (horaFin === '00:00')
         horaFin = '23:59';
     if ($('[id$=hiddenIdSala]').length === 0) {
@@ -167,7 +167,7 @@ function Final(id) {
         $('[id$=txtHoraFin_TextBoxResultado]').val(horaFin);
         return;
     }
-    $('[id$=hiddenIdSala]').val($('#' + id).closest('table[id$=rptHora]').closest('tr').find('input[id$=txtIdSala]').val());
+    $('[id$=hiddenIdSala]').val($('#' + id).closest('table[id*=_rptHora]').closest('tr').find('input[id*=_txtIdSala]').val());
     $('[id$=hiddenHoraInicio]').val(horaInicio);
     $('[id$=hiddenHoraFin]').val(horaFin);
     $('[id$=hiddenFecha]').val($('[id$=dpFechaInicio_TextBoxResultado]').val());
@@ -180,19 +180,26 @@ function vaciarVariableComienzo() {
 }
 
 // Asistentes de la reserva: al escribir el correo o el nombre se ofrecen en la lista lstPersonas las personas de arrayPersonas
-// ("[correo]Nombre Apellidos") que lo contienen; la elegida llena el correo y el nombre de la fila.
+// ("[correo]Nombre Apellidos") que lo contienen; la elegida llena el correo y el nombre de la fila. Reserva.aspx solo envía
+// arrayPersonas al abrirse: se guarda para las vueltas de la página.
 var temporizadorPersonas = null;
+
+$(function () {
+    if (typeof arrayPersonas !== 'undefined')
+        sessionStorage.setItem('arrayPersonas', JSON.stringify(arrayPersonas));
+});
 
 function AbrirUsuario(indice, caja, email, nombre) {
     var lista = $('[id$=lstPersonas]');
     var texto = $.trim(caja.value).toLowerCase();
+    var personas = typeof arrayPersonas !== 'undefined' ? arrayPersonas : JSON.parse(sessionStorage.getItem('arrayPersonas') || '[]');
     clearTimeout(temporizadorPersonas);
     lista.empty();
-    if (texto.length < 2 || typeof arrayPersonas === 'undefined') {
+    if (texto.length < 2) {
         lista.hide();
         return;
     }
-    $.each(arrayPersonas, function (i, persona) {
+    $.each(personas, function (i, persona) {
         if (!persona || persona.toLowerCase().indexOf(texto) < 0)
             return;
         var correo = persona.substring(1, persona.indexOf(']')), nombreCompleto = persona.substring(persona.indexOf(']') + 1);
