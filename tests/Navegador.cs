@@ -6,6 +6,7 @@ namespace GRSalas.Tests
     using System.Net;
     using System.Net.Http;
     using System.Net.Http.Headers;
+    using System.Text;
     using System.Text.RegularExpressions;
 
     /// <summary>
@@ -89,7 +90,9 @@ namespace GRSalas.Tests
             Dictionary<string, string> datos = pagina.CamposOcultos();
             foreach (KeyValuePair<string, string> campo in campos)
                 datos[campo.Key] = campo.Value;
-            return Leer(cliente.PostAsync(pagina.Url, new FormUrlEncodedContent(datos)).Result);
+            // FormUrlEncodedContent de Mono no admite valores de más de 65519 caracteres (el __VIEWSTATE de Reserva.aspx los pasa)
+            string cuerpo = string.Join("&", datos.Select(d => WebUtility.UrlEncode(d.Key) + "=" + WebUtility.UrlEncode(d.Value)));
+            return Leer(cliente.PostAsync(pagina.Url, new StringContent(cuerpo, Encoding.UTF8, "application/x-www-form-urlencoded")).Result);
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 namespace GRSalas.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.Data.Common;
     using System.Diagnostics;
     using System.IO;
@@ -84,16 +85,39 @@ namespace GRSalas.Tests
         /// </summary>
         public void Sql(string sql)
         {
-            using (DbConnection conexion = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
+            using (DbConnection conexion = Conectar())
+            using (DbCommand comando = conexion.CreateCommand())
             {
-                conexion.ConnectionString = "Data Source=" + Path.Combine(Raiz, "App_Data", "GRSalas.db") + ";Version=3";
-                conexion.Open();
-                using (DbCommand comando = conexion.CreateCommand())
+                comando.CommandText = sql;
+                comando.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Filas de la consulta en la base de datos del sitio, cada una con sus valores separados por "|" (lo que las páginas han grabado).
+        /// </summary>
+        public string[] Filas(string sql)
+        {
+            using (DbConnection conexion = Conectar())
+            using (DbCommand comando = conexion.CreateCommand())
+            {
+                comando.CommandText = sql;
+                using (DbDataReader lector = comando.ExecuteReader())
                 {
-                    comando.CommandText = sql;
-                    comando.ExecuteNonQuery();
+                    List<string> filas = new List<string>();
+                    while (lector.Read())
+                        filas.Add(string.Join("|", Enumerable.Range(0, lector.FieldCount).Select(i => lector.IsDBNull(i) ? string.Empty : Convert.ToString(lector.GetValue(i)))));
+                    return filas.ToArray();
                 }
             }
+        }
+
+        private DbConnection Conectar()
+        {
+            DbConnection conexion = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection();
+            conexion.ConnectionString = "Data Source=" + Path.Combine(Raiz, "App_Data", "GRSalas.db") + ";Version=3";
+            conexion.Open();
+            return conexion;
         }
 
         /// <summary>
