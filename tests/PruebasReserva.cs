@@ -324,5 +324,134 @@ namespace GRSalas.Tests
         }
 
         #endregion
+
+        #region Reglas de RESERVA
+
+        private static int NuevoEdificio()
+        {
+            return AccesoDatos.Insertar("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES (@p0, 1, 1)", Sitio.Unico("Edificio"));
+        }
+
+        private static int NuevaSala(int edificio, string nombre = "Sala", char tipo = 'N', string responsable = null, bool finDeSemana = false, int? dias = null,
+            int? veces = null, bool video = false, bool baja = false)
+        {
+            return AccesoDatos.Insertar("INSERT INTO SALA (ID_EDIFICIO, DESC_SALA, TIPO_SALA, EMAIL_RESPONSABLE, RESERVABLE_FIN_DE_SEMANA, REPETICION_DIAS, REPETICION_VECES,"
+                + " VIDEOCONFERENCIA, BAJA) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)", edificio, nombre, tipo, responsable, finDeSemana, dias, veces, video, baja);
+        }
+
+        /// <summary>
+        /// Reserva diaria en la sala, desde la fecha indicada, con sus repeticiones calculadas.
+        /// </summary>
+        private static RESERVA Nueva(int sala, string fecha, string inicio, string fin, int veces = 1, string solicitante = "ana.garcia@ralvavex.es")
+        {
+            RESERVA reserva = new RESERVA { ID_SALA = sala, FECHA_INI = DateTime.Parse(fecha), HORA_INI = TimeSpan.Parse(inicio), HORA_FIN = TimeSpan.Parse(fin),
+                DESCRIPCION = "Reunión", EMAIL_SOLICITANTE = solicitante, TIPO_FRECUENCIA = 'D', INTERVALO = 1, REPETICIONES = veces };
+            reserva.CalculaDatos();
+            return reserva;
+        }
+
+        private static string[] Fechas(RESERVA reserva)
+        {
+            reserva.CalculaDatos();
+            return reserva.RESERVA_REPETICION.Select(r => r.FECHA.ToString("MM-dd")).ToArray();
+        }
+
+        [Fact]
+        public void FechasDeLasRepeticionesSegunLaFrecuenciaYLosLimitesDeLaSala()
+        {
+            DateTime enero2 = new DateTime(2030, 1, 2), enero10 = new DateTime(2030, 1, 10);
+            Assert.Equal(new[] { "01-02", "01-04", "01-06" }, Fechas(new RESERVA { FECHA_INI = enero2, TIPO_FRECUENCIA = 'D', INTERVALO = 2, REPETICIONES = 3 }));
+            RESERVA semanal = new RESERVA { FECHA_INI = enero2, TIPO_FRECUENCIA = 'S', INTERVALO = 2, REPETICIONES = 4, DIAS_SEMANA_TU = true, DIAS_SEMANA_TH = true };
+            Assert.Equal(new[] { "01-03", "01-08", "01-17", "01-22" }, Fechas(semanal));
+            Assert.Equal(new[] { new DateTime(2030, 1, 3), new DateTime(2030, 1, 22) }, new[] { semanal.FECHA_INI, semanal.FECHA_FIN });
+            Assert.Equal(new[] { "01-31", "02-28", "03-31" }, Fechas(new RESERVA { FECHA_INI = enero10, TIPO_FRECUENCIA = 'M', INTERVALO = 1, REPETICIONES = 3, DIA_MES = 31 }));
+            Assert.Equal(new[] { "02-13", "03-13" }, Fechas(new RESERVA { FECHA_INI = enero10, TIPO_FRECUENCIA = 'M', INTERVALO = 1, REPETICIONES = 2, ORDEN_MES = 2, DIAS_SEMANA_WE = true }));
+            Assert.Equal(new[] { "01-25", "03-29" }, Fechas(new RESERVA { FECHA_INI = enero2, TIPO_FRECUENCIA = 'M', INTERVALO = 2, REPETICIONES = 2, ORDEN_MES = -1, DIAS_SEMANA_FR = true }));
+
+            int sala = NuevaSala(NuevoEdificio(), "Limitada", dias: 10, veces: 3);
+            Assert.Equal("La sala Limitada admite como mucho 3 repeticiones.", Assert.Throws<BusinessException>(() => Nueva(sala, "2030-01-07", "09:00", "10:00", 4).Validar(false, null)).Message);
+            RESERVA larga = Nueva(sala, "2030-01-07", "09:00", "10:00", 3);
+            larga.INTERVALO = 5;
+            larga.CalculaDatos();
+            Assert.Equal("Las repeticiones en la sala Limitada deben caber en 10 días.", Assert.Throws<BusinessException>(() => larga.Validar(false, null)).Message);
+            Assert.True(Nueva(sala, "2030-01-07", "09:00", "10:00", 3).Validar(false, null));
+        }
+
+        [Fact]
+        public void FinesDeSemanaDeUnaSalaQueNoSeReservaEnFinDeSemana()
+        {
+            int edificio = NuevoEdificio(), sala = NuevaSala(edificio), abierta = NuevaSala(edificio, finDeSemana: true);
+            RESERVA reserva = Nueva(sala, "2030-01-11", "09:00", "10:00", 4);
+            bool finDeSemana = false;
+            Assert.Equal(new DateTime(2030, 1, 12).ToShortDateString() + " " + new DateTime(2030, 1, 13).ToShortDateString() + " ", reserva.ValidarFinesSemanaNoReservables(ref finDeSemana));
+            Assert.True(finDeSemana);
+            finDeSemana = false;
+            Assert.Equal("", RESERVA.ValidarFinesSemanaNoReservables(ref finDeSemana, reserva.RESERVA_REPETICION[0]));
+            Assert.Equal("", Nueva(abierta, "2030-01-11", "09:00", "10:00", 4).ValidarFinesSemanaNoReservables(ref finDeSemana));
+            Assert.False(finDeSemana);
+
+            reserva.Guardar();
+            RESERVA leida = new RESERVA(reserva.ID_RESERVA);
+            Assert.Equal(new[] { "01-11", "01-14" }, leida.RESERVA_REPETICION.Select(r => r.FECHA.ToString("MM-dd")));
+            Assert.Equal(2, leida.REPETICIONES);
+            Assert.Equal("La sala no se puede reservar en fin de semana.", Assert.Throws<BusinessException>(() => Nueva(sala, "2030-01-12", "09:00", "10:00").Guardar()).Message);
+        }
+
+        [Fact]
+        public void UnaSalaYaReservadaAEsasHorasNoSePuedeReservar()
+        {
+            int sala = NuevaSala(NuevoEdificio());
+            RESERVA primera = Nueva(sala, "2030-01-07", "09:00", "10:00");
+            primera.Guardar();
+            string mensaje = "La sala ya está reservada el " + new DateTime(2030, 1, 7).ToShortDateString() + " de 09:00 a 10:00.";
+            Assert.Equal(mensaje, Assert.Throws<BusinessException>(() => Nueva(sala, "2030-01-07", "09:30", "11:00").Guardar()).Message);
+            Nueva(sala, "2030-01-07", "10:00", "11:00").Guardar();
+            primera.DESCRIPCION = "Cambiada";
+            primera.Guardar();
+
+            RESERVA serie = Nueva(sala, "2030-01-08", "12:00", "13:00", 2);
+            serie.Guardar();
+            RESERVA_REPETICION segunda = new RESERVA(serie.ID_RESERVA).ObtenerRepeticion(2);
+            segunda.FECHA = new DateTime(2030, 1, 8);
+            Assert.Throws<BusinessException>(() => segunda.RESERVA.GuardarRepeticion(segunda));
+
+            AccesoDatos.Ejecutar("UPDATE RESERVA_REPETICION SET ESTADO = 'C' WHERE ID_RESERVA = @p0", primera.ID_RESERVA);
+            Nueva(sala, "2030-01-07", "09:00", "10:00").Guardar();
+        }
+
+        [Fact]
+        public void LaReservaDeUnaSalaConResponsableEsperaSuAprobacion()
+        {
+            int edificio = NuevoEdificio(), formacion = NuevaSala(edificio, tipo: 'F', responsable: "jefe@ralvavex.es"), normal = NuevaSala(edificio);
+            RESERVA pendiente = Nueva(formacion, "2030-01-07", "09:00", "10:00", 2), delResponsable = Nueva(formacion, "2030-01-09", "09:00", "10:00", 1, "jefe@ralvavex.es"),
+                enNormal = Nueva(normal, "2030-01-07", "09:00", "10:00");
+            foreach (RESERVA reserva in new[] { pendiente, delResponsable, enNormal })
+                reserva.Guardar();
+            Func<RESERVA, string> estados = r => string.Join("", new RESERVA(r.ID_RESERVA).RESERVA_REPETICION.Select(x => x.ESTADO));
+            Assert.Equal(new[] { "PP", "A", "A" }, new[] { estados(pendiente), estados(delResponsable), estados(enNormal) });
+        }
+
+        [Fact]
+        public void SalasDisponiblesConSusHorasOcupadas()
+        {
+            int edificio = NuevoEdificio(), azul = NuevaSala(edificio, "Azul"), video = NuevaSala(edificio, "Video", video: true);
+            NuevaSala(edificio, "Baja", baja: true);
+            RESERVA manana = Nueva(azul, "2030-01-07", "09:00", "10:00");
+            manana.NOMBRE_SOLICITANTE = "Luis Martín";
+            manana.Guardar();
+            Nueva(azul, "2030-01-07", "12:00", "13:30").Guardar();
+            DateTime dia = new DateTime(2030, 1, 7);
+
+            Func<List<SALA.RETURN_SALAS_RESERVA>, string[]> salas = l => l.Select(s => s.Descripcion + ":" + string.Join(",", s.Horas.Select(h => h.Hora_Ini + "-" + h.Hora_Fin + " " + h.Solicitante))).ToArray();
+            Assert.Equal(new[] { "Azul:09:00-10:00 Luis Martín,12:00-13:30 ana.garcia@ralvavex.es", "Video:" }, salas(SALA.ListarSalasDisponibles(null, edificio, dia, 0, 0, null, null)));
+            Assert.Equal(new[] { "Azul:12:00-13:30 ana.garcia@ralvavex.es", "Video:" }, salas(SALA.ListarSalasDisponibles(null, edificio, dia, manana.ID_RESERVA, 0, null, null)));
+            Assert.Equal(new[] { "Video:" }, salas(SALA.ListarSalasDisponibles(null, edificio, dia, 0, 0, true, null)));
+            Assert.Equal(new[] { "Azul:", "Video:" }, salas(SALA.ListarSalasDisponibles(null, edificio, dia.AddDays(1), 0, 0, null, null)));
+
+            Func<object, string> fila = o => string.Join("|", new[] { "Descripcion", "HoraIni", "MinIni", "HoraFin", "MinFin" }.Select(p => o.GetType().GetProperty(p).GetValue(o, null)));
+            Assert.Equal(new[] { "Azul|09|00|10|00", "Azul|12|00|13|30", "Video||||" }, SALA.ListarSalasDisponibles(edificio, dia).Cast<object>().Select(fila));
+        }
+
+        #endregion
     }
 }
