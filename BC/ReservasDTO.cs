@@ -5,7 +5,8 @@ namespace RALVAVEX.GraphService.dto
 
     /// <summary>
     /// Reserva de una sala de Office 365 (un evento del calendario de su buzón de sala), como la leen y la escriben las páginas:
-    /// IdReserva es el identificador del evento; Fecha y FechaFin, texto de fecha; patronRecurrencia, su periodicidad cuando
+    /// IdReserva es el identificador del evento; EmailSala, el buzón de sala; NombreSala, el nombre de la sala en el sitio;
+    /// DescSala, la ubicación del evento; Fecha y FechaFin, texto de fecha (yyyy-MM-dd); patronRecurrencia, su periodicidad cuando
     /// Recurrencia; actualidado, cuando la página de periodicidad ya la ha cambiado.
     /// </summary>
     [Serializable]
@@ -13,6 +14,7 @@ namespace RALVAVEX.GraphService.dto
     {
         public string IdReserva { get; set; }
         public string Email_Solicitante { get; set; }
+        public string EmailSala { get; set; }
         public string NombreSala { get; set; }
         public string DescSala { get; set; }
         public string Fecha { get; set; }

@@ -113,7 +113,8 @@ namespace RALVAVEX.GRSalas.BC
         /// <summary>
         /// Salas reservables del edificio (con videoconferencia o medios audiovisuales si se piden a true), por nombre, cada una con
         /// las horas en que está ocupada en la fecha indicada y quién la ha pedido, sin contar la reserva que se está editando (toda,
-        /// o solo su repetición idRepeticion si no es 0). La configuración de Office 365 es para las salas de Office 365 (su issue).
+        /// o solo su repetición idRepeticion si no es 0). Las horas de las salas de Office 365 (con CUENTA_OFFICE) son además las
+        /// de los eventos del calendario de su buzón de sala, con su organizador.
         /// </summary>
         public static List<RETURN_SALAS_RESERVA> ListarSalasDisponibles(ConfiguracionGraphDTO configuracionGraph, int idEdificio, DateTime fecha, int idReserva,
             int idRepeticion, bool? videoconferencia, bool? audiovisual)
@@ -133,6 +134,15 @@ namespace RALVAVEX.GRSalas.BC
                         Hora_Fin = f["HORA_FIN"].ToString().Substring(0, 5),
                         Solicitante = f["SOLICITANTE"].ToString()
                     }).ToList();
+            foreach (DataRow cuenta in AccesoDatos.Consultar("SELECT ID_SALA, CUENTA_OFFICE FROM SALA WHERE ID_EDIFICIO = @p0 AND CUENTA_OFFICE <> ''", idEdificio).Rows)
+                foreach (RETURN_SALAS_RESERVA sala in salas.Where(s => s.Codigo == cuenta["ID_SALA"].ToString()))
+                    sala.Horas = sala.Horas.Concat(new ClienteGraph(configuracionGraph).ListarHorasOcupadas(cuenta["CUENTA_OFFICE"].ToString(), fecha)
+                        .GetAwaiter().GetResult().Select(h => new RETURN_SALAS_RESERVA.HORAS_SALAS_RESERVA
+                        {
+                            Hora_Ini = h.HoraInicio.ToString(@"hh\:mm"),
+                            Hora_Fin = h.HoraFin.ToString(@"hh\:mm"),
+                            Solicitante = h.Email_Solicitante
+                        })).OrderBy(h => h.Hora_Ini).ToList();
             return salas;
         }
 
@@ -181,6 +191,15 @@ namespace RALVAVEX.GRSalas.BC
         public bool ExisteRelaciones()
         {
             return Convert.ToInt32(AccesoDatos.Escalar("SELECT COUNT(*) FROM RESERVA WHERE ID_SALA = @p0", ID_SALA)) > 0;
+        }
+
+        /// <summary>
+        /// Cuentas de Office 365 (buzones de sala) de las salas que no están de baja.
+        /// </summary>
+        public static List<string> ListarEmailSalas365()
+        {
+            return AccesoDatos.Consultar("SELECT DISTINCT CUENTA_OFFICE FROM SALA WHERE BAJA = 0 AND CUENTA_OFFICE <> '' ORDER BY 1").Rows
+                .Cast<DataRow>().Select(f => f[0].ToString()).ToList();
         }
 
         /// <summary>
