@@ -348,10 +348,13 @@ namespace RALVAVEX.GRSalas.BC
         /// <summary>
         /// Graba la reserva con todas sus repeticiones, recursos y asistentes, nueva (ID_RESERVA 0) o ya existente. Las fechas de fin
         /// de semana de una sala que no se reserva en fin de semana no se reservan. Cada repetición queda pendiente de aprobar (P)
-        /// si la sala lo necesita, o aceptada (A). Los errores de validación se lanzan como BusinessException.
+        /// si la sala lo necesita, o aceptada (A). Una reserva de Office 365 (-1) no pasa a una sala del sitio. Los errores de
+        /// validación se lanzan como BusinessException.
         /// </summary>
         public void Guardar()
         {
+            if (ID_RESERVA == -1)
+                throw new BusinessException("Está intentando traspasar una reserva de tipo 'Outlook/Teams' a una sala que no es de Outlook/Teams.");
             if (RESERVA_REPETICION.RemoveAll(EsFinDeSemanaNoReservable) > 0 && RESERVA_REPETICION.Count == 0)
                 throw new BusinessException("La sala no se puede reservar en fin de semana.");
             for (int i = 0; i < RESERVA_REPETICION.Count; i++)

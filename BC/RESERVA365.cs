@@ -34,8 +34,8 @@ namespace RALVAVEX.GRSalas.BC
 
         /// <summary>
         /// Graba la reserva como evento del calendario de su sala de Office 365: nuevo si no se indica idEvento, o cambia ese evento.
-        /// Fecha, horas, descripción, observaciones y periodicidad son las de la reserva; los asistentes y la reunión en línea, los
-        /// indicados. Las credenciales de la cuenta de la sala y la ubicación anterior del evento no le hacen falta al sustituto
+        /// Fecha, horas, descripción, observaciones y periodicidad son las de la reserva; los asistentes, los indicados y los de la
+        /// convocatoria de la reserva (la nueva los lleva ahí); la reunión en línea, la indicada. Las credenciales de la cuenta de la sala y la ubicación anterior del evento no le hacen falta al sustituto
         /// de Graph. Valida como Guardar, y que la sala no tenga otro evento a esas horas; una reserva del sitio no pasa a una
         /// sala de Office 365. Los errores de validación se lanzan como BusinessException.
         /// </summary>
@@ -72,7 +72,9 @@ namespace RALVAVEX.GRSalas.BC
                 Descripcion = DESCRIPCION,
                 Observaciones = OBSERVACIONES,
                 isOnlineMeeting = esReunionEnLinea,
-                asistentes = asistentes.Where(a => !string.IsNullOrWhiteSpace(a.EMAIL_ASISTENTE)).ToList(),
+                asistentes = asistentes.Concat(RESERVA_CONVOCATORIA == null ? new List<AsistenteDTO>() : RESERVA_CONVOCATORIA.RESERVA_CONVOCATORIA_ASISTENTE
+                    .Select(a => new AsistenteDTO { EMAIL_ASISTENTE = a.EMAIL_ASISTENTE, NOMBRE_ASISTENTE = a.NOMBRE_ASISTENTE }))
+                    .Where(a => !string.IsNullOrWhiteSpace(a.EMAIL_ASISTENTE)).ToList(),
                 Recurrencia = REPETICIONES > 1,
                 patronRecurrencia = new PatronRecurrenciaDTO
                 {

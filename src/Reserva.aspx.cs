@@ -555,7 +555,7 @@ public partial class Reserva : PageBase
                     object objVariable = GetSessionObject("RESERVADTO");
                     var objSalaAux = new SALA(int.Parse(hiddenIdSala.Value));
 
-                    if (objSalaAux.CUENTA_OFFICE == null)
+                    if (string.IsNullOrEmpty(objSalaAux.CUENTA_OFFICE))
                     {
                         if (objVariable != null)
                         {
