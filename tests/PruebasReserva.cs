@@ -15,7 +15,7 @@ namespace GRSalas.Tests
     /// y sus mensajes, a través de las páginas; y las reglas de RESERVA y de las salas disponibles.
     /// </summary>
     [Collection("Sitio")]
-    public class PruebasReserva : IClassFixture<BaseDatos>
+    public partial class PruebasReserva : IClassFixture<BaseDatos>
     {
         private const string C = "ctl00$ContentPlaceHolder1$";
         private const string Usuario = "reservas.prueba@ralvavex.es";
