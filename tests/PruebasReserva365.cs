@@ -2,7 +2,6 @@ namespace GRSalas.Tests
 {
     using System;
     using System.Collections.Generic;
-    using System.Configuration;
     using System.IO;
     using System.Linq;
     using System.Text.RegularExpressions;
@@ -215,31 +214,39 @@ namespace GRSalas.Tests
         [Fact]
         public void ElBuzonDeDesarrolloSustituyeAlDelSolicitante()
         {
-            int sala = NuevaSala365(NuevoEdificio(), "sala.tejo@ralvavex.pt");
-            Configuration configuracion = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename =
-                AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None);
-            Action<string> desarrollo = buzon =>
-            {
-                configuracion.AppSettings.Settings["GraphMailSolicitanteDesarrollo"].Value = buzon;
-                configuracion.Save();
-                ConfigurationManager.RefreshSection("appSettings");
-            };
-            desarrollo("pruebas.desarrollo@ralvavex.es");
+            // BC lee el AppSetting de la configuración, que no cambia una vez leída: la prueba corre en otro dominio con una copia de App.config que lo tiene
+            string fichero = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(fichero, File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile)
+                .Replace("\"GraphMailSolicitanteDesarrollo\" value=\"\"", "\"GraphMailSolicitanteDesarrollo\" value=\"pruebas.desarrollo@ralvavex.es\""));
+            AppDomain desarrollo = AppDomain.CreateDomain("Desarrollo", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = fichero });
             try
             {
-                Guardar365(sala, DateTime.Today.AddDays(5), "09:00", "10:00", "ana.garcia@ralvavex.es");
-                ReservasDTO reserva = RESERVA.Listar_MisReservas365("ana.garcia@ralvavex.es", "Fecha", null).Single();
-                Assert.Equal("pruebas.desarrollo@ralvavex.es", reserva.Email_Solicitante);
-                RESERVA abierta = new RESERVA { ID_RESERVA = -1 };
-                Assert.Equal(reserva.IdReserva, abierta.RecuperarReserva365(reserva.IdReserva, null, "ana.garcia@ralvavex.es").IdReserva);
-                Assert.Equal(new[] { sala, 1 }, new[] { abierta.ID_SALA, abierta.RESERVA_REPETICION.Count });
-                new RESERVA().Borrar365(reserva.IdReserva, "ana.garcia@ralvavex.es", null);
-                Assert.Empty(RESERVA.Listar_MisReservas365("pruebas.desarrollo@ralvavex.es", "Fecha", null));
+                desarrollo.SetData("DataDirectory", AppDomain.CurrentDomain.GetData("DataDirectory"));
+                desarrollo.SetData("Sala", NuevaSala365(NuevoEdificio(), "sala.tejo@ralvavex.pt"));
+                desarrollo.DoCallBack(ReservarConElBuzonDeDesarrollo);
+                Assert.Equal("pruebas.desarrollo@ralvavex.es|abierta en su sala con 1 repetición|borrada", desarrollo.GetData("Resultado"));
             }
             finally
             {
-                desarrollo("");
+                AppDomain.Unload(desarrollo);
+                File.Delete(fichero);
             }
+        }
+
+        /// <summary>
+        /// Reserva de ana.garcia con el buzón de desarrollo: quién la organiza, cómo se abre con el buzón de ana.garcia y si se borra con él.
+        /// </summary>
+        private static void ReservarConElBuzonDeDesarrollo()
+        {
+            int sala = (int)AppDomain.CurrentDomain.GetData("Sala");
+            Guardar365(sala, DateTime.Today.AddDays(5), "09:00", "10:00", "ana.garcia@ralvavex.es");
+            ReservasDTO reserva = RESERVA.Listar_MisReservas365("ana.garcia@ralvavex.es", "Fecha", null).Single();
+            RESERVA abierta = new RESERVA { ID_RESERVA = -1 };
+            abierta.RecuperarReserva365(reserva.IdReserva, null, "ana.garcia@ralvavex.es");
+            new RESERVA().Borrar365(reserva.IdReserva, "ana.garcia@ralvavex.es", null);
+            AppDomain.CurrentDomain.SetData("Resultado", reserva.Email_Solicitante
+                + (abierta.ID_SALA == sala && abierta.RESERVA_REPETICION.Count == 1 ? "|abierta en su sala con 1 repetición" : "|")
+                + (RESERVA.Listar_MisReservas365("pruebas.desarrollo@ralvavex.es", "Fecha", null).Count == 0 ? "|borrada" : "|"));
         }
 
         #endregion
