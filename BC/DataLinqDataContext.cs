@@ -37,6 +37,11 @@ namespace RALVAVEX.GRSalas.BC
             get { return AccesoDatos.Listar<TIME_ZONE>("SELECT * FROM TIME_ZONE ORDER BY ID_TIME_ZONE").AsQueryable(); }
         }
 
+        public IQueryable<RESERVA_REPETICION> RESERVA_REPETICION
+        {
+            get { return AccesoDatos.Listar<RESERVA_REPETICION>("SELECT * FROM RESERVA_REPETICION ORDER BY FECHA, HORA_INI").AsQueryable(); }
+        }
+
         public IQueryable<LOG_OPERACIONES_SALAS> LOG_OPERACIONES_SALAS
         {
             get { return AccesoDatos.Listar<LOG_OPERACIONES_SALAS>("SELECT * FROM LOG_OPERACIONES_SALAS ORDER BY ID_LOG_OPERACIONES_SALAS").AsQueryable(); }
