@@ -27,6 +27,12 @@ namespace RALVAVEX.GraphService.dto
         public bool actualidado { get; set; }
         public List<AsistenteDTO> asistentes { get; set; }
 
+        // Columnas de "Mis reservas" de la página de inicio en las reservas de la base de datos: la repetición, su estado (P, A, C)
+        // y el país del edificio de la sala
+        public string IdRepeticion { get; set; }
+        public string Estado { get; set; }
+        public int? IdPais { get; set; }
+
         public ReservasDTO()
         {
             asistentes = new List<AsistenteDTO>();

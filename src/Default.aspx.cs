@@ -12,7 +12,7 @@ using System.Reflection;
 using System.Linq;
 using Resources;
 using RALVAVEX.GRSalas.BC.WSRalvavexBuscador;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Web.SessionState;
 using RALVAVEX.DTO;
 using System.Diagnostics;
@@ -501,7 +501,7 @@ public partial class _Default : PageBase, IRequiresSessionState
                 return 0;
             }
 
-            return x.Fecha.CompareTo(y.Fecha);
+            return DateTime.Parse(x.Fecha).Add(x.HoraInicio).CompareTo(DateTime.Parse(y.Fecha).Add(y.HoraInicio));
         }
     }
 
