@@ -1,5 +1,5 @@
 <%@ Page Language="C#" AutoEventWireup="true" MasterPageFile="~/MasterPage.master" Inherits="_Default" %>
-<asp:Content ID="Content0" ContentPlaceHolderID="head" runat="server">
+<asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
     <script type="text/javascript">
         // Pestaña que se muestra: su posición entre las visibles (0 Mis reservas); el servidor la cambia tras paginar, ordenar o aprobar.
         var idTabSeleccionado = 0;
@@ -28,8 +28,6 @@
 
         $(function () { MostrarPestana(idTabSeleccionado); });
     </script>
-</asp:Content>
-<asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
     <div id="paginaPrincipal" runat="server">
         <ul class="pestanas">
             <li id="liMisReservas" runat="server" visible="false" data-div="divMisReservas" onclick="MostrarPestana($(this).index());"><asp:Literal ID="litInfoMisReservas" runat="server" /></li>

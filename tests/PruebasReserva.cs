@@ -2,7 +2,6 @@ namespace GRSalas.Tests
 {
     using System;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
     using System.Net;
     using System.Text.RegularExpressions;
@@ -26,9 +25,6 @@ namespace GRSalas.Tests
             this.sitio = sitio;
             sitio.Sql("INSERT INTO USUARIO (NOMBRE, APELLIDO1, EMAIL) SELECT 'Reservas', 'Prueba', '" + Usuario + "' WHERE NOT EXISTS"
                 + " (SELECT 1 FROM USUARIO WHERE EMAIL = '" + Usuario + "')");
-            // Default.aspx, que abre una reserva o una de sus repeticiones al pulsar su fila, llega con su issue: esta página hace lo mismo
-            File.WriteAllText(Path.Combine(sitio.Raiz, "AbrirReservaPrueba.aspx"), "<%@ Page Language=\"C#\" %><script runat=\"server\">"
-                + "void Page_Load(object s, EventArgs e) { Session[\"ID\"] = Request[\"id\"]; Session[\"ID_REPETICION\"] = Request[\"repeticion\"]; }</script>");
         }
 
         #region Ayudas
@@ -71,14 +67,13 @@ namespace GRSalas.Tests
 
         private static Pagina Abrir(Navegador navegador, int reserva, int repeticion = 0)
         {
-            navegador.Get("AbrirReservaPrueba.aspx?id=" + reserva + (repeticion > 0 ? "&repeticion=" + repeticion : ""));
-            return navegador.Get("Reserva.aspx");
+            return PruebasDefault.Abrir(navegador, reserva, repeticion);
         }
 
         /// <summary>
         /// Campos del formulario como los envía el navegador (cajas de texto, casillas marcadas y opciones elegidas), con los indicados.
         /// </summary>
-        private static Dictionary<string, string> Formulario(Pagina pagina, params string[] pares)
+        internal static Dictionary<string, string> Formulario(Pagina pagina, params string[] pares)
         {
             Dictionary<string, string> campos = new Dictionary<string, string>();
             foreach (Match input in Regex.Matches(pagina.Html, "<input[^>]*type=\"(text|checkbox|radio)\"[^>]*>"))
