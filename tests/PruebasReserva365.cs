@@ -48,12 +48,16 @@ namespace GRSalas.Tests
         }
 
         /// <summary>
-        /// Abre la reserva de Office 365 como Default.aspx: el id del evento en la sesión (ID) y 0 en ID_REPETICION.
+        /// Un lunes de dentro de tres semanas: Mis reservas muestra las reservas de Office 365 del año siguiente.
+        /// </summary>
+        private static readonly DateTime Lunes = DateTime.Today.AddDays(21 - ((int)DateTime.Today.DayOfWeek + 6) % 7);
+
+        /// <summary>
+        /// Abre la reserva de Office 365 desde Mis reservas de la página de inicio, por el id de su evento.
         /// </summary>
         private static Pagina Abrir365(Navegador navegador, string evento)
         {
-            navegador.Get("AbrirReservaPrueba.aspx?id=" + evento + "&repeticion=0");
-            return navegador.Get("Reserva.aspx");
+            return PruebasDefault.Abrir(navegador, evento);
         }
 
         #endregion
@@ -94,23 +98,23 @@ namespace GRSalas.Tests
         public void AbrirCambiarYBorrarUnaReservaDeOffice365()
         {
             int sala = Sala365(Edificio(), "sala.mediterraneo@ralvavex.es");
-            Calendario("sala.mediterraneo@ralvavex.es", EventoDe("AAMkabrir", "2030-04-08T09:00:00", "2030-04-08T10:00:00",
+            Calendario("sala.mediterraneo@ralvavex.es", EventoDe("AAMkabrir", Lunes.ToString("yyyy-MM-dd") + "T09:00:00", Lunes.ToString("yyyy-MM-dd") + "T10:00:00",
                 "<Asistente Email=\"luis.martin@ralvavex.es\" Nombre=\"Luis Martín\" Tipo=\"required\" />"
                 + "<Recurrencia Tipo=\"W\" Intervalo=\"1\" Repeticiones=\"4\" Dias=\"Monday,Wednesday\" DiaMes=\"0\" />"));
 
             using (Navegador navegador = Entrar())
             {
                 Pagina pagina = Abrir365(navegador, "AAMkabrir");
-                Assert.Equal(new[] { "AAMkabrir", "Reunión", "08/04/2030", "09:00", "10:00", "17/04/2030", "luis.martin@ralvavex.es" },
+                Assert.Equal(new[] { "AAMkabrir", "Reunión", Lunes.ToString("dd/MM/yyyy"), "09:00", "10:00", Lunes.AddDays(9).ToString("dd/MM/yyyy"), "luis.martin@ralvavex.es" },
                     new[] { "txtCodigo$textBoxResultado", "txtDescripcion$textBoxResultado", "dpFechaInicio$TextBoxResultado", "txtHoraInicio$TextBoxResultado",
                         "txtHoraFin$TextBoxResultado", "txtFechaFin$textBoxResultado", "grdAsistentes$ctl02$txtEmail" }.Select(c => pagina.Valor(C + c)));
                 Assert.Equal(sala.ToString(), Combo(pagina, "cboSala"));
-                Assert.Equal("Se repite cada 1 semanas (lunes,miércoles )  desde el 08/04/2030 hasta el 17/04/2030, de 09:00 a 10:00",
+                Assert.Equal(string.Format("Se repite cada 1 semanas (lunes,miércoles )  desde el {0} hasta el {1}, de 09:00 a 10:00", Lunes.ToString("dd/MM/yyyy"), Lunes.AddDays(9).ToString("dd/MM/yyyy")),
                     pagina.Texto("ctl00_ContentPlaceHolder1_lblInformePeriodicidad"));
 
                 VaAlInicio(Boton(navegador, pagina, "Guardar", "txtDescripcion$textBoxResultado", "Reunión larga", "txtHoraFin$TextBoxResultado", "11:00"));
                 XElement evento = Calendario("sala.mediterraneo@ralvavex.es").Element("Evento");
-                Assert.Equal(new[] { "AAMkabrir", "Reunión larga", "2030-04-08T11:00:00", "4", "luis.martin@ralvavex.es" }, new[] { evento.Attribute("Id"),
+                Assert.Equal(new[] { "AAMkabrir", "Reunión larga", Lunes.ToString("yyyy-MM-dd") + "T11:00:00", "4", "luis.martin@ralvavex.es" }, new[] { evento.Attribute("Id"),
                     evento.Attribute("Asunto"), evento.Attribute("Fin"), evento.Element("Recurrencia").Attribute("Repeticiones"), evento.Element("Asistente").Attribute("Email") }
                     .Select(a => a.Value));
 
@@ -123,12 +127,12 @@ namespace GRSalas.Tests
         public void NoSePasaUnaReservaEntreSalasDelSitioYDeOffice365()
         {
             int edificio = Edificio(), office = Sala365(edificio, "sala.tejo@ralvavex.pt"), delSitio = Sala365(edificio, "");
-            int reserva = Reserva(delSitio, "2030-04-15", "09:00", "10:00");
-            Calendario("sala.tejo@ralvavex.pt", EventoDe("AAMkmover", "2030-04-15T11:00:00", "2030-04-15T12:00:00"));
+            int reserva = Reserva(delSitio, Lunes.ToString("yyyy-MM-dd"), "09:00", "10:00");
+            Calendario("sala.tejo@ralvavex.pt", EventoDe("AAMkmover", Lunes.ToString("yyyy-MM-dd") + "T11:00:00", Lunes.ToString("yyyy-MM-dd") + "T12:00:00"));
 
             using (Navegador navegador = Entrar())
             {
-                Assert.Empty(Evento(navegador, Abrir(navegador, reserva), "ActualizarSalaHorario", "hiddenIdSala", delSitio.ToString(), "hiddenFecha", "15/04/2030",
+                Assert.Empty(Evento(navegador, Abrir(navegador, reserva), "ActualizarSalaHorario", "hiddenIdSala", delSitio.ToString(), "hiddenFecha", Lunes.ToString("dd/MM/yyyy"),
                     "hiddenHoraInicio", "15:00", "hiddenHoraFin", "16:00").Mensajes());
                 var casos = new[]
                 {
@@ -140,7 +144,7 @@ namespace GRSalas.Tests
                 foreach (var caso in casos)
                 {
                     Pagina pagina = caso.Abrir();
-                    Assert.Equal(new[] { caso.Mensaje }, Evento(navegador, pagina, "ActualizarSalaHorario", "hiddenIdSala", caso.Sala.ToString(), "hiddenFecha", "15/04/2030",
+                    Assert.Equal(new[] { caso.Mensaje }, Evento(navegador, pagina, "ActualizarSalaHorario", "hiddenIdSala", caso.Sala.ToString(), "hiddenFecha", Lunes.ToString("dd/MM/yyyy"),
                         "hiddenHoraInicio", "15:00", "hiddenHoraFin", "16:00").Mensajes());
                     pagina = navegador.Post(pagina, new Dictionary<string, string>(Formulario(pagina, "cboSala", caso.Sala.ToString())) { { "__EVENTTARGET", C + "cboSala" } });
                     Assert.Equal(new[] { caso.Mensaje }, Boton(navegador, pagina, "Guardar").Mensajes());
@@ -148,7 +152,7 @@ namespace GRSalas.Tests
             }
             Assert.Equal(new[] { delSitio + "|09:00:00" }, sitio.Filas("SELECT ID_SALA, HORA_INI FROM RESERVA_REPETICION WHERE ID_RESERVA = " + reserva));
             Assert.Empty(sitio.Filas("SELECT 1 FROM RESERVA_REPETICION WHERE ID_RESERVA = -1"));
-            Assert.Equal("2030-04-15T11:00:00", (string)Calendario("sala.tejo@ralvavex.pt").Element("Evento").Attribute("Inicio"));
+            Assert.Equal(Lunes.ToString("yyyy-MM-dd") + "T11:00:00", (string)Calendario("sala.tejo@ralvavex.pt").Element("Evento").Attribute("Inicio"));
         }
 
         #endregion
