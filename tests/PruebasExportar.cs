@@ -30,9 +30,10 @@ namespace GRSalas.Tests
         /// </summary>
         private void Operaciones(string n, int pais, bool aprobada, params string[] dias)
         {
-            sitio.Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, DIRECCION, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + "', 'Calle Mayor 1', " + pais + ", 1)");
-            sitio.Sql("INSERT INTO SALA (ID_EDIFICIO, DESC_SALA, UBICACION, TIPO_SALA, CAPACIDAD, VIDEOCONFERENCIA) SELECT ID_EDIFICIO, '" + n
-                + "', 'Planta 2', 'F', 12, 1 FROM EDIFICIO WHERE DESC_EDIFICIO = '" + n + "'");
+            // De baja: el edificio con un país que no está en los datos maestros no sale en las búsquedas de las otras pruebas
+            sitio.Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, DIRECCION, ID_PAIS, ID_TIME_ZONE, BAJA) VALUES ('" + n + "', 'Calle Mayor 1', " + pais + ", 1, 1)");
+            sitio.Sql("INSERT INTO SALA (ID_EDIFICIO, DESC_SALA, UBICACION, TIPO_SALA, CAPACIDAD, VIDEOCONFERENCIA, BAJA) SELECT ID_EDIFICIO, '" + n
+                + "', 'Planta 2', 'F', 12, 1, 1 FROM EDIFICIO WHERE DESC_EDIFICIO = '" + n + "'");
             foreach (string dia in dias)
                 sitio.Sql("INSERT INTO LOG_OPERACIONES_SALAS (USUARIO_OPERACION, FECHA_OPERACION, OPERACION, ID_SALA, FECHA, HORA_INI, HORA_FIN, DESCRIPCION,"
                     + " OBSERVACIONES, CONVOCADOS, NOMBRE_SOLICITANTE, REPETICIONES) SELECT 'marta.ruiz@ralvavex.es', '2030-01-05 10:30:00', "
