@@ -85,8 +85,7 @@ namespace RALVAVEX.GRSalas.BC
 
         public SALA(int id) : this()
         {
-            AccesoDatos.Cargar(this, "SELECT * FROM SALA WHERE ID_SALA = @p0", id);
-            SALA_TIPO_RECURSO = AccesoDatos.Listar<SALA_TIPO_RECURSO>("SELECT * FROM SALA_TIPO_RECURSO WHERE ID_SALA = @p0 ORDER BY ID_TIPO_RECURSO", id);
+            Obtener(id);
         }
 
         #endregion
