@@ -87,9 +87,7 @@ namespace GRSalas.Tests
         /// </summary>
         public Pagina Post(Pagina pagina, IDictionary<string, string> campos)
         {
-            Dictionary<string, string> datos = pagina.CamposOcultos();
-            foreach (KeyValuePair<string, string> campo in campos)
-                datos[campo.Key] = campo.Value;
+            Dictionary<string, string> datos = Formulario(pagina, campos);
             // FormUrlEncodedContent de Mono no admite valores de más de 65519 caracteres (el __VIEWSTATE de Reserva.aspx los pasa)
             string cuerpo = string.Join("&", datos.Select(d => WebUtility.UrlEncode(d.Key) + "=" + WebUtility.UrlEncode(d.Value)));
             return Leer(cliente.PostAsync(pagina.Url, new StringContent(cuerpo, Encoding.UTF8, "application/x-www-form-urlencoded")).Result);
@@ -101,14 +99,23 @@ namespace GRSalas.Tests
         /// </summary>
         public Pagina PostFichero(Pagina pagina, IDictionary<string, string> campos, string campoFichero, string nombreFichero, byte[] contenido)
         {
-            Dictionary<string, string> valores = pagina.CamposOcultos();
-            foreach (KeyValuePair<string, string> campo in campos)
-                valores[campo.Key] = campo.Value;
+            Dictionary<string, string> valores = Formulario(pagina, campos);
             MultipartFormDataContent datos = new MultipartFormDataContent();
             foreach (KeyValuePair<string, string> valor in valores)
                 datos.Add(Parte(new StringContent(valor.Value), valor.Key, null));
             datos.Add(Parte(new ByteArrayContent(contenido), campoFichero, nombreFichero));
             return Leer(cliente.PostAsync(pagina.Url, datos).Result);
+        }
+
+        /// <summary>
+        /// Campos ocultos del formulario de la página con los campos indicados.
+        /// </summary>
+        private static Dictionary<string, string> Formulario(Pagina pagina, IDictionary<string, string> campos)
+        {
+            Dictionary<string, string> datos = pagina.CamposOcultos();
+            foreach (KeyValuePair<string, string> campo in campos)
+                datos[campo.Key] = campo.Value;
+            return datos;
         }
 
         private static HttpContent Parte(HttpContent parte, string nombre, string nombreFichero)

@@ -58,7 +58,7 @@ namespace GRSalas.Tests
             return id;
         }
 
-        private static Navegador Entrar(string email)
+        internal static Navegador Entrar(string email)
         {
             Navegador navegador = new Navegador(false);
             navegador.Entrar(email);

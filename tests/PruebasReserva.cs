@@ -60,9 +60,7 @@ namespace GRSalas.Tests
 
         private static Navegador Entrar()
         {
-            Navegador navegador = new Navegador(false);
-            navegador.Entrar(Usuario);
-            return navegador;
+            return PruebasDefault.Entrar(Usuario);
         }
 
         private static Pagina Abrir(Navegador navegador, int reserva, int repeticion = 0)

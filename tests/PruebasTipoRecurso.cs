@@ -2,8 +2,6 @@ namespace GRSalas.Tests
 {
     using System;
     using System.Collections.Generic;
-    using System.Diagnostics;
-    using System.IO;
     using System.Linq;
     using System.Text.RegularExpressions;
     using Ralsara.ExceptionManagement;
@@ -72,21 +70,6 @@ namespace GRSalas.Tests
             return navegador.Evento(Buscar(navegador, texto), "filaSeleccionada", "0");
         }
 
-        /// <summary>
-        /// Ejecuta la sentencia en la base de datos del sitio.
-        /// </summary>
-        private string Sql(string sql)
-        {
-            ProcessStartInfo info = new ProcessStartInfo("sqlite3", "\"" + Path.Combine(sitio.Raiz, "App_Data", "GRSalas.db") + "\" \"" + sql + "\"")
-            { UseShellExecute = false, RedirectStandardOutput = true };
-            using (Process proceso = Process.Start(info))
-            {
-                string salida = proceso.StandardOutput.ReadToEnd();
-                proceso.WaitForExit();
-                return salida.Trim();
-            }
-        }
-
         private static string Unico()
         {
             return "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -99,7 +82,7 @@ namespace GRSalas.Tests
         {
             string prefijo = Unico();
             for (int i = 1; i <= 12; i++)
-                Sql("INSERT INTO TIPO_RECURSO (DESC_TIPO_RECURSO, BAJA) VALUES ('" + prefijo + i.ToString("00") + "', " + (i == 12 ? 1 : 0) + ");" +
+                sitio.Sql("INSERT INTO TIPO_RECURSO (DESC_TIPO_RECURSO, BAJA) VALUES ('" + prefijo + i.ToString("00") + "', " + (i == 12 ? 1 : 0) + ");" +
                     "INSERT INTO TIPO_RECURSO_IDIOMA VALUES (last_insert_rowid(), 1, '" + prefijo + i.ToString("00") + "');");
             using (Navegador navegador = new Navegador())
             {
@@ -187,7 +170,7 @@ namespace GRSalas.Tests
 
                 Pagina guardado = navegador.Post(incompleto, Boton("ToolbarEdicion", "Guardar", Descripcion(0), nombre, Descripcion(1), "Chair", Descripcion(2), "Cadeira"));
                 Assert.EndsWith("/BuscarTipoRecurso.aspx", guardado.Url.AbsolutePath);
-                Assert.Equal("1|" + nombre + "\n2|Chair\n3|Cadeira", Sql("SELECT I.ID_IDIOMA, I.DESC_TIPO_RECURSO FROM TIPO_RECURSO_IDIOMA I JOIN TIPO_RECURSO T " +
+                Assert.Equal(new[] { "1|" + nombre, "2|Chair", "3|Cadeira" }, sitio.Filas("SELECT I.ID_IDIOMA, I.DESC_TIPO_RECURSO FROM TIPO_RECURSO_IDIOMA I JOIN TIPO_RECURSO T " +
                     "ON T.ID_TIPO_RECURSO = I.ID_TIPO_RECURSO WHERE T.DESC_TIPO_RECURSO = '" + nombre + "' ORDER BY 1"));
             }
         }
@@ -220,7 +203,7 @@ namespace GRSalas.Tests
 
                 Pagina vuelta = navegador.Post(edicion, Boton("ToolbarEdicion", "Eliminar"));
                 Assert.EndsWith("/BuscarTipoRecurso.aspx", vuelta.Url.AbsolutePath);
-                Assert.Equal("0", Sql("SELECT COUNT(*) FROM TIPO_RECURSO WHERE DESC_TIPO_RECURSO = '" + nombre + "'"));
+                Assert.Equal(new[] { "0" }, sitio.Filas("SELECT COUNT(*) FROM TIPO_RECURSO WHERE DESC_TIPO_RECURSO = '" + nombre + "'"));
             }
         }
 
@@ -234,11 +217,11 @@ namespace GRSalas.Tests
                 Crear(navegador, nombre, nombre, nombre);
                 Pagina edicion = Abrir(navegador, nombre);
                 string codigo = edicion.Valor(CP + "txtCodigo$textBoxResultado");
-                Sql("INSERT INTO SALA_TIPO_RECURSO (ID_SALA, ID_TIPO_RECURSO, EMAIL_RESPONSABLE) VALUES (1, " + codigo + ", 'ana.garcia@ralvavex.es')");
+                sitio.Sql("INSERT INTO SALA_TIPO_RECURSO (ID_SALA, ID_TIPO_RECURSO, EMAIL_RESPONSABLE) VALUES (1, " + codigo + ", 'ana.garcia@ralvavex.es')");
 
                 Pagina pregunta = navegador.Post(edicion, Boton("ToolbarEdicion", "Eliminar"));
                 Assert.Contains("ConfirmarBaja();", pregunta.Html);
-                Assert.Equal("0", Sql("SELECT BAJA FROM TIPO_RECURSO WHERE ID_TIPO_RECURSO = " + codigo));
+                Assert.Equal(new[] { "0" }, sitio.Filas("SELECT BAJA FROM TIPO_RECURSO WHERE ID_TIPO_RECURSO = " + codigo));
 
                 Pagina vuelta = navegador.Evento(pregunta, "darBaja", "");
                 Assert.EndsWith("/BuscarTipoRecurso.aspx", vuelta.Url.AbsolutePath);

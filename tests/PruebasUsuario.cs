@@ -2,7 +2,6 @@ namespace GRSalas.Tests
 {
     using System;
     using System.Collections.Generic;
-    using System.Data.Common;
     using System.IO;
     using System.Linq;
     using System.Net;
@@ -27,14 +26,6 @@ namespace GRSalas.Tests
         }
 
         #region Ayudas
-
-        private static Dictionary<string, string> Boton(string barra, string boton, Dictionary<string, string> campos = null)
-        {
-            Dictionary<string, string> datos = campos ?? new Dictionary<string, string>();
-            datos["__EVENTTARGET"] = C + barra + "$Link" + boton;
-            datos["__EVENTARGUMENT"] = string.Empty;
-            return datos;
-        }
 
         /// <summary>
         /// Campos de texto y casilla "Activo" tal como los envía el navegador (valor por control).
@@ -84,24 +75,7 @@ namespace GRSalas.Tests
 
         private static Pagina Buscar(Navegador navegador, Dictionary<string, string> filtro)
         {
-            return navegador.Post(navegador.Get("BuscarUsuario.aspx"), Boton("ToolbarBusqueda", "Buscar", filtro));
-        }
-
-        /// <summary>
-        /// Ejecuta una sentencia en la base de datos del sitio (muchos usuarios, usuarios inactivos).
-        /// </summary>
-        private void Sql(string sql)
-        {
-            using (DbConnection conexion = DbProviderFactories.GetFactory("Mono.Data.Sqlite").CreateConnection())
-            {
-                conexion.ConnectionString = "Data Source=" + Path.Combine(sitio.Raiz, "App_Data", "GRSalas.db") + ";Version=3";
-                conexion.Open();
-                using (DbCommand comando = conexion.CreateCommand())
-                {
-                    comando.CommandText = sql;
-                    comando.ExecuteNonQuery();
-                }
-            }
+            return navegador.Post(navegador.Get("BuscarUsuario.aspx"), Navegador.Boton("ToolbarBusqueda", "Buscar", filtro));
         }
 
         /// <summary>
@@ -110,7 +84,7 @@ namespace GRSalas.Tests
         private void Usuarios(string nombre, string apellido1, int cuantos, bool activo = true)
         {
             for (int i = 1; i <= cuantos; i++)
-                Sql(string.Format("INSERT INTO USUARIO (NOMBRE, APELLIDO1, EMAIL, ACTIVO) VALUES ('{0}{1:00}', '{2}', '{0}{1:00}@ralvavex.es', {3})",
+                sitio.Sql(string.Format("INSERT INTO USUARIO (NOMBRE, APELLIDO1, EMAIL, ACTIVO) VALUES ('{0}{1:00}', '{2}', '{0}{1:00}@ralvavex.es', {3})",
                     nombre, i, apellido1, activo ? 1 : 0));
         }
 
@@ -186,7 +160,7 @@ namespace GRSalas.Tests
                 Assert.Equal(n + "12", usuario.Valor(C + "txtNombre$textBoxResultado"));
                 Assert.Equal(n + "12@ralvavex.es", usuario.Valor(C + "txtEmail$textBoxResultado"));
 
-                Pagina vuelta = navegador.Post(usuario, Boton("ToolbarEdicion", "Salir", Edicion(n + "12", "Paginado", n + "12@ralvavex.es")));
+                Pagina vuelta = navegador.Post(usuario, Navegador.Boton("ToolbarEdicion", "Salir", Edicion(n + "12", "Paginado", n + "12@ralvavex.es")));
                 Assert.EndsWith("/BuscarUsuario.aspx", vuelta.Url.AbsolutePath);
                 Assert.Equal(n, vuelta.Valor(C + "txtNombre$textBoxResultado"));
                 Assert.Equal("Resultado de la búsqueda:  [12  registros]", Cuenta(vuelta));
@@ -201,7 +175,7 @@ namespace GRSalas.Tests
             using (Navegador navegador = new Navegador())
             {
                 navegador.Entrar();
-                Pagina excel = navegador.Post(Buscar(navegador, Filtro(n)), Boton("ToolbarBusqueda", "Excel", Filtro(n)));
+                Pagina excel = navegador.Post(Buscar(navegador, Filtro(n)), Navegador.Boton("ToolbarBusqueda", "Excel", Filtro(n)));
                 Assert.Contains("window.open('Includes/ExcelReport.aspx', 'FrmExcelReport'", excel.Html);
 
                 // ExcelReport.aspx (de la exportación común) envía el listado que la página ha dejado en la sesión
@@ -226,14 +200,14 @@ namespace GRSalas.Tests
             using (Navegador navegador = new Navegador())
             {
                 navegador.Entrar();
-                Pagina nuevo = navegador.Post(Buscar(navegador, Filtro(n)), Boton("ToolbarBusqueda", "Nuevo", Filtro(n)));
+                Pagina nuevo = navegador.Post(Buscar(navegador, Filtro(n)), Navegador.Boton("ToolbarBusqueda", "Nuevo", Filtro(n)));
                 Assert.EndsWith("/Usuario.aspx", nuevo.Url.AbsolutePath);
                 Assert.Contains("name=\"" + C + "chkActivo\" checked=\"checked\"", nuevo.Html);
 
-                Pagina error = navegador.Post(nuevo, Boton("ToolbarEdicion", "Guardar", Edicion("", "Nuevo", "ana.garcia@ralvavex.es")));
+                Pagina error = navegador.Post(nuevo, Navegador.Boton("ToolbarEdicion", "Guardar", Edicion("", "Nuevo", "ana.garcia@ralvavex.es")));
                 Assert.Equal(new[] { "Debe indicar el nombre.<br/>Ya existe un usuario con el correo electrónico indicado." }, error.Mensajes());
 
-                Pagina lista = navegador.Post(error, Boton("ToolbarEdicion", "Guardar", Edicion(n, "Nuevo", n + "@ralvavex.es")));
+                Pagina lista = navegador.Post(error, Navegador.Boton("ToolbarEdicion", "Guardar", Edicion(n, "Nuevo", n + "@ralvavex.es")));
                 Assert.EndsWith("/BuscarUsuario.aspx", lista.Url.AbsolutePath);
                 Assert.Equal(new[] { n + " Nuevo " + n + "@ralvavex.es" }, Filas(lista));
             }
@@ -250,12 +224,12 @@ namespace GRSalas.Tests
                 Pagina usuario = navegador.Evento(Buscar(navegador, Filtro(n)), "filaSeleccionada", "0", Filtro(n));
                 Assert.Contains("LinkEliminar", usuario.Html);
 
-                Pagina lista = navegador.Post(usuario, Boton("ToolbarEdicion", "Guardar", Edicion(n + "01", "Después", n + "01@ralvavex.es")));
+                Pagina lista = navegador.Post(usuario, Navegador.Boton("ToolbarEdicion", "Guardar", Edicion(n + "01", "Después", n + "01@ralvavex.es")));
                 Assert.Equal(new[] { n + "01 Después " + n + "01@ralvavex.es" }, Filas(lista));
 
                 usuario = navegador.Evento(lista, "filaSeleccionada", "0", Filtro(n));
                 Assert.Equal("Después", usuario.Valor(C + "txtApellido1$textBoxResultado"));
-                lista = navegador.Post(usuario, Boton("ToolbarEdicion", "Eliminar", Edicion(n + "01", "Después", n + "01@ralvavex.es")));
+                lista = navegador.Post(usuario, Navegador.Boton("ToolbarEdicion", "Eliminar", Edicion(n + "01", "Después", n + "01@ralvavex.es")));
                 Assert.EndsWith("/BuscarUsuario.aspx", lista.Url.AbsolutePath);
                 Assert.Empty(Filas(lista));
             }
@@ -275,7 +249,7 @@ namespace GRSalas.Tests
                 Assert.Contains("<body class=\"emergente\">", buscador.Html);
                 Assert.Equal(new[] { "Ana García López", "Luis Martín Sanz", "Marta Ruiz Gómez" }, Personas(buscador));
 
-                Pagina marta = navegador.Post(buscador, Boton("ToolbarBusqueda", "Buscar", Campos(false, "txtNombre", "MAR", "txtApellido1", "", "txtApellido2", "")));
+                Pagina marta = navegador.Post(buscador, Navegador.Boton("ToolbarBusqueda", "Buscar", Campos(false, "txtNombre", "MAR", "txtApellido1", "", "txtApellido2", "")));
                 Assert.Equal(new[] { "Marta Ruiz Gómez" }, Personas(marta));
                 Assert.Equal("Resultado de la búsqueda:  [1  registros]", Cuenta(marta));
 
@@ -288,14 +262,14 @@ namespace GRSalas.Tests
         public void BuscadorDelDirectorioSoloMuestraLasEmpresasDelUsuarioConectado()
         {
             // João trabaja en la empresa de Portugal, como Marta; Ana y Luis solo en la de España, y Camila en la de Chile
-            Sql("INSERT INTO USUARIO (NOMBRE, APELLIDO1, APELLIDO2, EMAIL, ACTIVO) VALUES ('João', 'Silva', 'Costa', 'joao.silva@ralvavex.pt', 1)");
+            sitio.Sql("INSERT INTO USUARIO (NOMBRE, APELLIDO1, APELLIDO2, EMAIL, ACTIVO) VALUES ('João', 'Silva', 'Costa', 'joao.silva@ralvavex.pt', 1)");
             using (Navegador navegador = new Navegador())
             {
                 navegador.Entrar("joao.silva@ralvavex.pt");
                 Pagina buscador = navegador.Get("BuscarUsuarioGesusu.aspx");
                 Assert.Equal(new[] { "João Silva Costa", "Marta Ruiz Gómez" }, Personas(buscador).OrderBy(p => p));
 
-                Pagina nadie = navegador.Post(buscador, Boton("ToolbarBusqueda", "Buscar", Campos(false, "txtNombre", "Luis", "txtApellido1", "", "txtApellido2", "")));
+                Pagina nadie = navegador.Post(buscador, Navegador.Boton("ToolbarBusqueda", "Buscar", Campos(false, "txtNombre", "Luis", "txtApellido1", "", "txtApellido2", "")));
                 Assert.Empty(Personas(nadie));
             }
         }
