@@ -28,7 +28,7 @@ namespace RALVAVEX.GRSalas.BC
             List<ReservasDTO> reservas = new ClienteGraph(configuracion).ListarEventos(BuzonSolicitante(email), DateTime.Today, DateTime.Today.AddYears(1))
                 .GetAwaiter().GetResult();
             foreach (ReservasDTO reserva in reservas)
-                reserva.NombreSala = SalaDeCuenta(reserva.EmailSala).DESC_SALA;
+                reserva.NombreSala = SALA.SalaDeCuenta(reserva.EmailSala).DESC_SALA;
             return reservas.AsQueryable().OrderBy(ordenadoPor).ToList();
         }
 
@@ -102,7 +102,7 @@ namespace RALVAVEX.GRSalas.BC
         public ReservasDTO RecuperarReserva365(string idEvento, ConfiguracionGraphDTO configuracion, string mailDestinatario)
         {
             ReservasDTO evento = new ClienteGraph(configuracion).RecuperarEvento(BuzonSolicitante(mailDestinatario), idEvento).GetAwaiter().GetResult();
-            SALA = SalaDeCuenta(evento.EmailSala);
+            SALA = SALA.SalaDeCuenta(evento.EmailSala);
             evento.NombreSala = SALA.DESC_SALA;
 
             FECHA_INI = DateTime.Parse(evento.Fecha);
@@ -134,16 +134,6 @@ namespace RALVAVEX.GRSalas.BC
         {
             string desarrollo = ConfigurationManager.AppSettings["GraphMailSolicitanteDesarrollo"];
             return string.IsNullOrEmpty(desarrollo) ? mailSolicitante : desarrollo;
-        }
-
-        /// <summary>
-        /// La sala del sitio con la cuenta de Office 365 indicada (la que no está de baja, si hay varias); vacía si no hay ninguna.
-        /// </summary>
-        private static SALA SalaDeCuenta(string cuentaOffice)
-        {
-            SALA sala = new SALA();
-            AccesoDatos.Cargar(sala, "SELECT * FROM SALA WHERE CUENTA_OFFICE = @p0 COLLATE NOCASE ORDER BY BAJA", cuentaOffice);
-            return sala;
         }
 
         #endregion

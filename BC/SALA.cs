@@ -202,6 +202,16 @@ namespace RALVAVEX.GRSalas.BC
         }
 
         /// <summary>
+        /// La sala del sitio con la cuenta de Office 365 indicada (la que no está de baja, si hay varias); vacía si no hay ninguna.
+        /// </summary>
+        public static SALA SalaDeCuenta(string cuentaOffice)
+        {
+            SALA sala = new SALA();
+            AccesoDatos.Cargar(sala, "SELECT * FROM SALA WHERE CUENTA_OFFICE = @p0 COLLATE NOCASE ORDER BY BAJA", cuentaOffice);
+            return sala;
+        }
+
+        /// <summary>
         /// Datos de la sala de Office 365 con la cuenta (buzón) indicada: nombre, capacidad, audio y video. Sin NombreSala si no
         /// existe; con MensajeError si Office 365 ha fallado.
         /// </summary>

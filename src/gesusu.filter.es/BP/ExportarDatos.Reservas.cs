@@ -53,12 +53,10 @@ namespace RALVAVEX_GRSalas.UI.Includes
             configGraphDTO.clientId = ConfigurationManager.AppSettings["GraphClientId"];
             configGraphDTO.clientSecret = ConfigurationManager.AppSettings["GraphClientSecret"];
             configGraphDTO.ZonaHoraria = ConfigurationManager.AppSettings["GraphZonaHoraria"];
-            List<SALA> salas = obj.SALA.ToList();
 
             foreach (ReservasDTO evento in new ClienteGraph(configGraphDTO).ListarReservasParaInformeExcel(fechaInicio, fechaFin, SALA.ListarEmailSalas365()).GetAwaiter().GetResult())
             {
-                SALA sala = salas.Where(x => string.Equals(x.CUENTA_OFFICE, evento.EmailSala, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x.BAJA).First();
-                ReservaExcel reservaExcel = GetReservaExcel(paises, sala, DateTime.Parse(evento.Fecha), evento.HoraInicio, evento.HoraFin, evento.Descripcion,
+                ReservaExcel reservaExcel = GetReservaExcel(paises, SALA.SalaDeCuenta(evento.EmailSala), DateTime.Parse(evento.Fecha), evento.HoraInicio, evento.HoraFin, evento.Descripcion,
                     evento.Observaciones, evento.Recurrencia ? evento.patronRecurrencia.numeroRepeticiones : 1);
                 reservaExcel.Convocados = string.Join("; ", evento.asistentes.Select(a => a.EMAIL_ASISTENTE));
                 reservaExcel.EmailSolicitante = evento.Email_Solicitante;
