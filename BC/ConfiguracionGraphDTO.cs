@@ -1,6 +1,7 @@
 namespace RALVAVEX.DTO
 {
     using System;
+    using System.Configuration;
 
     /// <summary>
     /// Configuración de la conexión con Office 365 (Microsoft Graph): la aplicación registrada en el tenant y la zona horaria
@@ -13,5 +14,18 @@ namespace RALVAVEX.DTO
         public string clientId { get; set; }
         public string clientSecret { get; set; }
         public string ZonaHoraria { get; set; }
+
+        /// <summary>
+        /// Configuración de los AppSettings Graph* (GraphTenantId, GraphClientId, GraphClientSecret, GraphZonaHoraria).
+        /// </summary>
+        public static ConfiguracionGraphDTO LeerAppSettings()
+        {
+            ConfiguracionGraphDTO configuracion = new ConfiguracionGraphDTO();
+            configuracion.tenantId = ConfigurationManager.AppSettings["GraphTenantId"];
+            configuracion.clientId = ConfigurationManager.AppSettings["GraphClientId"];
+            configuracion.clientSecret = ConfigurationManager.AppSettings["GraphClientSecret"];
+            configuracion.ZonaHoraria = ConfigurationManager.AppSettings["GraphZonaHoraria"];
+            return configuracion;
+        }
     }
 }

@@ -2,7 +2,6 @@ namespace RALVAVEX.GRSalas.BC
 {
     using System;
     using System.Collections.Generic;
-    using System.Configuration;
     using System.Data;
     using System.Data.Linq;
     using System.Linq;
@@ -219,13 +218,7 @@ namespace RALVAVEX.GRSalas.BC
         {
             try
             {
-                ConfiguracionGraphDTO configuracion = new ConfiguracionGraphDTO();
-                configuracion.tenantId = ConfigurationManager.AppSettings["GraphTenantId"];
-                configuracion.clientId = ConfigurationManager.AppSettings["GraphClientId"];
-                configuracion.clientSecret = ConfigurationManager.AppSettings["GraphClientSecret"];
-                configuracion.ZonaHoraria = ConfigurationManager.AppSettings["GraphZonaHoraria"];
-
-                InfoSalaDTO info = new ClienteGraph(configuracion).RecuperarSala(cuentaOffice).GetAwaiter().GetResult();
+                InfoSalaDTO info = new ClienteGraph(ConfiguracionGraphDTO.LeerAppSettings()).RecuperarSala(cuentaOffice).GetAwaiter().GetResult();
                 return info ?? new InfoSalaDTO();
             }
             catch (Exception ex)

@@ -48,13 +48,7 @@ namespace RALVAVEX_GRSalas.UI.Includes
                 }
             }
 
-            RALVAVEX.DTO.ConfiguracionGraphDTO configGraphDTO = new RALVAVEX.DTO.ConfiguracionGraphDTO();
-            configGraphDTO.tenantId = ConfigurationManager.AppSettings["GraphTenantId"];
-            configGraphDTO.clientId = ConfigurationManager.AppSettings["GraphClientId"];
-            configGraphDTO.clientSecret = ConfigurationManager.AppSettings["GraphClientSecret"];
-            configGraphDTO.ZonaHoraria = ConfigurationManager.AppSettings["GraphZonaHoraria"];
-
-            foreach (ReservasDTO evento in new ClienteGraph(configGraphDTO).ListarReservasParaInformeExcel(fechaInicio, fechaFin, SALA.ListarEmailSalas365()).GetAwaiter().GetResult())
+            foreach (ReservasDTO evento in new ClienteGraph(RALVAVEX.DTO.ConfiguracionGraphDTO.LeerAppSettings()).ListarReservasParaInformeExcel(fechaInicio, fechaFin, SALA.ListarEmailSalas365()).GetAwaiter().GetResult())
             {
                 ReservaExcel reservaExcel = GetReservaExcel(paises, SALA.SalaDeCuenta(evento.EmailSala), DateTime.Parse(evento.Fecha), evento.HoraInicio, evento.HoraFin, evento.Descripcion,
                     evento.Observaciones, evento.Recurrencia ? evento.patronRecurrencia.numeroRepeticiones : 1);
