@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="Usuario" MasterPageFile="~/MasterPage.master" %>
+<%@ Page Language="C#" Theme="GRSalas" AutoEventWireup="true" Inherits="Usuario" MasterPageFile="~/MasterPage.master" %>
 <asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
     <uc:Toolbar ID="ToolbarEdicion" runat="server" OnGuardarClick="Guardar_Click" OnEliminarClick="Eliminar_Click" OnSalirClick="Salir_Click" />
     <table class="filtro">

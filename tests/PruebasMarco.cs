@@ -43,11 +43,12 @@ namespace GRSalas.Tests
         [Fact]
         public void SesionCaducadaVuelveAEntrar()
         {
-            using (Navegador navegador = new Navegador(false))
+            using (Navegador navegador = new Navegador())
             {
-                Pagina pagina = navegador.Get("SessionTimeOut.aspx");
-                Pagina respuesta = navegador.Post(pagina, new Dictionary<string, string> { { "btnConectar", "Volver a conectar" } });
-                Assert.EndsWith("default.aspx", respuesta.Respuesta.Headers.Location.ToString());
+                Pagina caducada = navegador.Get("BuscarEdificio.aspx");
+                Assert.Equal("/SessionTimeOut.aspx", caducada.Url.AbsolutePath);
+                Pagina respuesta = navegador.Post(caducada, new Dictionary<string, string> { { "btnConectar", "Volver a conectar" } });
+                Assert.Equal("/Login.aspx", respuesta.Url.AbsolutePath);
             }
         }
 

@@ -22,7 +22,7 @@ namespace RALVAVEX_GRSalas.UI.Includes
 
         protected void btnConectar_Click(object sender, EventArgs e) 
         {
-            Response.Redirect("default.aspx");
+            Response.Redirect("Default.aspx");
         }
 
 
