@@ -254,7 +254,7 @@ namespace GRSalas.Tests
             tipo.Guardar();
 
             TIPO_RECURSO leido = new TIPO_RECURSO(tipo.ID_TIPO_RECURSO);
-            Assert.Equal(new[] { "Espanol", "Ingles", "Portugues" }, leido.TIPO_RECURSO_IDIOMA.Select(d => d.IDIOMA.DESC_IDIOMA));
+            Assert.Equal(new[] { "Español", "Inglés", "Portugués" }, leido.TIPO_RECURSO_IDIOMA.Select(d => d.IDIOMA.DESC_IDIOMA));
             int ingles = new IDIOMA("en-GB").ID_IDIOMA;
             Assert.Equal("Whiteboard", TIPO_RECURSO.Listar("board", false, ingles, "Descripcion").Single().Descripcion);
             Assert.Empty(TIPO_RECURSO.Listar("Pizarra", false, ingles, "Descripcion"));
