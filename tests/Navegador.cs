@@ -68,6 +68,11 @@ namespace GRSalas.Tests
     /// </summary>
     public class Navegador : IDisposable
     {
+        /// <summary>
+        /// Prefijo de los nombres de los controles del contenido de las páginas con MasterPage.
+        /// </summary>
+        public const string C = "ctl00$ContentPlaceHolder1$";
+
         private readonly HttpClient cliente;
 
         public Navegador(bool seguirRedirecciones = true)
@@ -135,7 +140,7 @@ namespace GRSalas.Tests
         public static Dictionary<string, string> Boton(string barra, string boton, Dictionary<string, string> campos = null)
         {
             Dictionary<string, string> datos = campos ?? new Dictionary<string, string>();
-            datos["__EVENTTARGET"] = "ctl00$ContentPlaceHolder1$" + barra + "$Link" + boton;
+            datos["__EVENTTARGET"] = C + barra + "$Link" + boton;
             datos["__EVENTARGUMENT"] = string.Empty;
             return datos;
         }

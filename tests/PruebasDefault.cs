@@ -7,6 +7,7 @@ namespace GRSalas.Tests
     using System.Text.RegularExpressions;
     using RALVAVEX.GRSalas.BC;
     using Xunit;
+    using static GRSalas.Tests.Navegador;
 
     /// <summary>
     /// Página de inicio: Mis reservas (del sitio y de Office 365), aprobar y rechazar en Mis salas, gestionar en Mis recursos, abrir
@@ -15,7 +16,6 @@ namespace GRSalas.Tests
     [Collection("Sitio")]
     public class PruebasDefault : IClassFixture<BaseDatos>
     {
-        private const string C = "ctl00$ContentPlaceHolder1$";
         private readonly Sitio sitio;
 
         public PruebasDefault(Sitio sitio, BaseDatos baseDatos)

@@ -8,6 +8,7 @@ namespace GRSalas.Tests
     using Ralsara.ExceptionManagement;
     using RALVAVEX.GRSalas.BC;
     using Xunit;
+    using static GRSalas.Tests.Navegador;
 
     /// <summary>
     /// Edificios: búsqueda, alta, edición, baja y exportación a Excel a través de las páginas; y las reglas de EDIFICIO.
@@ -15,7 +16,6 @@ namespace GRSalas.Tests
     [Collection("Sitio")]
     public class PruebasEdificio : IClassFixture<BaseDatos>
     {
-        private const string C = "ctl00$ContentPlaceHolder1$";
         private readonly Sitio sitio;
 
         public PruebasEdificio(Sitio sitio, BaseDatos baseDatos)

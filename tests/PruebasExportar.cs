@@ -6,6 +6,7 @@ namespace GRSalas.Tests
     using System.Net;
     using System.Text.RegularExpressions;
     using Xunit;
+    using static GRSalas.Tests.Navegador;
 
     /// <summary>
     /// Exportaciones a Excel a través de las páginas (el fichero que devuelve Includes/ExcelTable.aspx): el registro de aprobaciones
@@ -14,7 +15,6 @@ namespace GRSalas.Tests
     [Collection("Sitio")]
     public class PruebasExportar
     {
-        private const string C = "ctl00$ContentPlaceHolder1$";
         private readonly Sitio sitio;
 
         public PruebasExportar(Sitio sitio)

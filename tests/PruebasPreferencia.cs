@@ -7,6 +7,7 @@ namespace GRSalas.Tests
     using RALVAVEX.GRSalas.BC;
     using RALVAVEX.GRSalas.BC.WSRalvavexBuscador;
     using Xunit;
+    using static GRSalas.Tests.Navegador;
 
     /// <summary>
     /// Preferencias del usuario: abrirlas, elegirlas y guardarlas, y eliminarlas a través de la página; y las reglas de PREFERENCIAS
@@ -15,7 +16,6 @@ namespace GRSalas.Tests
     [Collection("Sitio")]
     public class PruebasPreferencia : IClassFixture<BaseDatos>
     {
-        private const string C = "ctl00$ContentPlaceHolder1$";
         private readonly Sitio sitio;
 
         public PruebasPreferencia(Sitio sitio, BaseDatos baseDatos)

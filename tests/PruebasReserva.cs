@@ -8,6 +8,7 @@ namespace GRSalas.Tests
     using Ralsara.ExceptionManagement;
     using RALVAVEX.GRSalas.BC;
     using Xunit;
+    using static GRSalas.Tests.Navegador;
 
     /// <summary>
     /// Reservas: nueva, sala elegida en SeleccionarSala, series de Periodicidad, cambios y bajas de la reserva y de una repetición,
@@ -16,7 +17,6 @@ namespace GRSalas.Tests
     [Collection("Sitio")]
     public partial class PruebasReserva : IClassFixture<BaseDatos>
     {
-        private const string C = "ctl00$ContentPlaceHolder1$";
         private const string Usuario = "reservas.prueba@ralvavex.es";
         private readonly Sitio sitio;
 

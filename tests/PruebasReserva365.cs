@@ -10,6 +10,7 @@ namespace GRSalas.Tests
     using RALVAVEX.GRSalas.BC;
     using RALVAVEX.GraphService.dto;
     using Xunit;
+    using static GRSalas.Tests.Navegador;
 
     /// <summary>
     /// Reservas de las salas de Office 365 (eventos del calendario de su buzón de sala en el sustituto de Graph): reservar con asistentes

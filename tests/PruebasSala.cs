@@ -8,6 +8,7 @@ namespace GRSalas.Tests
     using Ralsara.ExceptionManagement;
     using RALVAVEX.GRSalas.BC;
     using Xunit;
+    using static GRSalas.Tests.Navegador;
 
     /// <summary>
     /// Salas: búsqueda, alta y edición con foto y recursos, baja y consulta de Office 365 a través de las páginas; y las reglas de SALA.
@@ -15,7 +16,6 @@ namespace GRSalas.Tests
     [Collection("Sitio")]
     public class PruebasSala : IClassFixture<BaseDatos>
     {
-        private const string C = "ctl00$ContentPlaceHolder1$";
         private readonly Sitio sitio;
 
         public PruebasSala(Sitio sitio, BaseDatos baseDatos)

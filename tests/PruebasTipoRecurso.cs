@@ -7,6 +7,7 @@ namespace GRSalas.Tests
     using Ralsara.ExceptionManagement;
     using RALVAVEX.GRSalas.BC;
     using Xunit;
+    using static GRSalas.Tests.Navegador;
 
     /// <summary>
     /// Tipos de recurso a través de las páginas BuscarTipoRecurso.aspx y TipoRecurso.aspx.
@@ -14,8 +15,7 @@ namespace GRSalas.Tests
     [Collection("Sitio")]
     public class PruebasTipoRecurso
     {
-        private const string CP = "ctl00$ContentPlaceHolder1$";
-        private const string DESCRIPCION = CP + "txtDescripcion$textBoxResultado";
+        private const string DESCRIPCION = C + "txtDescripcion$textBoxResultado";
         private readonly Sitio sitio;
 
         public PruebasTipoRecurso(Sitio sitio)
@@ -32,10 +32,10 @@ namespace GRSalas.Tests
         {
             Dictionary<string, string> campos = new Dictionary<string, string>
             {
-                { CP + barra + "$Boton" + boton + ".x", "1" }, { CP + barra + "$Boton" + boton + ".y", "1" }
+                { C + barra + "$Boton" + boton + ".x", "1" }, { C + barra + "$Boton" + boton + ".y", "1" }
             };
             for (int i = 0; i < pares.Length; i += 2)
-                campos[CP + pares[i]] = pares[i + 1];
+                campos[C + pares[i]] = pares[i + 1];
             return campos;
         }
 
@@ -92,10 +92,10 @@ namespace GRSalas.Tests
                 Assert.Equal(prefijo + "01", Filas(activos)[0][1]);
                 Assert.Equal(10, Filas(activos).Count);
 
-                Pagina pagina2 = navegador.Post(activos, new Dictionary<string, string> { { "__EVENTTARGET", CP + "grdBuscar" }, { "__EVENTARGUMENT", "Page$2" } });
+                Pagina pagina2 = navegador.Post(activos, new Dictionary<string, string> { { "__EVENTTARGET", C + "grdBuscar" }, { "__EVENTARGUMENT", "Page$2" } });
                 Assert.Equal(new[] { prefijo + "11" }, Filas(pagina2).Select(f => f[1]));
 
-                Dictionary<string, string> ordenar = new Dictionary<string, string> { { "__EVENTTARGET", CP + "grdBuscar$ctl01$lnkDescripcion" }, { DESCRIPCION, prefijo } };
+                Dictionary<string, string> ordenar = new Dictionary<string, string> { { "__EVENTTARGET", C + "grdBuscar$ctl01$lnkDescripcion" }, { DESCRIPCION, prefijo } };
                 Pagina descendente = navegador.Post(navegador.Post(activos, ordenar), ordenar);
                 Assert.Equal(prefijo + "11", Filas(descendente)[0][1]);
                 Assert.Contains("class=\"desc\"", descendente.Html);
@@ -114,7 +114,7 @@ namespace GRSalas.Tests
                 Crear(navegador, nombre, nombre + " en", nombre + " pt");
                 Pagina edicion = Abrir(navegador, nombre);
                 Assert.EndsWith("/TipoRecurso.aspx", edicion.Url.AbsolutePath);
-                Assert.Equal(nombre + " en", edicion.Valor(CP + Descripcion(1)));
+                Assert.Equal(nombre + " en", edicion.Valor(C + Descripcion(1)));
 
                 Pagina vuelta = navegador.Post(edicion, Boton("ToolbarEdicion", "Salir"));
                 Assert.EndsWith("/BuscarTipoRecurso.aspx", vuelta.Url.AbsolutePath);
@@ -186,7 +186,7 @@ namespace GRSalas.Tests
                 Pagina edicion = Abrir(navegador, nombre);
                 navegador.Post(edicion, Boton("ToolbarEdicion", "Guardar", Descripcion(0), nombre, Descripcion(1), "Big screen", Descripcion(2), "Ecra"));
 
-                Assert.Equal("Big screen", Abrir(navegador, nombre).Valor(CP + Descripcion(1)));
+                Assert.Equal("Big screen", Abrir(navegador, nombre).Valor(C + Descripcion(1)));
             }
         }
 
@@ -216,7 +216,7 @@ namespace GRSalas.Tests
                 navegador.Entrar();
                 Crear(navegador, nombre, nombre, nombre);
                 Pagina edicion = Abrir(navegador, nombre);
-                string codigo = edicion.Valor(CP + "txtCodigo$textBoxResultado");
+                string codigo = edicion.Valor(C + "txtCodigo$textBoxResultado");
                 sitio.Sql("INSERT INTO SALA_TIPO_RECURSO (ID_SALA, ID_TIPO_RECURSO, EMAIL_RESPONSABLE) VALUES (1, " + codigo + ", 'ana.garcia@ralvavex.es')");
 
                 Pagina pregunta = navegador.Post(edicion, Boton("ToolbarEdicion", "Eliminar"));

@@ -9,6 +9,7 @@ namespace GRSalas.Tests
     using Ralsara.ExceptionManagement;
     using RALVAVEX.GRSalas.BC;
     using Xunit;
+    using static GRSalas.Tests.Navegador;
 
     /// <summary>
     /// Usuarios: búsqueda, alta, edición, baja y exportación a Excel a través de las páginas, el buscador de personas del
@@ -17,7 +18,6 @@ namespace GRSalas.Tests
     [Collection("Sitio")]
     public class PruebasUsuario : IClassFixture<BaseDatos>
     {
-        private const string C = "ctl00$ContentPlaceHolder1$";
         private readonly Sitio sitio;
 
         public PruebasUsuario(Sitio sitio, BaseDatos baseDatos)
