@@ -92,8 +92,9 @@ function ActualizarDatos() {
     LanzarEvento('ActualizarDatos');
 }
 
+// Otro nombre con el que las ventanas emergentes piden lo mismo.
 function Actualizar() {
-    LanzarEvento('ActualizarDatos');
+    ActualizarDatos();
 }
 
 // Periodicidad.aspx: un dato cambiado vuelve a calcular las fechas.
