@@ -9,7 +9,7 @@
             <td><asp:CheckBox ID="chkBaja" runat="server" /></td>
             <td rowspan="6">
                 <asp:Image ID="foto" runat="server" ImageUrl="~/App_Themes/img/UI/imagen_no_disponible.png" Width="200px" /><br />
-                <asp:Button ID="imgAbrirSala" runat="server" Text="<%$ Resources:Resource, SubirFoto %>" OnClientClick="AbrirEmergente('SubirFichero.aspx', 120, 420); return false;" />
+                <asp:Button ID="imgAbrirSala" runat="server" Text="<%$ Resources:Resource, SubirFoto %>" OnClientClick="AbrirEmergente('SubirFichero.aspx', 180, 420); return false;" />
                 <asp:Button ID="imgBorrarFoto" runat="server" Text="<%$ Resources:Resource, BorrarFoto %>" OnClick="imgBorrarFoto_Click" />
             </td>
         </tr>
