@@ -21,14 +21,18 @@ namespace RALVAVEX.GRSalas.BC
 
         /// <summary>
         /// Lista de "Mis reservas" de Office 365: los eventos del buzón indicado (organizador, asistente o sala) desde hoy hasta
-        /// dentro de un año, con el nombre de su sala en el sitio, ordenados por la columna y el sentido indicados ("Fecha", ...).
+        /// dentro de un año, con el nombre de su sala en el sitio y el país de su edificio, ordenados por la columna y el sentido indicados ("Fecha", ...).
         /// </summary>
         public static List<ReservasDTO> Listar_MisReservas365(string email, string ordenadoPor, ConfiguracionGraphDTO configuracion)
         {
             List<ReservasDTO> reservas = new ClienteGraph(configuracion).ListarEventos(BuzonSolicitante(email), DateTime.Today, DateTime.Today.AddYears(1))
                 .GetAwaiter().GetResult();
             foreach (ReservasDTO reserva in reservas)
-                reserva.NombreSala = SALA.SalaDeCuenta(reserva.EmailSala).DESC_SALA;
+            {
+                SALA sala = SALA.SalaDeCuenta(reserva.EmailSala);
+                reserva.NombreSala = sala.DESC_SALA;
+                reserva.IdPais = sala.EDIFICIO == null ? (int?)null : sala.EDIFICIO.ID_PAIS;
+            }
             return reservas.AsQueryable().OrderBy(ordenadoPor).ToList();
         }
 

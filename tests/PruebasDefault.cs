@@ -35,11 +35,11 @@ namespace GRSalas.Tests
             return email;
         }
 
-        private int Sala(string nombre, string tipo = "N", string responsable = null, string cuenta = null)
+        private int Sala(string nombre, string tipo = "N", string responsable = null, string cuenta = null, int pais = 1)
         {
-            sitio.Sql(string.Format("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES ('{0}', 1, 1); INSERT INTO SALA (ID_EDIFICIO, DESC_SALA, TIPO_SALA,"
+            sitio.Sql(string.Format("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES ('{0}', {4}, 1); INSERT INTO SALA (ID_EDIFICIO, DESC_SALA, TIPO_SALA,"
                 + " RESERVABLE_FIN_DE_SEMANA, EMAIL_RESPONSABLE, CUENTA_OFFICE) SELECT MAX(ID_EDIFICIO), '{0}', '{1}', 1, {2}, {3} FROM EDIFICIO", nombre, tipo,
-                responsable == null ? "NULL" : "'" + responsable + "'", cuenta == null ? "NULL" : "'" + cuenta + "'"));
+                responsable == null ? "NULL" : "'" + responsable + "'", cuenta == null ? "NULL" : "'" + cuenta + "'", pais));
             return int.Parse(sitio.Filas("SELECT MAX(ID_SALA) FROM SALA")[0]);
         }
 
@@ -121,7 +121,8 @@ namespace GRSalas.Tests
         public void MisReservasDelSitioYDeOffice365PorFechaYHoraConElMensajeDeReservaYAbrirLaDeOffice365()
         {
             string usuario = Usuario("Ana");
-            int normal = Sala(Sitio.Unico("Normal")), andes = Sala(Sitio.Unico("Andes"), "F", "jefe@ralvavex.es", "sala.andes@ralvavex.cl");
+            sitio.Sql("UPDATE SALA SET BAJA = 1 WHERE CUENTA_OFFICE = 'sala.andes@ralvavex.cl'");
+            int normal = Sala(Sitio.Unico("Normal")), andes = Sala(Sitio.Unico("Andes"), "F", "jefe@ralvavex.es", "sala.andes@ralvavex.cl", 3);
             DateTime dia = DateTime.Today.AddDays(20);
             Reserva(normal, dia, "12", usuario, "Del sitio", estado: "A");
             sitio.Sql(string.Format("INSERT INTO PREFERENCIAS VALUES ('{0}', (SELECT ID_EDIFICIO FROM SALA WHERE ID_SALA = {1}), {1}, 1, 1)", usuario, andes));
@@ -139,6 +140,7 @@ namespace GRSalas.Tests
                 List<string> filas = Filas(pagina, "grdMisReservas");
                 Assert.Equal(new[] { "07:15", "12:00" }, filas.Select(f => Caja(f, "txtHoraInicio")));
                 Assert.Contains("De Teams", filas[0]);
+                Assert.Equal("Chile", Caja(filas[0], "txtDescPais"));
                 Assert.Equal(new[] { "España", "Aceptado" }, new[] { Caja(filas[1], "txtDescPais"), Caja(filas[1], "txtEstado") });
                 Assert.Empty(navegador.Get("Default.aspx").Mensajes());
 
