@@ -106,6 +106,7 @@ namespace RALVAVEX.GRSalas.BC
         public void Obtener(string nombre)
         {
             AccesoDatos.Cargar(this, "SELECT * FROM SALA WHERE DESC_SALA = @p0", nombre);
+            SALA_TIPO_RECURSO = AccesoDatos.Listar<SALA_TIPO_RECURSO>("SELECT * FROM SALA_TIPO_RECURSO WHERE ID_SALA = @p0 ORDER BY ID_TIPO_RECURSO", ID_SALA);
         }
 
         /// <summary>
@@ -151,7 +152,7 @@ namespace RALVAVEX.GRSalas.BC
         public static IQueryable ListarSalasDisponibles(int idEdificio, DateTime fecha)
         {
             RETURN_SALAS_RESERVA.HORAS_SALAS_RESERVA libre = new RETURN_SALAS_RESERVA.HORAS_SALAS_RESERVA { Hora_Ini = string.Empty, Hora_Fin = string.Empty, Solicitante = string.Empty };
-            return ListaConsulta.Crear(from s in ListarSalasDisponibles(null, idEdificio, fecha, 0, 0, null, null)
+            return ListaConsulta.Crear(from s in ListarSalasDisponibles(ConfiguracionGraphDTO.LeerAppSettings(), idEdificio, fecha, 0, 0, null, null)
                                        from h in s.Horas.DefaultIfEmpty(libre)
                                        select new
                                        {
@@ -184,11 +185,12 @@ namespace RALVAVEX.GRSalas.BC
         }
 
         /// <summary>
-        /// Indica si alguna reserva usa la sala.
+        /// Indica si alguna reserva, o alguna repetición de una reserva, usa la sala.
         /// </summary>
         public bool ExisteRelaciones()
         {
-            return Convert.ToInt32(AccesoDatos.Escalar("SELECT COUNT(*) FROM RESERVA WHERE ID_SALA = @p0", ID_SALA)) > 0;
+            return Convert.ToInt32(AccesoDatos.Escalar("SELECT (SELECT COUNT(*) FROM RESERVA WHERE ID_SALA = @p0)"
+                + " + (SELECT COUNT(*) FROM RESERVA_REPETICION WHERE ID_SALA = @p0)", ID_SALA)) > 0;
         }
 
         /// <summary>

@@ -68,9 +68,9 @@
         </tr>
         <tr>
             <td><asp:Literal runat="server" Text="<%$ Resources:Resource, PassCuenta %>" /></td>
-            <td><uc:RalsaraTexto ID="txtPassCuenta" runat="server" /></td>
+            <td><uc:RalsaraTexto ID="txtPassCuenta" runat="server" TextMode="Password" /></td>
             <td><asp:Literal runat="server" Text="<%$ Resources:Resource, PassCuenta2 %>" /></td>
-            <td><uc:RalsaraTexto ID="txtPassCuenta2" runat="server" /></td>
+            <td><uc:RalsaraTexto ID="txtPassCuenta2" runat="server" TextMode="Password" /></td>
         </tr>
         <tr>
             <td><asp:Literal runat="server" Text="<%$ Resources:Resource, Observaciones %>" /></td>

@@ -89,6 +89,10 @@ namespace GRSalas.Tests
 
                 lista = navegador.Post(lista, new Dictionary<string, string> { { "__EVENTTARGET", C + "grdBuscar" }, { "__EVENTARGUMENT", "Page$2" } });
                 Assert.Equal(new[] { n + " 10", n + " 11" }, Filas(lista));
+
+                // Un edificio de un país que no está en los datos maestros se lista sin el nombre del país
+                sitio.Sql("INSERT INTO EDIFICIO (DESC_EDIFICIO, ID_PAIS, ID_TIME_ZONE) VALUES ('" + n + " Atlántida', 99, 1)");
+                Assert.Equal(new[] { n + " Atlántida" }, Filas(Buscar(navegador, Filtro(n + " Atl"))));
             }
         }
 

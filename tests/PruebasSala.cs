@@ -130,6 +130,10 @@ namespace GRSalas.Tests
                 Assert.Equal(n + " Chile", Filas(lista)[0]);
                 lista = navegador.Post(lista, new Dictionary<string, string> { { "__EVENTTARGET", C + "grdBuscar" }, { "__EVENTARGUMENT", "Page$2" } });
                 Assert.Equal(new[] { n + " 10", n + " 11" }, Filas(lista));
+
+                lista = navegador.Post(navegador.Evento(lista, "filaSeleccionada", "0"), Navegador.Boton("ToolbarEdicion", "Salir"));
+                Assert.Equal(new[] { n + " 10", n + " 11" }, Filas(lista));
+                Assert.Contains("<th class=\"desc\"", lista.Html);
             }
         }
 
@@ -210,6 +214,7 @@ namespace GRSalas.Tests
                 Pagina respuesta = navegador.Post(sala, Navegador.Boton("ToolbarEdicion", "Guardar", new Dictionary<string, string>(datos)));
                 Assert.Equal(new[] { "Las salas de formación y especiales necesitan el correo del responsable que aprueba sus reservas." }, respuesta.Mensajes());
                 datos[C + "txtEmailAprobador$textBoxResultado"] = "marta.ruiz@ralvavex.es";
+                datos[C + "txtPassCuenta$textBoxResultado"] = "Clave.Sala1";
                 respuesta = navegador.Post(respuesta, Navegador.Boton("ToolbarEdicion", "Guardar", datos));
                 Assert.EndsWith("/BuscarSala.aspx", respuesta.Url.AbsolutePath);
 
@@ -219,6 +224,12 @@ namespace GRSalas.Tests
                 Assert.Contains("checked=\"checked\"", Regex.Match(sala.Html, "<input[^>]*chkReservableFinSemana[^>]*>").Value);
                 Assert.Equal(proyector, Seleccionada(sala, "grdRecursosSala$ctl02$cboTipoRecurso"));
                 Assert.Equal("luis.martin@ralvavex.es", sala.Valor(C + "grdRecursosSala$ctl02$txtEmailResponsable$textBoxResultado"));
+
+                // La contraseña de la cuenta no se envía a la página, y guardar sin escribirla conserva la grabada
+                Assert.DoesNotContain("Clave.Sala1", sala.Html);
+                datos.Remove(C + "txtPassCuenta$textBoxResultado");
+                Assert.EndsWith("/BuscarSala.aspx", navegador.Post(sala, Navegador.Boton("ToolbarEdicion", "Guardar", datos)).Url.AbsolutePath);
+                Assert.Equal(new[] { "Clave.Sala1" }, sitio.Filas("SELECT PASS_CUENTA FROM SALA WHERE DESC_SALA = '" + n + "'"));
             }
         }
 
@@ -370,6 +381,10 @@ namespace GRSalas.Tests
             sala.SALA_TIPO_RECURSO.RemoveAt(0);
             sala.Guardar();
 
+            SALA porNombre = new SALA();
+            porNombre.Obtener(sala.DESC_SALA);
+            porNombre.Guardar();
+
             SALA leida = new SALA(sala.ID_SALA);
             Assert.Equal(sala.DESC_SALA, leida.DESC_SALA);
             Assert.Equal('N', leida.TIPO_SALA);
@@ -396,6 +411,13 @@ namespace GRSalas.Tests
             reservada.Borrar();
             Assert.True(new SALA(reservada.ID_SALA).BAJA);
             Assert.Equal(1L, AccesoDatos.Escalar("SELECT COUNT(*) FROM RESERVA WHERE ID_SALA = @p0", reservada.ID_SALA));
+
+            // Una repetición cambiada a otra sala también la usa
+            SALA repetida = Nueva(Sitio.Unico("Repetida"), edificio, 'N', 4);
+            AccesoDatos.Ejecutar("INSERT INTO RESERVA_REPETICION (ID_RESERVA, ID_REPETICION, ID_SALA, FECHA, HORA_INI, HORA_FIN) SELECT ID_RESERVA, 2, @p0, FECHA_INI, HORA_INI, HORA_FIN"
+                + " FROM RESERVA WHERE ID_SALA = @p1", repetida.ID_SALA, reservada.ID_SALA);
+            repetida.Borrar();
+            Assert.True(new SALA(repetida.ID_SALA).BAJA);
         }
 
         #endregion

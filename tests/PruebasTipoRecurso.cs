@@ -151,6 +151,10 @@ namespace GRSalas.Tests
                 Pagina elegida = navegador.Evento(lista, "filaSeleccionada", "0");
                 Assert.Contains("window.parent.Actualiza(" + codigo + ",'Actualiza');", elegida.Html);
                 Assert.Contains("window.parent.$.modal.close();", elegida.Html);
+
+                // El código de la fila vuelve de la página: otro texto que un código no pasa al script
+                elegida = navegador.Evento(lista, "filaSeleccionada", "0", new Dictionary<string, string> { { C + "grdBuscar$ctl02$txtCodigo", codigo + "x" } });
+                Assert.DoesNotContain("Actualiza(" + codigo + "x", elegida.Html);
             }
         }
 

@@ -16,7 +16,7 @@ public partial class TipoRecurso : PageBase
     #region Overrides
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        if (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0)
+        if (Request.UserAgent != null && (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0))
             Request.Browser.Adapters.Clear();
     }
 

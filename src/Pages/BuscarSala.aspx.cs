@@ -21,7 +21,7 @@ public partial class BuscarSala : PageBase
         //Aprovechamos este evento para cambiar el theme y hacerlo de manera dinamica. Además ponemos también la master page
         Page.Theme = ConfigurationManager.AppSettings["theme"].ToString();
 
-        if (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0)
+        if (Request.UserAgent != null && (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0))
         {
             Request.Browser.Adapters.Clear();
         }
@@ -208,7 +208,7 @@ public partial class BuscarSala : PageBase
                         switch (funcionEjecutar)
                         {
                             case "ActualizaUsuario":
-                                myWriter.WriteLine("window.parent.ActualizaBusquedaAbogado(" + Id + ",'ActualizaAbogado');");
+                                myWriter.WriteLine("window.parent.ActualizaBusquedaAbogado(" + int.Parse(Id) + ",'ActualizaAbogado');");
                                 break;
                         }
 
@@ -529,9 +529,12 @@ public partial class BuscarSala : PageBase
                 order = order + " " + orderDir;
 
 
-                //Buscamos dependiendo de los filtros de búsqueda anteriores
-                grdBuscar.PageIndex = filtro.PageIndex;
+                //Buscamos dependiendo de los filtros de búsqueda anteriores, y volvemos a su ordenación y a su página
                 this.BuscarDatos(order);
+                SetSessionObject("OrdenadoPorAnterior", filtro.OrderColumn);
+                SetSessionObject("IsAscending", orderDir);
+                grdBuscar.PageIndex = filtro.PageIndex;
+                grdBuscar.DataBind();
 
                 //Eliminamos el objeto filtro de la sesion para que, si se vuelve a esta página pero a través del menú principal los filtros estén establecidos a su valor predeterminado
                 SetSessionObject("FiltroAnterior", null);
@@ -670,15 +673,16 @@ public partial class BuscarSala : PageBase
             switch (e.Row.RowType)
             {
                 case DataControlRowType.Header:
-                    if (GetSessionObject("OrdenadoPorAnterior") != null)
+                    string claveOrden = Request.Params["TipoBusqueda"] == "lista" ? "OrdenadoPorAnteriorLista" : "OrdenadoPorAnterior";
+                    if (GetSessionObject(claveOrden) != null)
                     {
-                        if (GetSessionObject("OrdenadoPorAnterior").ToString() != string.Empty)
+                        if (GetSessionObject(claveOrden).ToString() != string.Empty)
                         {//Asignamos a la columna seleccionada su clase correspondiente (arriba o abajo)
                             for (int i = 0; i <= e.Row.Cells.Count - 1; i++)
                             {
                                 string lb = ((LinkButton)e.Row.Cells[i].Controls[1]).CommandName;
 
-                                if (lb.Contains(GetSessionObject("OrdenadoPorAnterior").ToString()))
+                                if (lb.Contains(GetSessionObject(claveOrden).ToString()))
                                 {
                                     if (GetSessionObject("IsAscending").ToString().Trim().ToLower() == "asc")
                                     {
@@ -704,7 +708,7 @@ public partial class BuscarSala : PageBase
                     if (idPais != string.Empty)
                     {
                         WsPais[] arPaises = (WsPais[])GetSessionObject("PAISES_SESION");
-                        string descPais = arPaises.Where(r => r.ID_PAIS == int.Parse(idPais)).FirstOrDefault().DESC_PAIS;
+                        string descPais = arPaises == null ? null : arPaises.Where(r => r.ID_PAIS == int.Parse(idPais)).Select(r => r.DESC_PAIS).FirstOrDefault();
 
                         ((TextBox)e.Row.FindControl("txtDescPais")).Text = "[" + idPais + "]  " + descPais;
                     }

@@ -14,7 +14,7 @@ public partial class BuscarTipoRecurso : PageBase
    protected void Page_PreInit(object sender, EventArgs e)
     {
         this.Theme = ConfigurationManager.AppSettings["theme"].ToString();
-        if (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0)
+        if (Request.UserAgent != null && (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0))
         {
             Request.Browser.Adapters.Clear();
         }
@@ -136,7 +136,7 @@ public partial class BuscarTipoRecurso : PageBase
                         switch (Request.Params["Fnc_Actualiza_Busqueda"].ToString())
                         {
                             case "Actualiza":
-                                writer.WriteLine("window.parent." + Request.Params["Fnc_Actualiza_Busqueda"].ToString() + "(" + codigo + ",'Actualiza');");
+                                writer.WriteLine("window.parent." + Request.Params["Fnc_Actualiza_Busqueda"].ToString() + "(" + int.Parse(codigo) + ",'Actualiza');");
                                 break;
                         }
                         writer.WriteLine("window.parent.$.modal.close();");
@@ -339,8 +339,11 @@ public partial class BuscarTipoRecurso : PageBase
                     direccion = filtro.OrderDirection;
 
                 orden = orden + " " + direccion;
-                grdBuscar.PageIndex = filtro.PageIndex;
                 BuscarDatos(orden);
+                SetSessionObject("OrdenadoPorAnterior", filtro.OrderColumn);
+                SetSessionObject("IsAscending", direccion);
+                grdBuscar.PageIndex = filtro.PageIndex;
+                grdBuscar.DataBind();
 
                 SetSessionObject("FiltroAnterior", null);
             }
@@ -425,11 +428,12 @@ public partial class BuscarTipoRecurso : PageBase
             switch (e.Row.RowType)
             {
                 case DataControlRowType.Header:
-                    if (GetSessionObject("OrdenadoPorAnterior") != null && GetSessionObject("OrdenadoPorAnterior").ToString() != string.Empty)
+                    string claveOrden = Request.Params["TipoBusqueda"] == "lista" ? "OrdenadoPorAnteriorLista" : "OrdenadoPorAnterior";
+                    if (GetSessionObject(claveOrden) != null && GetSessionObject(claveOrden).ToString() != string.Empty)
                         for (int i = 0; i <= e.Row.Cells.Count - 1; i++)
                         {
                             string content = ((LinkButton)e.Row.Cells[i].Controls[1]).CommandName;
-                            if (content.Contains(GetSessionObject("OrdenadoPorAnterior").ToString()))
+                            if (content.Contains(GetSessionObject(claveOrden).ToString()))
                             {
                                 if (GetSessionObject("IsAscending").ToString().Trim().ToLower() == "asc")
                                     e.Row.Cells[i].CssClass = "asc";

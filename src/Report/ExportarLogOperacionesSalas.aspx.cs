@@ -34,9 +34,9 @@ public partial class ExportarLogOperacionesSalas : PageBase
         Page.Theme = ConfigurationManager.AppSettings["theme"].ToString();
 
         //Tengo que poner esta instriccion para evitar el notabene.
-        if ((Request.UserAgent.IndexOf("AppleWebKit") > 0) ||
+        if (Request.UserAgent != null && ((Request.UserAgent.IndexOf("AppleWebKit") > 0) ||
             (Request.UserAgent.IndexOf("Unknown") > 0) ||
-            (Request.UserAgent.IndexOf("Chrome") > 0))
+            (Request.UserAgent.IndexOf("Chrome") > 0)))
             Request.Browser.Adapters.Clear();
 
         if (Request.Params["TipoBusqueda"] != null)

@@ -25,9 +25,9 @@ public partial class Edificio : PageBase
     {
         this.Theme = ConfigurationManager.AppSettings["theme"].ToString();
         //Change Browser so it behaves like IE6
-        if (Request.UserAgent.IndexOf("AppleWebKit") > 0
+        if (Request.UserAgent != null && (Request.UserAgent.IndexOf("AppleWebKit") > 0
             || Request.UserAgent.IndexOf("Unknown") > 0
-            || Request.UserAgent.IndexOf("Chrome") > 0)
+            || Request.UserAgent.IndexOf("Chrome") > 0))
         {
             Request.Browser.Adapters.Clear();
         }

@@ -20,7 +20,7 @@ public partial class BuscarEdificio : PageBase
     protected void Page_PreInit(object sender, EventArgs e)
     {
         this.Theme = ConfigurationManager.AppSettings["theme"].ToString();
-        if (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0)
+        if (Request.UserAgent != null && (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0))
         {
             Request.Browser.Adapters.Clear();
         }
@@ -170,7 +170,7 @@ public partial class BuscarEdificio : PageBase
                         {
                             case "ActualizaUsuario":
                                 {
-                                    sw.WriteLine("window.parent.ActualizaBusquedaAbogado(" + id + ",'ActualizaAbogado');");
+                                    sw.WriteLine("window.parent.ActualizaBusquedaAbogado(" + int.Parse(id) + ",'ActualizaAbogado');");
                                     break;
                                 }
                         }
@@ -416,8 +416,11 @@ public partial class BuscarEdificio : PageBase
                 }
 
                 colSorted = colSorted + " " + orderSorted;
-                this.grdBuscar.PageIndex = filtro.PageIndex;
                 this.BuscarDatos(colSorted);
+                SetSessionObject("OrdenadoPorAnterior", filtro.OrderColumn);
+                SetSessionObject("IsAscending", orderSorted);
+                this.grdBuscar.PageIndex = filtro.PageIndex;
+                this.grdBuscar.DataBind();
 
                 SetSessionObject("FiltroAnterior", null);
             }
@@ -522,14 +525,15 @@ public partial class BuscarEdificio : PageBase
             {
                 case DataControlRowType.Header:
                     {
-                        if (this.GetSessionObject("OrdenadoPorAnterior") != null)
+                        string claveOrden = Request.Params["TipoBusqueda"] == "lista" ? "OrdenadoPorAnteriorLista" : "OrdenadoPorAnterior";
+                        if (this.GetSessionObject(claveOrden) != null)
                         {
-                            if (this.GetSessionObject("OrdenadoPorAnterior").ToString() != string.Empty)
+                            if (this.GetSessionObject(claveOrden).ToString() != string.Empty)
                             {
                                 for (int i = 0; i <= e.Row.Cells.Count - 1; i++)
                                 {
                                     string commandName = ((LinkButton)e.Row.Cells[i].Controls[1]).CommandName;
-                                    if (commandName.Contains(this.GetSessionObject("OrdenadoPorAnterior").ToString()))
+                                    if (commandName.Contains(this.GetSessionObject(claveOrden).ToString()))
                                     {
                                         if (this.GetSessionObject("IsAscending").ToString().Trim().ToLower() == "asc")
                                         {
@@ -556,7 +560,7 @@ public partial class BuscarEdificio : PageBase
                         if (idPais != string.Empty)
                         {                            
                             var pais = (WsPais[])GetSessionObject("PAISES_SESION");
-                            var descPais = pais.Where(r => r.ID_PAIS == int.Parse(idPais)).FirstOrDefault().DESC_PAIS;
+                            var descPais = pais == null ? null : pais.Where(r => r.ID_PAIS == int.Parse(idPais)).Select(r => r.DESC_PAIS).FirstOrDefault();
                             ((TextBox)e.Row.FindControl("txtDescPais")).Text = "[" + idPais + "]  " + descPais;                          
                         }
                         break;

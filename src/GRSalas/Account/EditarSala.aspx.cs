@@ -67,7 +67,7 @@ public class Sala : PageBase
     {
         this.Theme = ConfigurationManager.AppSettings["theme"].ToString();
         // Captura PC's con Chrome y Safari que emulan IE6
-        if (this.Request.UserAgent.IndexOf("AppleWebKit") > 0 || this.Request.UserAgent.IndexOf("Unknown") > 0  || this.Request.UserAgent.IndexOf("Chrome") > 0)
+        if (this.Request.UserAgent != null && (this.Request.UserAgent.IndexOf("AppleWebKit") > 0 || this.Request.UserAgent.IndexOf("Unknown") > 0  || this.Request.UserAgent.IndexOf("Chrome") > 0))
         {
             this.Request.Browser.Adapters.Clear();
         }
@@ -333,8 +333,10 @@ public class Sala : PageBase
 
         obj.CUENTA_OFFICE = txtCuentaOffice.Text;
         obj.LOGIN_CUENTA = txtLoginCuenta.Text;
-        obj.PASS_CUENTA = txtPassCuenta.Text;
-        obj.PASS_CUENTA2 = txtPassCuenta2.Text;
+        if (txtPassCuenta.Text != "")
+            obj.PASS_CUENTA = txtPassCuenta.Text;
+        if (txtPassCuenta2.Text != "")
+            obj.PASS_CUENTA2 = txtPassCuenta2.Text;
 
         obj.DESC_SALA = txtNombre.Text;
         obj.UBICACION = txtPlanta.Text;
