@@ -673,16 +673,15 @@ public partial class BuscarSala : PageBase
             switch (e.Row.RowType)
             {
                 case DataControlRowType.Header:
-                    string claveOrden = Request.Params["TipoBusqueda"] == "lista" ? "OrdenadoPorAnteriorLista" : "OrdenadoPorAnterior";
-                    if (GetSessionObject(claveOrden) != null)
+                    if (GetSessionObject("OrdenadoPorAnterior") != null)
                     {
-                        if (GetSessionObject(claveOrden).ToString() != string.Empty)
+                        if (GetSessionObject("OrdenadoPorAnterior").ToString() != string.Empty)
                         {//Asignamos a la columna seleccionada su clase correspondiente (arriba o abajo)
                             for (int i = 0; i <= e.Row.Cells.Count - 1; i++)
                             {
                                 string lb = ((LinkButton)e.Row.Cells[i].Controls[1]).CommandName;
 
-                                if (lb.Contains(GetSessionObject(claveOrden).ToString()))
+                                if (lb.Contains(GetSessionObject("OrdenadoPorAnterior").ToString()))
                                 {
                                     if (GetSessionObject("IsAscending").ToString().Trim().ToLower() == "asc")
                                     {

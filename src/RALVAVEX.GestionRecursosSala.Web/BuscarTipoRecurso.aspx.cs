@@ -428,12 +428,11 @@ public partial class BuscarTipoRecurso : PageBase
             switch (e.Row.RowType)
             {
                 case DataControlRowType.Header:
-                    string claveOrden = Request.Params["TipoBusqueda"] == "lista" ? "OrdenadoPorAnteriorLista" : "OrdenadoPorAnterior";
-                    if (GetSessionObject(claveOrden) != null && GetSessionObject(claveOrden).ToString() != string.Empty)
+                    if (GetSessionObject("OrdenadoPorAnterior") != null && GetSessionObject("OrdenadoPorAnterior").ToString() != string.Empty)
                         for (int i = 0; i <= e.Row.Cells.Count - 1; i++)
                         {
                             string content = ((LinkButton)e.Row.Cells[i].Controls[1]).CommandName;
-                            if (content.Contains(GetSessionObject(claveOrden).ToString()))
+                            if (content.Contains(GetSessionObject("OrdenadoPorAnterior").ToString()))
                             {
                                 if (GetSessionObject("IsAscending").ToString().Trim().ToLower() == "asc")
                                     e.Row.Cells[i].CssClass = "asc";

@@ -525,15 +525,14 @@ public partial class BuscarEdificio : PageBase
             {
                 case DataControlRowType.Header:
                     {
-                        string claveOrden = Request.Params["TipoBusqueda"] == "lista" ? "OrdenadoPorAnteriorLista" : "OrdenadoPorAnterior";
-                        if (this.GetSessionObject(claveOrden) != null)
+                        if (this.GetSessionObject("OrdenadoPorAnterior") != null)
                         {
-                            if (this.GetSessionObject(claveOrden).ToString() != string.Empty)
+                            if (this.GetSessionObject("OrdenadoPorAnterior").ToString() != string.Empty)
                             {
                                 for (int i = 0; i <= e.Row.Cells.Count - 1; i++)
                                 {
                                     string commandName = ((LinkButton)e.Row.Cells[i].Controls[1]).CommandName;
-                                    if (commandName.Contains(this.GetSessionObject(claveOrden).ToString()))
+                                    if (commandName.Contains(this.GetSessionObject("OrdenadoPorAnterior").ToString()))
                                     {
                                         if (this.GetSessionObject("IsAscending").ToString().Trim().ToLower() == "asc")
                                         {
