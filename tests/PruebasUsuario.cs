@@ -274,6 +274,32 @@ namespace GRSalas.Tests
             }
         }
 
+        [Fact]
+        public void BuscadorDelDirectorioSinPuestosDelUsuarioNoMuestraPersonas()
+        {
+            // Rosa está en los datos maestros sin ningún puesto: no hay empresas cuyas personas mostrar
+            string maestro = Path.Combine(sitio.Raiz, "..", "stubs", "MaestroDatos", "MaestroDatos.xml");
+            string original = File.ReadAllText(maestro);
+            sitio.Sql("INSERT INTO USUARIO (NOMBRE, APELLIDO1, APELLIDO2, EMAIL, ACTIVO) VALUES ('Rosa', 'Vega', 'Mora', 'rosa.vega@ralvavex.es', 1)");
+            File.WriteAllText(maestro, original.Replace("</MaestroDatos>",
+                "<Persona ID_PERSONA=\"90\" NOMBRE=\"Rosa\" APELLIDO1=\"Vega\" APELLIDO2=\"Mora\" EMAIL=\"rosa.vega@ralvavex.es\" /></MaestroDatos>"));
+            try
+            {
+                using (Navegador navegador = new Navegador())
+                {
+                    navegador.Entrar("rosa.vega@ralvavex.es");
+                    Pagina buscador = navegador.Get("BuscarUsuarioGesusu.aspx");
+                    Assert.EndsWith("/BuscarUsuarioGesusu.aspx", buscador.Url.AbsolutePath);
+                    Assert.Empty(Personas(buscador));
+                    Assert.Equal(string.Empty, Cuenta(buscador));
+                }
+            }
+            finally
+            {
+                File.WriteAllText(maestro, original);
+            }
+        }
+
         #endregion
 
         #region Reglas de USUARIO

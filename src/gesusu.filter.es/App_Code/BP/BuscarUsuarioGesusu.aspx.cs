@@ -41,7 +41,7 @@ namespace RALVAVEX_GRSalas.UI.Includes
         protected void Page_PreInit(object sender, EventArgs e)
         {
             this.Theme = ConfigurationManager.AppSettings["theme"].ToString();
-            if (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0)
+            if (Request.UserAgent != null && (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0))
             {
                 Request.Browser.Adapters.Clear();
             }
@@ -157,7 +157,7 @@ namespace RALVAVEX_GRSalas.UI.Includes
                             grdBuscar.DataSource = _Resultado;
                             grdBuscar.DataBind();
                             this.lblNumRegistros.Text = string.Empty;
-                            if ((_Resultado.Count<WsPersona>() > 0))
+                            if (_Resultado != null && (_Resultado.Count<WsPersona>() > 0))
                             {
                                 this.lblNumRegistros.Text = Resources.Resource.ResultadoBusqueda + " [" + _Resultado.Count<WsPersona>().ToString() + "  " + Resources.Resource.Registros + "]";
                             }
@@ -169,9 +169,9 @@ namespace RALVAVEX_GRSalas.UI.Includes
                             grdBuscar.DataSource = list;
                             grdBuscar.DataBind();
                             this.lblNumRegistros.Text = string.Empty;
-                            if ((grdBuscar.Rows.Count > 0))
+                            if ((list.Count() > 0))
                             {
-                                this.lblNumRegistros.Text = Resources.Resource.ResultadoBusqueda + " [" + grdBuscar.Rows.Count.ToString() + "  " + Resources.Resource.Registros + "]";
+                                this.lblNumRegistros.Text = Resources.Resource.ResultadoBusqueda + " [" + list.Count().ToString() + "  " + Resources.Resource.Registros + "]";
                             }
                         }
 
