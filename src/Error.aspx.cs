@@ -69,8 +69,8 @@ public partial class Error : PageBase
 
                 if (lastError.InnerException != null)
                 {
-                    Source = lastError.InnerException.Source.ToString();
-                    MethodName = lastError.InnerException.TargetSite.ToString();
+                    Source = Convert.ToString(lastError.InnerException.Source);
+                    MethodName = Convert.ToString(lastError.InnerException.TargetSite);
                 }
                 else
                 {

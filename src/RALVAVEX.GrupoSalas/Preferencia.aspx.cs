@@ -33,7 +33,7 @@ public class Preferencia : PageBase, IRequiresSessionState
     {
         //si nuestro browser y resolucion estan bien alineados ponemos como tabla CSSFriendly
         Page.Theme = ConfigurationManager.AppSettings["theme"].ToString();
-        if (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0)
+        if (Request.UserAgent != null && (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0))
         {
             Request.Browser.Adapters.Clear();
         }
@@ -186,7 +186,7 @@ public class Preferencia : PageBase, IRequiresSessionState
             {
 				USUARIO objUsuario = (USUARIO)GetSessionObject("USUARIO_SESION");
 				PREFERENCIAS objPrefs = new PREFERENCIAS(objUsuario.EMAIL);
-				if(objPrefs == null)
+				if(objPrefs.EMAIL_USUARIO == null)
 				{
 					this.ToolbarEdicion.Eliminar = false;
 					PREFERENCIAS newPref = new PREFERENCIAS();
@@ -254,7 +254,7 @@ public class Preferencia : PageBase, IRequiresSessionState
 
 		if (objDatos != null)
 		{
-			if (objDatos.EMAIL_USUARIO != null && objDatos.EMAIL_USUARIO != string.Empty)
+			if (objDatos.EMAIL_USUARIO != null && objDatos.EMAIL_USUARIO != string.Empty && objDatos.EDIFICIO != null)
 			{
 				// País
 				if (cboPais.Items.Count > 0)

@@ -30,9 +30,9 @@ public partial class Usuario : PageBase
     {
         this.Theme = ConfigurationManager.AppSettings["theme"].ToString();
         //Change Browser so it behaves like IE6
-        if (Request.UserAgent.IndexOf("AppleWebKit") > 0
+        if (Request.UserAgent != null && (Request.UserAgent.IndexOf("AppleWebKit") > 0
             || Request.UserAgent.IndexOf("Unknown") > 0
-            || Request.UserAgent.IndexOf("Chrome") > 0)
+            || Request.UserAgent.IndexOf("Chrome") > 0))
         {
             Request.Browser.Adapters.Clear();
         }
@@ -122,7 +122,7 @@ public partial class Usuario : PageBase
         obj.ACTIVO=chkActivo.Checked;
         if (txtObservaciones.Text.Length > 500)
         {
-            obj.OBSERVACIONES = txtObservaciones.Text.Substring(0, 499);
+            obj.OBSERVACIONES = txtObservaciones.Text.Substring(0, 500);
         }
         else
         {

@@ -54,7 +54,7 @@ public class BuscarUsuario : PageBase, System.Web.SessionState.IRequiresSessionS
     {
         this.Theme = ConfigurationManager.AppSettings["theme"].ToString();
 
-        if ((Request.UserAgent.IndexOf("AppleWebKit") > 0) || (Request.UserAgent.IndexOf("Unknown") > 0) || (Request.UserAgent.IndexOf("Chrome") > 0))
+        if (Request.UserAgent != null && ((Request.UserAgent.IndexOf("AppleWebKit") > 0) || (Request.UserAgent.IndexOf("Unknown") > 0) || (Request.UserAgent.IndexOf("Chrome") > 0)))
         {
             Request.Browser.Adapters.Clear();
         }
@@ -397,8 +397,12 @@ public class BuscarUsuario : PageBase, System.Web.SessionState.IRequiresSessionS
                     tipoOrden = Filtro.OrderDirection;
                 }
                 Orden = Orden + " " + tipoOrden;
-                this.grdBuscar.PageIndex = Filtro.PageIndex;
                 BuscarDatos(Orden);
+                // BuscarDatos deja el orden y la página por defecto: se vuelven a poner los del filtro
+                SetSessionObject("OrdenadoPorAnterior", Filtro.OrderColumn);
+                SetSessionObject("IsAscending", tipoOrden);
+                this.grdBuscar.PageIndex = Filtro.PageIndex;
+                this.grdBuscar.DataBind();
                 this.SetSessionObject("FiltroAnterior", null);
             }
         }
