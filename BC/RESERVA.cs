@@ -298,7 +298,7 @@ namespace RALVAVEX.GRSalas.BC
                     errores.Add("Debe seleccionar la sala.");
                 if (repeticiones.Count == 0 || repeticiones.Any(r => r.FECHA == DateTime.MinValue))
                     errores.Add("Debe indicar la fecha de la reserva.");
-                if (repeticiones.Any(r => r.HORA_INI == TimeSpan.MinValue || r.HORA_FIN == TimeSpan.MinValue))
+                if (repeticiones.Any(r => r.HORA_INI == TimeSpan.MinValue || r.HORA_FIN == TimeSpan.MinValue || r.HORA_INI == TimeSpan.Zero && r.HORA_FIN == TimeSpan.Zero))
                     errores.Add("Debe indicar la hora de inicio y la de fin.");
                 else if (repeticiones.Any(r => r.HORA_INI >= r.HORA_FIN))
                     errores.Add("La hora de inicio debe ser anterior a la hora de fin.");

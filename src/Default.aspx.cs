@@ -155,7 +155,7 @@ public partial class _Default : PageBase, IRequiresSessionState
 
             if (errores.Count > 0)
             {
-                ScriptManager.RegisterStartupScript(this, GetType(), "ErrorEnCorreos", "alert ('" + rmGlobal("ErrorEnvioCorreos") + ":\\n" + string.Join("\\n", errores.ToArray()) + "');", true);
+                ScriptManager.RegisterStartupScript(this, GetType(), "ErrorEnCorreos", "alert ('" + HttpUtility.JavaScriptStringEncode(rmGlobal("ErrorEnvioCorreos")) + ":\\n" + string.Join("\\n", errores.Select(HttpUtility.JavaScriptStringEncode).ToArray()) + "');", true);
                 HttpContext.Current.Session["listadoErrores"] = null;
             }
         }
@@ -468,9 +468,10 @@ public partial class _Default : PageBase, IRequiresSessionState
         }
 
 
-        //Listamos las reservas por ordenadas por el campo fecha
+        //Listamos las reservas ordenadas por el campo fecha, y después por la columna y el sentido indicados
         ReservasComparator comparator = new ReservasComparator();
         lstReservas.Sort(comparator);
+        lstReservas = lstReservas.AsQueryable().OrderBy(ordenadoPor).ToList();
 
 
         grdMisReservas.DataSource = lstReservas;
@@ -498,7 +499,7 @@ public partial class _Default : PageBase, IRequiresSessionState
         {
             if ((x.Fecha == null) || (y.Fecha == null))
             {
-                return 0;
+                return (x.Fecha == null).CompareTo(y.Fecha == null);
             }
 
             return DateTime.Parse(x.Fecha).Add(x.HoraInicio).CompareTo(DateTime.Parse(y.Fecha).Add(y.HoraInicio));
@@ -664,6 +665,7 @@ public partial class _Default : PageBase, IRequiresSessionState
         //Comprobamos que las columnas son diferentes, para forzar el orden ascendente
         if (ordenadoPor.ToLower() != ordenadoPorAnterior.ToLower())
         {
+            isAscending = " asc";
             SetSessionObject("IsAscending", isAscending);
         }
 

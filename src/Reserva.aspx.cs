@@ -120,8 +120,8 @@ public partial class Reserva : PageBase
         stopwatch.Start();
         Theme = ConfigurationManager.AppSettings["theme"].ToString();
 
-        if (this.Request.UserAgent.IndexOf("AppleWebKit") > 0 ||
-            this.Request.UserAgent.IndexOf("Unknown") > 0 || this.Request.UserAgent.IndexOf("Chrome") > 0)
+        if (this.Request.UserAgent != null && (this.Request.UserAgent.IndexOf("AppleWebKit") > 0 ||
+            this.Request.UserAgent.IndexOf("Unknown") > 0 || this.Request.UserAgent.IndexOf("Chrome") > 0))
         {
             this.Request.Browser.Adapters.Clear();
         }
@@ -1318,7 +1318,7 @@ public partial class Reserva : PageBase
             obj.SALA = salaAux;
         }
 
-        obj.RESERVA.REPETICIONES = obj.RESERVA.REPETICIONES - 1;
+        obj.RESERVA.REPETICIONES = obj.RESERVA.RESERVA_REPETICION.Count;
         
         ActualizarRecursosSala_Repeticion();
 
@@ -2137,7 +2137,7 @@ public partial class Reserva : PageBase
                             obj.RESERVA_REPETICION_CONVOCATORIA_ASISTENTE[indice].NOMBRE_ASISTENTE = ((TextBox)fila.FindControl("txtNombreCompleto")).Text;
                         }
 
-                        SetSessionObject("RESERVA", obj);
+                        SetSessionObject("RESERVA", obj.RESERVA);
                     }
                 }
                 SetSessionObject("RESERVA_REPETICION", obj);
@@ -3217,10 +3217,7 @@ public partial class Reserva : PageBase
 
                     cboSala.DataValueField = "Codigo";
                     cboSala.DataTextField = "Descripcion";
-                    if (miSalas.Count > 0)
-                    {
-                        cboSala.DataBind();
-                    }
+                    cboSala.DataBind();
                     cboSala.Items.Insert(0, new ListItem(Resources.Resource.Seleccione, string.Empty));
 
 
@@ -3314,7 +3311,7 @@ public partial class Reserva : PageBase
             strJavaScript.Append(" numCeldas = " + table.Rows.Count + " ;");
             strJavaScript.Append("</script>\n");
 
-            ScriptManager.RegisterStartupScript(Page, Page.GetType(), ClientID + "_Cerrar", strJavaScript.ToString(), false);
+            ScriptManager.RegisterStartupScript(Page, Page.GetType(), ClientID + "_NumCeldas", strJavaScript.ToString(), false);
 
         }
         catch (Exception ex)
@@ -3378,7 +3375,8 @@ public partial class Reserva : PageBase
                                 TimeSpan horaIniOcupada = TimeSpan.Parse(horaSala.Hora_Ini);
                                 TimeSpan horaFinOcupada = TimeSpan.Parse(horaSala.Hora_Fin);
 
-                                if ((horaInicio >= horaIniOcupada && horaInicio < horaFinOcupada) || (horaFin > horaIniOcupada && horaFin <= horaFinOcupada))
+                                if ((horaInicio >= horaIniOcupada && horaInicio < horaFinOcupada) || (horaFin > horaIniOcupada && horaFin <= horaFinOcupada)
+                                    || (horaInicio <= horaIniOcupada && horaFin >= horaFinOcupada))
                                 {
                                     contenedor.BackColor = lblOcupado.BackColor;
 
@@ -3406,7 +3404,8 @@ public partial class Reserva : PageBase
                         strIdSalaSeleccionada = cboSala.SelectedValue.ToString();
                     }
 
-                    if ((horaInicio >= horaIniFiltro && horaInicio < horaFinFiltro) || (horaFin > horaIniFiltro && horaFin <= horaFinFiltro))
+                    if ((horaInicio >= horaIniFiltro && horaInicio < horaFinFiltro) || (horaFin > horaIniFiltro && horaFin <= horaFinFiltro)
+                        || (horaInicio <= horaIniFiltro && horaFin >= horaFinFiltro))
                     {
                         if (strIdSalaSeleccionada == strIdSala)
                         {

@@ -153,6 +153,32 @@ namespace GRSalas.Tests
         }
 
         [Fact]
+        public void OrdenarMisReservasPorLaColumnaElegidaPrimeroDeMenorAMayor()
+        {
+            string usuario = Usuario("Orden");
+            int zeta = Sala("Zeta"), alfa = Sala("Alfa");
+            DateTime dia = DateTime.Today.AddDays(30);
+            Reserva(zeta, dia, "10", usuario, "Primera");
+            Reserva(alfa, dia.AddDays(1), "12", usuario, "Segunda");
+            Reserva(zeta, dia.AddDays(2), "08", usuario, "Tercera");
+
+            using (Navegador navegador = Entrar(usuario))
+            {
+                Pagina pagina = navegador.Get("Default.aspx");
+                Func<string[]> horas = () => Filas(pagina, "grdMisReservas").Select(f => Caja(f, "txtHoraInicio")).ToArray();
+                Func<string, string[]> ordenar = columna =>
+                {
+                    pagina = navegador.Post(pagina, new Dictionary<string, string> { { "__EVENTTARGET", C + "grdMisReservas$ctl01$lnk" + columna } });
+                    return horas();
+                };
+                Assert.Equal(new[] { "10:00", "12:00", "08:00" }, horas());
+                Assert.Equal(new[] { "12:00", "10:00", "08:00" }, ordenar("NombreSala"));
+                Assert.Equal(new[] { "10:00", "08:00", "12:00" }, ordenar("NombreSala"));
+                Assert.Equal(new[] { "08:00", "10:00", "12:00" }, ordenar("HoraInicio"));
+            }
+        }
+
+        [Fact]
         public void SinNadaQueMostrarElAvisoYNuevaReservaVacia()
         {
             using (Navegador navegador = Entrar(Usuario("Nadie")))
@@ -196,7 +222,7 @@ namespace GRSalas.Tests
             DateTime dia = new DateTime(2030, 5, 6);
             int aprobada = Reserva(sala, dia, "09", solicitante, "Curso"), rechazada = Reserva(sala, dia, "10", solicitante, "Taller"),
                 sinCorreo = Reserva(sala, dia, "11", solicitante, "Visita");
-            sitio.Sql("UPDATE RESERVA SET EMAIL_SOLICITANTE = 'visita sin correo' WHERE ID_RESERVA = " + sinCorreo);
+            sitio.Sql("UPDATE RESERVA SET EMAIL_SOLICITANTE = 'visita sin correo''s' WHERE ID_RESERVA = " + sinCorreo);
 
             using (Navegador navegador = Entrar(responsable))
             {
@@ -209,7 +235,7 @@ namespace GRSalas.Tests
                 Assert.Equal(2, Filas(pagina, "grdMisSalas").Count);
                 pagina = navegador.Evento(pagina, "RechazarMisReservasSalas", "", Marcar(pagina, "grdMisSalas", rechazada, sinCorreo));
                 Assert.Equal(new[] { "Las reservas seleccionadas se han rechazado." }, pagina.Mensajes());
-                Assert.Contains("alert ('No se han podido enviar los correos a:\\nvisita sin correo');", pagina.Html);
+                Assert.Contains("alert ('No se han podido enviar los correos a:\\nvisita sin correo\\u0027s');", pagina.Html);
                 Assert.Empty(Filas(pagina, "grdMisSalas"));
             }
             Assert.Equal(new[] { "1|Curso|09:00:00", "0|Taller|10:00:00", "0|Visita|11:00:00" }.Select(f => responsable + "|" + f + "|" + sala + "|2030-05-06 00:00:00|luis.martin@ralvavex.es"),

@@ -144,6 +144,7 @@ namespace GRSalas.Tests
                 + " FROM TIPO_RECURSO; INSERT INTO SALA_TIPO_RECURSO SELECT {0}, MAX(ID_TIPO_RECURSO), 'tecnico@ralvavex.es' FROM TIPO_RECURSO", verde));
             string pizarra = sitio.Filas("SELECT MAX(ID_TIPO_RECURSO) FROM TIPO_RECURSO")[0];
             Reserva(verde, "2030-01-07", "09:00", "10:00");
+            Reserva(verde, "2030-01-07", "12:10", "12:20");
 
             using (Navegador navegador = Entrar())
             {
@@ -153,7 +154,7 @@ namespace GRSalas.Tests
 
                 pagina = Evento(navegador, pagina, "CalcularPeriodicidadSalas", "dpFechaInicio$TextBoxResultado", "07/01/2030");
                 string filaVerde = Regex.Match(pagina.Html, "value=\"" + verde + "\" />.*?</table>", RegexOptions.Singleline).Value;
-                Assert.Equal(2, Regex.Matches(filaVerde, "title=\"Solicitante: Luis Martín").Count);
+                Assert.Equal(3, Regex.Matches(filaVerde, "title=\"Solicitante: Luis Martín").Count);
 
                 pagina = Evento(navegador, pagina, "ActualizarSalaHorario", "hiddenIdSala", verde.ToString(), "hiddenFecha", "07/01/2030", "hiddenHoraInicio", "10:00", "hiddenHoraFin", "11:30");
                 Assert.Equal(verde.ToString(), Combo(pagina, "cboSala"));
@@ -181,6 +182,7 @@ namespace GRSalas.Tests
             int edificio = Edificio(), azul = Sala(edificio, "Azul"), verde = Sala(edificio, "Verde");
             sitio.Sql(string.Format("INSERT OR REPLACE INTO PREFERENCIAS VALUES ('{0}', {1}, {2}, 1, 1)", Usuario, edificio, azul));
             Reserva(verde, "2030-01-08", "09:00", "10:00");
+            Reserva(azul, "2030-01-08", "11:10", "11:20");
 
             using (Navegador navegador = Entrar())
                 foreach (string emergente in new[] { "SeleccionarSala.aspx", "SeleccionarSalaPrueba.aspx" })
@@ -190,6 +192,7 @@ namespace GRSalas.Tests
 
                     Pagina salas = navegador.Get(emergente);
                     Assert.Contains("value=\"Luis Martín\"", salas.Html);
+                    Assert.Equal(3, Regex.Matches(salas.Html, emergente == "SeleccionarSala.aspx" ? "Solicitante: Luis Martín\\(" : "<div[^>]*background-color:Red").Count);
                     string fila = Regex.Match(salas.Html, "__doPostBack\\(&#39;([^&]*lnkSala)&#39;,&#39;&#39;\\)\">Verde<").Groups[1].Value;
                     salas = navegador.Post(salas, new Dictionary<string, string>(Formulario(salas, "txtHoraInicio$TextBoxResultado", "12:00", "txtHoraFin$TextBoxResultado", "13:00"))
                         { { "__EVENTTARGET", fila } });
@@ -214,13 +217,17 @@ namespace GRSalas.Tests
                 new { Frecuencia = "S", Hora = "10", Campos = new[] { "chkLunes", "on", "chkSabado", "on", "txtNumeroRepeticiones$txtNumero", "4" }, Fin = "19/01/2030",
                     Fechas = new[] { "07", "14" } },
                 new { Frecuencia = "M", Hora = "12", Campos = new[] { "txtDiaMes$txtNumero", "15", "dpFechaInicio$TextBoxResultado", "07/01/2030", "txtNumeroRepeticiones$txtNumero", "2" }, Fin = "15/02/2030",
-                    Fechas = new[] { "15", "15" } }
+                    Fechas = new[] { "15", "15" } },
+                new { Frecuencia = "M", Hora = "14", Campos = new[] { "txtDiaMes$txtNumero", "31", "dpFechaInicio$TextBoxResultado", "10/02/2031", "txtNumeroRepeticiones$txtNumero", "3" }, Fin = "30/04/2031",
+                    Fechas = new[] { "28", "31", "30" } },
+                new { Frecuencia = "M", Hora = "16", Campos = new[] { "Mensual", "rdbMensualOpcion2", "cboOrdenMes", "2", "cboDiasSemana", "1", "dpFechaInicio$TextBoxResultado", "10/01/2030",
+                    "txtNumeroRepeticiones$txtNumero", "2" }, Fin = "11/02/2030", Fechas = new[] { "14", "11" } }
             };
             using (Navegador navegador = Entrar())
                 foreach (var serie in series)
                 {
                     Pagina reserva = Evento(navegador, navegador.Get("Reserva.aspx"), "CalcularPeriodicidadSalas", "dpFechaInicio$TextBoxResultado", "07/01/2030",
-                        "txtDescripcion$textBoxResultado", "Serie " + serie.Frecuencia, "txtHoraInicio$TextBoxResultado", serie.Hora + ":00", "txtHoraFin$TextBoxResultado", serie.Hora + ":45");
+                        "txtDescripcion$textBoxResultado", "Serie " + serie.Hora, "txtHoraInicio$TextBoxResultado", serie.Hora + ":00", "txtHoraFin$TextBoxResultado", serie.Hora + ":45");
                     Pagina periodicidad = Periodicidad(navegador, reserva, serie.Frecuencia, serie.Campos);
                     Assert.Equal(serie.Fin, periodicidad.Valor(C + "txtFechaFin$textBoxResultado"));
 
@@ -239,7 +246,7 @@ namespace GRSalas.Tests
                         grabada = Evento(navegador, grabada, "GuardarSalir");
                     VaAlInicio(grabada);
                     Assert.Equal(serie.Fechas, sitio.Filas("SELECT strftime('%d', RR.FECHA) FROM RESERVA_REPETICION RR JOIN RESERVA R ON R.ID_RESERVA = RR.ID_RESERVA"
-                        + " WHERE R.DESCRIPCION = 'Serie " + serie.Frecuencia + "' AND RR.ID_SALA = " + sala + " ORDER BY RR.FECHA"));
+                        + " WHERE R.DESCRIPCION = 'Serie " + serie.Hora + "' AND RR.ID_SALA = " + sala + " ORDER BY RR.FECHA"));
                 }
         }
 
@@ -275,6 +282,30 @@ namespace GRSalas.Tests
             }
             Assert.Equal(new[] { "1|09:00:00", "2|15:00:00", "3|09:00:00" },
                 sitio.Filas("SELECT ID_REPETICION, HORA_INI FROM RESERVA_REPETICION WHERE ID_RESERVA = " + reserva + " ORDER BY ID_REPETICION"));
+        }
+
+        [Fact]
+        public void ElegirEnSeleccionarSalaLaSalaDeUnaRepeticionConAsistentes()
+        {
+            int edificio = Edificio(), sala = Sala(edificio, "Convocada"), otra = Sala(edificio, "Otra");
+            int reserva = Reserva(sala, "2030-02-25", "09:00", "10:00", 2);
+            sitio.Sql(string.Format("INSERT INTO RESERVA_CONVOCATORIA VALUES ({0}, 'c{0}'); INSERT INTO RESERVA_CONVOCATORIA_ASISTENTE VALUES ({0}, 'luis.martin@ralvavex.es', 'Luis');"
+                + " INSERT INTO RESERVA_REPETICION_CONVOCATORIA_ASISTENTE SELECT ID_RESERVA, ID_REPETICION, 'luis.martin@ralvavex.es', 'Luis' FROM RESERVA_REPETICION WHERE ID_RESERVA = {0}", reserva));
+
+            using (Navegador navegador = Entrar())
+            {
+                Pagina pagina = Enviar(navegador, Abrir(navegador, reserva, 2), "imgSeleccionarSala.x", "1", "imgSeleccionarSala.y", "1");
+                Pagina salas = navegador.Get("SeleccionarSala.aspx");
+                string fila = Regex.Match(salas.Html, "__doPostBack\\(&#39;([^&]*lnkSala)&#39;,&#39;&#39;\\)\">Otra<").Groups[1].Value;
+                salas = navegador.Post(salas, new Dictionary<string, string>(Formulario(salas, "txtHoraInicio$TextBoxResultado", "12:00", "txtHoraFin$TextBoxResultado", "13:00"))
+                    { { "__EVENTTARGET", fila } });
+                Assert.Contains("window.parent.Actualizar();", salas.Html);
+                pagina = Evento(navegador, pagina, "ActualizarDatos");
+                Assert.Equal(otra.ToString(), Combo(pagina, "cboSala"));
+                VaAlInicio(Boton(navegador, pagina, "Guardar"));
+            }
+            Assert.Equal(new[] { "1|" + sala + "|09:00:00", "2|" + otra + "|12:00:00" },
+                sitio.Filas("SELECT ID_REPETICION, ID_SALA, HORA_INI FROM RESERVA_REPETICION WHERE ID_RESERVA = " + reserva + " ORDER BY ID_REPETICION"));
         }
 
         [Fact]

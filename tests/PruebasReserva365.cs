@@ -125,6 +125,29 @@ namespace GRSalas.Tests
         }
 
         [Fact]
+        public void ElIntervaloCambiadoDeUnaSerieSemanalDeOffice365SeConservaAlVolverAPeriodicidad()
+        {
+            Sala365(Edificio(), "sala.cantabrico@ralvavex.es");
+            Calendario("sala.cantabrico@ralvavex.es", EventoDe("AAMkintervalo", Lunes.ToString("yyyy-MM-dd") + "T09:00:00", Lunes.ToString("yyyy-MM-dd") + "T10:00:00",
+                "<Recurrencia Tipo=\"W\" Intervalo=\"1\" Repeticiones=\"4\" Dias=\"Monday,Wednesday\" DiaMes=\"0\" />"));
+
+            using (Navegador navegador = Entrar())
+            {
+                Pagina reserva = Abrir365(navegador, "AAMkintervalo");
+                Func<Pagina> periodicidad = () =>
+                {
+                    Assert.Contains("AbrirEmergente('Periodicidad.aspx", Enviar(navegador, reserva, "imgAgregarPeriodicidad", "Periodicidad").Html);
+                    return navegador.Get("Periodicidad.aspx");
+                };
+                Pagina pagina = periodicidad();
+                Assert.Equal("1", pagina.Valor(C + "txtIntervaloSemanas$txtNumero"));
+                Assert.Contains("window.parent.ActualizarDatos();", Boton(navegador, pagina, "Guardar", "txtIntervaloSemanas$txtNumero", "2").Html);
+                reserva = Evento(navegador, reserva, "ActualizarDatos");
+                Assert.Equal("2", periodicidad().Valor(C + "txtIntervaloSemanas$txtNumero"));
+            }
+        }
+
+        [Fact]
         public void NoSePasaUnaReservaEntreSalasDelSitioYDeOffice365()
         {
             int edificio = Edificio(), office = Sala365(edificio, "sala.tejo@ralvavex.pt"), delSitio = Sala365(edificio, "");

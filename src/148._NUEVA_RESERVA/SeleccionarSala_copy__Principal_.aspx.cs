@@ -253,7 +253,7 @@ public class SeleccionarSalaPrueba : PageBase
             TimeSpan timeIni = new TimeSpan(0, 0, 0);
             TimeSpan timeEnd = new TimeSpan(23, 59, 0);
             TimeSpan timeInc = new TimeSpan(0, i, 0);
-            for (TimeSpan current = timeIni; current <= timeEnd; current = current.Add(timeInc))
+            for (TimeSpan current = timeIni; current <= timeEnd;)
             {
                 string FormatoHora = current.Hours.ToString("00") + ":" + current.Minutes.ToString("00");
 
@@ -320,7 +320,7 @@ public class SeleccionarSalaPrueba : PageBase
                     TimeSpan timeIni = new TimeSpan(0, 0, 0);
                     TimeSpan timeEnd = new TimeSpan(23, 59, 0);
                     TimeSpan timeInc = new TimeSpan(0, 60, 0);
-                    for (TimeSpan current = timeIni; current <= timeEnd; current = current.Add(timeInc))
+                    for (TimeSpan current = timeIni; current <= timeEnd;)
                     {
                         string FormatoHora = current.Hours.ToString("00") + ":" + current.Minutes.ToString("00");
                         current = current.Add(timeInc);
@@ -577,7 +577,8 @@ public class SeleccionarSalaPrueba : PageBase
                     maxCelda = TimeSpan.Parse(arrHora.Split('/').ElementAt(1).ToString());
 
                     if (((minCelda >= minInicioReserva) && (minCelda < maxInicioReserva)) ||
-                        (maxCelda > minInicioReserva) && (maxCelda <= maxInicioReserva))
+                        (maxCelda > minInicioReserva) && (maxCelda <= maxInicioReserva) ||
+                        (minCelda <= minInicioReserva) && (maxCelda >= maxInicioReserva))
                     {
                         ((System.Web.UI.WebControls.Panel)e.Item.FindControl("pnl")).BackColor = System.Drawing.Color.Red;
                         ((System.Web.UI.WebControls.Label)e.Item.FindControl("lbl")).BackColor = System.Drawing.Color.Red;

@@ -269,7 +269,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                     case "S":
                         if (objReserva.INTERVALO != null)
                         {
-                            if (objReserva.ID_RESERVA == -1)
+                            if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualidado == false)
                             {
                                 this.txtIntervaloSemanas.Numero = objReservaOutlook.patronRecurrencia.interval;
                             }
@@ -511,7 +511,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                                 dtInterval = int.Parse(txtIntervaloMesesElDia.Numero.Value.ToString());
                                 dtNumber = int.Parse(txtNumeroRepeticiones.Numero.Value.ToString());
                                 int cont = dtValue.Value.Day;
-                                DateTime fechaDiaMes = new DateTime(dtValue.Value.Year, dtValue.Value.Month, dia);
+                                DateTime fechaDiaMes = new DateTime(dtValue.Value.Year, dtValue.Value.Month, Math.Min(dia, DateTime.DaysInMonth(dtValue.Value.Year, dtValue.Value.Month)));
                                 int continua = 0;
                                 for(int i = 0 ; i < dtNumber ; i ++)
                                 {
@@ -522,6 +522,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                                     else
                                     {
                                         fechaDiaMes = fechaDiaMes.AddMonths(dtInterval);
+                                        fechaDiaMes = new DateTime(fechaDiaMes.Year, fechaDiaMes.Month, Math.Min(dia, DateTime.DaysInMonth(fechaDiaMes.Year, fechaDiaMes.Month)));
                                         dtValue = fechaDiaMes;
                                     }
                                     if (guardarRepeticiones == true)
@@ -614,13 +615,15 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                 for (int j = 1 ; j <= DateTime.DaysInMonth(fecha.Year, fecha.Month) ; j ++)
                 {
                     DateTime fechaActual = new DateTime(fecha.Year, fecha.Month, j);
+                    //Es el día de la semana de orden ordenMes del mes (o el último), el que se compara con la fecha de inicio
+                    bool diaElegido = ordenMes < 0 ? j + 7 > DateTime.DaysInMonth(fecha.Year, fecha.Month) : (j - 1) / 7 + 1 == ordenMes;
                     switch (int.Parse(diaSemana))
                     {
                         case 1:	//Lunes
                             if (fechaActual.DayOfWeek == DayOfWeek.Monday)
                             {
                                 fecha = new DateTime(fecha.Year, fecha.Month, j);
-                                if (i == 0 && fechaInicioValue == null)
+                                if (i == 0 && fechaInicioValue == null && diaElegido)
                                 {
                                     fechaInicioValue = fecha;
                                     if (fechaInicioValue < fechaInicio)
@@ -655,7 +658,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                                     contDias ++;
                                 }
                                 fecha = new DateTime(fecha.Year, fecha.Month, j);
-                                if (i == 0 && fechaInicioValue == null)
+                                if (i == 0 && fechaInicioValue == null && diaElegido)
                                 {
                                     fechaInicioValue = fecha;
                                     if (fechaInicioValue < fechaInicio)
@@ -682,7 +685,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                                     contDias ++;
                                 }
                                 fecha = new DateTime(fecha.Year, fecha.Month, j);
-                                if (i == 0 && fechaInicioValue == null)
+                                if (i == 0 && fechaInicioValue == null && diaElegido)
                                 {
                                     fechaInicioValue = fecha;
                                     if (fechaInicioValue < fechaInicio)
@@ -709,7 +712,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                                     contDias ++;
                                 }
                                 fecha = new DateTime(fecha.Year, fecha.Month, j);
-                                if (i == 0 && fechaInicioValue == null)
+                                if (i == 0 && fechaInicioValue == null && diaElegido)
                                 {
                                     fechaInicioValue = fecha;
                                     if (fechaInicioValue < fechaInicio)
@@ -736,7 +739,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                                     contDias ++;
                                 }
                                 fecha = new DateTime(fecha.Year, fecha.Month, j);
-                                if (i == 0 && fechaInicioValue == null)
+                                if (i == 0 && fechaInicioValue == null && diaElegido)
                                 {
                                     fechaInicioValue = fecha;
                                     if (fechaInicioValue < fechaInicio)
@@ -763,7 +766,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                                     contDias ++;
                                 }
                                 fecha = new DateTime(fecha.Year, fecha.Month, j);
-                                if (i == 0 && fechaInicioValue == null)
+                                if (i == 0 && fechaInicioValue == null && diaElegido)
                                 {
                                     fechaInicioValue = fecha;
                                     if (fechaInicioValue < fechaInicio)
@@ -790,7 +793,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                                     contDias ++;
                                 }
                                 fecha = new DateTime(fecha.Year, fecha.Month, j);
-                                if (i == 0 && fechaInicioValue == null)
+                                if (i == 0 && fechaInicioValue == null && diaElegido)
                                 {
                                     fechaInicioValue = fecha;
                                     if (fechaInicioValue < fechaInicio)

@@ -401,7 +401,7 @@ public class SeleccionarSala : PageBase
                     TimeSpan tHCel = TimeSpan.Parse(hora.Split('/').ElementAt(0).ToString());
                     TimeSpan tHFilcel = TimeSpan.Parse(hora.Split('/').ElementAt(1).ToString());
 
-                    if ((tHCel >= tHIni && tHCel < tHFin) || (tHFilcel > tHIni && tHFilcel <= tHFin))
+                    if ((tHCel >= tHIni && tHCel < tHFin) || (tHFilcel > tHIni && tHFilcel <= tHFin) || (tHCel <= tHIni && tHFilcel >= tHFin))
                     {   //ocupada..                        
                         ((Panel)e.Item.FindControl("pnl")).BackColor = lblOcupado.BackColor;
                         ((Label)e.Item.FindControl("lbl")).BackColor = lblOcupado.BackColor;
@@ -555,7 +555,8 @@ public class SeleccionarSala : PageBase
                 string idsala = ((Includes_Controles_RalsaraTexto)grdSalas.SelectedRow.FindControl("txtIdSala")).Text;
                 if (idsala != string.Empty)
                 {
-                    RESERVA reserva = (RESERVA)GetSessionObject("RESERVA");
+                    RESERVA_REPETICION repeticion = (RESERVA_REPETICION)GetSessionObject("RESERVA_REPETICION");
+                    RESERVA reserva = (RESERVA)GetSessionObject("RESERVA") ?? repeticion.RESERVA;
                     SALA s = new SALA(Int32.Parse(idsala));
 
                     SALA sala = new SALA();
@@ -581,6 +582,11 @@ public class SeleccionarSala : PageBase
                     sala.UBICACION = s.UBICACION;
                                         
                     reserva.SALA = sala;
+                    if (repeticion != null)
+                    {
+                        repeticion.SALA = sala;
+                        SetSessionObject("RESERVA_REPETICION", repeticion);
+                    }
 
                     if (dpFechaInicio.Fecha.HasValue)
                     {

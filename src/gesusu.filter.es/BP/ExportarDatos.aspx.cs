@@ -28,7 +28,7 @@ namespace RALVAVEX_GRSalas.UI.Includes
         protected void Page_PreInit(object sender, EventArgs e)
         {
             this.Theme = ConfigurationManager.AppSettings["theme"].ToString();
-            if (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0)
+            if (Request.UserAgent != null && (Request.UserAgent.IndexOf("AppleWebKit") > 0 || Request.UserAgent.IndexOf("Unknown") > 0 || Request.UserAgent.IndexOf("Chrome") > 0))
             {
                 Request.Browser.Adapters.Clear();
             }
