@@ -552,12 +552,12 @@ public partial class Reserva : PageBase
                     break;
 
                 case "ActualizarSalaHorario":
-                    object objVariable = GetSessionObject("RESERVADTO");
+                    object objReservaOutlook = GetSessionObject("RESERVADTO");
                     var objSalaAux = new SALA(int.Parse(hiddenIdSala.Value));
 
                     if (string.IsNullOrEmpty(objSalaAux.CUENTA_OFFICE))
                     {
-                        if (objVariable != null)
+                        if (objReservaOutlook != null)
                         {
                             MostrarMensajeError("Está intentando traspasar una reserva de tipo 'Outlook/Teams' a una sala que no es de Outlook/Teams.");
                             return;
@@ -565,8 +565,8 @@ public partial class Reserva : PageBase
                     }
                     else
                     {
-                        RESERVA objvariable2 = (RESERVA)GetSessionObject("RESERVA");
-                        if (objvariable2.ID_RESERVA != 0 && objvariable2.ID_RESERVA != -1)
+                        RESERVA objReserva = (RESERVA)GetSessionObject("RESERVA");
+                        if (objReserva.ID_RESERVA != 0 && objReserva.ID_RESERVA != -1)
                         {
                             if (objSalaAux.CUENTA_OFFICE != null)
                             {
@@ -2654,8 +2654,8 @@ public partial class Reserva : PageBase
         {
             bool incluyeFinDeSemana = false;
 
-            string test = obj.ValidarFinesSemanaNoReservables(ref incluyeFinDeSemana);
-            if (test.Length <= 0)
+            string fechasFinDeSemana = obj.ValidarFinesSemanaNoReservables(ref incluyeFinDeSemana);
+            if (fechasFinDeSemana.Length <= 0)
             {
                 if (obj.SALA.CUENTA_OFFICE != null && obj.SALA.CUENTA_OFFICE != "")
                 {
@@ -2724,18 +2724,18 @@ public partial class Reserva : PageBase
 
             string descSala = "";
             List<AsistenteDTO> asistentes = new List<AsistenteDTO>();
-            bool isOnlineMeen = false;
+            bool isOnlineMeeting = false;
 
             ReservasDTO objdto = (ReservasDTO)GetSessionObject("RESERVADTO");
             if (objdto != null)
             {
                 descSala = objdto.DescSala;
                 
-                isOnlineMeen = objdto.isOnlineMeeting;
+                isOnlineMeeting = objdto.isOnlineMeeting;
                 asistentes = objdto.asistentes;
             }
             
-            obj.Guardar365(asistentes, mailSolicitante, this.configuracionGraph, obj.SALA.PASS_CUENTA, obj.SALA.PASS_CUENTA2, obj.SALA.LOGIN_CUENTA, obj.SALA.DESC_SALA, Idevent, descSala, isOnlineMeen);
+            obj.Guardar365(asistentes, mailSolicitante, this.configuracionGraph, obj.SALA.PASS_CUENTA, obj.SALA.PASS_CUENTA2, obj.SALA.LOGIN_CUENTA, obj.SALA.DESC_SALA, Idevent, descSala, isOnlineMeeting);
 
             if (obj.SALA.TIPO_SALA.Equals('F') || obj.SALA.TIPO_SALA.Equals('E'))
             {
@@ -2856,8 +2856,8 @@ public partial class Reserva : PageBase
         {
             bool incluyeFinDeSemana = false;
 
-            string test = RESERVA.ValidarFinesSemanaNoReservables(ref incluyeFinDeSemana, obj);
-            if (test.Length <= 0)
+            string fechasFinDeSemana = RESERVA.ValidarFinesSemanaNoReservables(ref incluyeFinDeSemana, obj);
+            if (fechasFinDeSemana.Length <= 0)
             {
                 
                 GuardarRepeticion();
@@ -3059,7 +3059,7 @@ public partial class Reserva : PageBase
                 CargarSalas(-1, false);
             }
 
-            RestrablecerRecursosSala();
+            RestablecerRecursosSala();
         }
         catch (Exception ex)
         {
@@ -3067,7 +3067,7 @@ public partial class Reserva : PageBase
         }
     }
 
-    private void RestrablecerRecursosSala()
+    private void RestablecerRecursosSala()
     {
         try
         {
@@ -3420,9 +3420,9 @@ public partial class Reserva : PageBase
                 lblHoras.Style.Add("horizontal-align", "center");
 
 
-                var idmarcaCero = ((Panel)e.Item.FindControl("pnl")).ClientID.ToString();
-                contenedor.Attributes.Add("onmousedown", "Principio('" + idmarcaCero + "');");
-                contenedor.Attributes.Add("onmouseup", "Final('" + idmarcaCero + "');");
+                var idCelda = ((Panel)e.Item.FindControl("pnl")).ClientID.ToString();
+                contenedor.Attributes.Add("onmousedown", "Principio('" + idCelda + "');");
+                contenedor.Attributes.Add("onmouseup", "Final('" + idCelda + "');");
                 contenedor.Attributes.Add("onmouseover", "marcarCelda('" + ((Panel)e.Item.FindControl("pnl")).ClientID.ToString() + "');");
 
 
