@@ -7,7 +7,7 @@ namespace RALVAVEX.GraphService.dto
     /// Reserva de una sala de Office 365 (un evento del calendario de su buzón de sala), como la leen y la escriben las páginas:
     /// IdReserva es el identificador del evento; EmailSala, el buzón de sala; NombreSala, el nombre de la sala en el sitio;
     /// DescSala, la ubicación del evento; Fecha y FechaFin, texto de fecha (yyyy-MM-dd); patronRecurrencia, su periodicidad cuando
-    /// Recurrencia; actualidado, cuando la página de periodicidad ya la ha cambiado.
+    /// Recurrencia; actualizado, cuando la página de periodicidad ya la ha cambiado.
     /// </summary>
     [Serializable]
     public class ReservasDTO
@@ -26,7 +26,7 @@ namespace RALVAVEX.GraphService.dto
         public bool isOnlineMeeting { get; set; }
         public bool Recurrencia { get; set; }
         public PatronRecurrenciaDTO patronRecurrencia { get; set; }
-        public bool actualidado { get; set; }
+        public bool actualizado { get; set; }
         public List<AsistenteDTO> asistentes { get; set; }
 
         // Columnas de "Mis reservas" de la página de inicio en las reservas de la base de datos: la repetición, su estado (P, A, C)

@@ -210,7 +210,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
             }
             if (objReserva.REPETICIONES != null)
             {
-                if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualidado == false)
+                if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualizado == false)
                 {
                     this.txtNumeroRepeticiones.Numero = objReservaOutlook.patronRecurrencia.numeroRepeticiones;
                 }
@@ -225,7 +225,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
             }
             if (objReserva.TIPO_FRECUENCIA != null)
             {
-                if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualidado == false) {
+                if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualizado == false) {
                     string frecuencia = "D";
                     switch (objReservaOutlook.patronRecurrencia.tipo)
                     {
@@ -269,7 +269,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                     case "S":
                         if (objReserva.INTERVALO != null)
                         {
-                            if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualidado == false)
+                            if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualizado == false)
                             {
                                 this.txtIntervaloSemanas.Numero = objReservaOutlook.patronRecurrencia.interval;
                             }
@@ -281,7 +281,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                         {
                             this.txtIntervaloSemanas.Numero = 1;
                         }
-                        if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualidado == false)
+                        if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualizado == false)
                         {
                             if (objReservaOutlook.patronRecurrencia.daysOfWeek != null)
                             {
@@ -373,7 +373,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                             this.rdbMensualOpcion2.Checked = false;
                             this.rdbMensualOpcion1.Checked = true;
 
-                                if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualidado == false)
+                                if (objReserva.ID_RESERVA == -1 && objReservaOutlook.actualizado == false)
                                 {
                                     if (objReservaOutlook.patronRecurrencia.DiaMes != 0)
                                     {
@@ -594,17 +594,17 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
         {
             DateTime fecha = fechaInicio;
 
-            int dias = 1;
+            int numeroreps = 1;
             int interval = 1;
             int ordenMes = int.Parse(cboOrdenMes.SelectedValue);
             string diaSemana = cboDiasSemana.SelectedValue;
             interval = int.Parse(txtInteravaloMeses.Numero.Value.ToString());
-            dias = int.Parse(txtNumeroRepeticiones.Numero.Value.ToString());
+            numeroreps = int.Parse(txtNumeroRepeticiones.Numero.Value.ToString());
             bool cambioMesPrincipio = false;
 
             fecha = new DateTime(fecha.Year, fecha.Month, 1);
             DateTime? fechaInicioValue = null;
-            for (int i = 0; i < dias; i++)
+            for (int i = 0; i < numeroreps; i++)
             {
                 int contDias = 1;
                 if (i > 0)
@@ -854,7 +854,7 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
             int numeroreps = int.Parse(txtNumeroRepeticiones.Numero.Value.ToString());
             int contador = 1, contReps = 0;
             bool cambioMes = false;
-            DateTime? dtValueTwo = null;
+            DateTime? fechaInicioValue = null;
             for (int j = 0 ; j <= numeroreps ; j++)
             {
                 if (primerDia.Checked)
@@ -864,17 +864,17 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                         if (contador > 1)
                         {
                             fecha = dtValue.Value.AddDays((contador - 1) * 7 * intervalo);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         else
                         {
                             fecha = dtValue.Value.AddDays(((contador - 1) * 7));
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         if (guardarRepeticiones == true)
@@ -901,17 +901,17 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                         if (contador > 1)
                         {
                             fecha = dtValue.Value.AddDays((contador-1) * 7 * intervalo + 1);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         else
                         {
                             fecha = dtValue.Value.AddDays(((contador - 1) * 7) + 1);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         if (guardarRepeticiones == true)
@@ -938,17 +938,17 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                         if (contador > 1)
                         {
                             fecha = dtValue.Value.AddDays((contador-1) * 7 * intervalo + 2);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         else
                         {
                             fecha = dtValue.Value.AddDays(((contador - 1) * 7) +2);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         if (guardarRepeticiones == true)
@@ -975,17 +975,17 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                         if (contador > 1)
                         {
                             fecha = dtValue.Value.AddDays((contador-1) * 7 * intervalo + 3);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         else
                         {
                             fecha = dtValue.Value.AddDays(((contador - 1) * 7) + 3);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         if (guardarRepeticiones == true)
@@ -1012,17 +1012,17 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                         if (contador > 1)
                         {
                             fecha = dtValue.Value.AddDays((contador-1) * 7 * intervalo + 4);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         else
                         {
                             fecha = dtValue.Value.AddDays(((contador - 1) * 7) + 4);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         if (guardarRepeticiones == true)
@@ -1049,17 +1049,17 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                         if (contador > 1)
                         {
                             fecha = dtValue.Value.AddDays((contador-1) * 7 * intervalo + 5);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         else
                         {
                             fecha = dtValue.Value.AddDays(((contador - 1) * 7) + 5);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         if (guardarRepeticiones == true)
@@ -1086,17 +1086,17 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                         if (contador > 1)
                         {
                             fecha = dtValue.Value.AddDays((contador-1) * 7 * intervalo + 6);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         else
                         {
                             fecha = dtValue.Value.AddDays(((contador - 1) * 7) + 6);
-                            if (j == 0 && dtValueTwo == null)
+                            if (j == 0 && fechaInicioValue == null)
                             {
-                                dtValueTwo = fecha;
+                                fechaInicioValue = fecha;
                             }
                         }
                         if (guardarRepeticiones == true)
@@ -1123,10 +1123,10 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
                 }
             }
             this.txtFechaFin.Text = fecha.ToShortDateString();
-            if (dtValueTwo != null)
+            if (fechaInicioValue != null)
             {
-                dpFechaInicio.TextBoxResultado.Text = dtValueTwo.Value.ToShortDateString();
-                dpFechaInicio.Fecha = new DateTime(dtValueTwo.Value.Year, int.Parse(dtValueTwo.Value.Month.ToString("00")), int.Parse(dtValueTwo.Value.Day.ToString("00")));
+                dpFechaInicio.TextBoxResultado.Text = fechaInicioValue.Value.ToShortDateString();
+                dpFechaInicio.Fecha = new DateTime(fechaInicioValue.Value.Year, int.Parse(fechaInicioValue.Value.Month.ToString("00")), int.Parse(fechaInicioValue.Value.Day.ToString("00")));
             }
         }
         catch (System.Exception ex)
@@ -1222,12 +1222,12 @@ public class Periodicidad : PageBase, System.Web.SessionState.IRequiresSessionSt
             ReservasDTO objOutlook = (ReservasDTO)GetSessionObject("RESERVADTO");
             if (objOutlook != null)
             {
-                objOutlook.actualidado = true;
+                objOutlook.actualizado = true;
                 this.SetSessionObject("RESERVADTO", objOutlook);
             }
 			ActualizaObjDatos(objReserva);
-            bool valido = false;
-            StringBuilder dias = new StringBuilder(objReserva.ValidarFinesSemanaNoReservables(ref valido));
+            bool incluyeFinDeSemana = false;
+            StringBuilder dias = new StringBuilder(objReserva.ValidarFinesSemanaNoReservables(ref incluyeFinDeSemana));
             if (dias != null && dias.Length > 0)
             {
                 StringBuilder sbMessage = new StringBuilder();
