@@ -399,9 +399,9 @@ public class SeleccionarSala : PageBase
                     TimeSpan tHIni = TimeSpan.Parse(hIni);
                     TimeSpan tHFin = TimeSpan.Parse(hFin);
                     TimeSpan tHCel = TimeSpan.Parse(hora.Split('/').ElementAt(0).ToString());
-                    TimeSpan tHFilcel = TimeSpan.Parse(hora.Split('/').ElementAt(1).ToString());
+                    TimeSpan tHFinCel = TimeSpan.Parse(hora.Split('/').ElementAt(1).ToString());
 
-                    if ((tHCel >= tHIni && tHCel < tHFin) || (tHFilcel > tHIni && tHFilcel <= tHFin) || (tHCel <= tHIni && tHFilcel >= tHFin))
+                    if ((tHCel >= tHIni && tHCel < tHFin) || (tHFinCel > tHIni && tHFinCel <= tHFin) || (tHCel <= tHIni && tHFinCel >= tHFin))
                     {   //ocupada..                        
                         ((Panel)e.Item.FindControl("pnl")).BackColor = lblOcupado.BackColor;
                         ((Label)e.Item.FindControl("lbl")).BackColor = lblOcupado.BackColor;
@@ -661,7 +661,7 @@ public class SeleccionarSala : PageBase
 
         private bool ValidarDatos()
         {
-            bool ok = false;
+            bool hayErrores = false;
             StringBuilder sb = new StringBuilder();
             bool retorno = false;
             try
@@ -669,9 +669,9 @@ public class SeleccionarSala : PageBase
                 //Campos obligatorios
                 if (!dpFechaInicio.Fecha.HasValue)
                 {
-                    if (!ok)
+                    if (!hayErrores)
                     {
-                        ok = true;
+                        hayErrores = true;
                         sb.Append("<UL>");
                     }
                     sb.Append("<LI>" + Resources.Resource.Val_FechaInicio + "</LI>");
@@ -679,9 +679,9 @@ public class SeleccionarSala : PageBase
 
                 if (!txtHoraInicio.Hora.HasValue)
                 {
-                    if (!ok)
+                    if (!hayErrores)
                     {
-                        ok = true;
+                        hayErrores = true;
                         sb.Append("<UL>");
                     }
                     sb.Append("<LI>" + Resources.Resource.Val_HoraInicio + "</LI>");
@@ -689,9 +689,9 @@ public class SeleccionarSala : PageBase
 
                 if (!txtHoraFin.Hora.HasValue)
                 {
-                    if (!ok)
+                    if (!hayErrores)
                     {
-                        ok = true;
+                        hayErrores = true;
                         sb.Append("<UL>");
                     }
                     sb.Append("<LI>" + Resources.Resource.Val_HoraFin + "</LI>");
@@ -702,21 +702,21 @@ public class SeleccionarSala : PageBase
                     {
                         if (txtHoraInicio.Hora > txtHoraFin.Hora)
                         {
-                            if (!ok)
+                            if (!hayErrores)
                             {
-                                ok = true;
+                                hayErrores = true;
                                 sb.Append("<UL>");
                             }
                             sb.Append("<LI>" + Resources.Resource.Val_HoraInicioMayorHoraFin + "</LI>");
                         }
                     }
                 }
-                if (ok)
+                if (hayErrores)
                 {
                     sb.Append("</UL>");
                 }
 
-                if (ok)
+                if (hayErrores)
                 {
                     throw new BusinessException(sb.ToString());
                 }

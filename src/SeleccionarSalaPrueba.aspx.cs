@@ -244,7 +244,7 @@ public class SeleccionarSalaPrueba : PageBase
     {
         try
         {
-           int i = int.Parse(System.Configuration.ConfigurationManager.AppSettings["IntervaloMinutos"].ToString());
+           int mins = int.Parse(System.Configuration.ConfigurationManager.AppSettings["IntervaloMinutos"].ToString());
 
             //DATA TABLE PARA LAS HORAS
             DataTable dtHoras = new DataTable("HORAS");
@@ -252,7 +252,7 @@ public class SeleccionarSalaPrueba : PageBase
             dtHoras.Columns.Add(dcolHora);
             TimeSpan timeIni = new TimeSpan(0, 0, 0);
             TimeSpan timeEnd = new TimeSpan(23, 59, 0);
-            TimeSpan timeInc = new TimeSpan(0, i, 0);
+            TimeSpan timeInc = new TimeSpan(0, mins, 0);
             for (TimeSpan current = timeIni; current <= timeEnd;)
             {
                 string FormatoHora = current.Hours.ToString("00") + ":" + current.Minutes.ToString("00");
@@ -458,9 +458,9 @@ public class SeleccionarSalaPrueba : PageBase
             }
         }
 
-        catch (Ralsara.ExceptionManagement.BusinessException izq)
+        catch (Ralsara.ExceptionManagement.BusinessException ex)
         {
-            MostrarMensajeError(izq.Message);
+            MostrarMensajeError(ex.Message);
         }
 
         catch (Exception ex)
@@ -490,14 +490,14 @@ public class SeleccionarSalaPrueba : PageBase
     {
         try
         {
-            Boolean valido = false;
+            Boolean hayErrores = false;
             System.Text.StringBuilder errorValidacion = new System.Text.StringBuilder();
 
             if (!this.dpFechaInicio.Fecha.HasValue)
             {
-                if (!valido)
+                if (!hayErrores)
                 {
-                    valido = true;
+                    hayErrores = true;
                     errorValidacion.Append("<UL>");
                 }
                 errorValidacion.Append("<LI>" + Resources.Resource.Val_FechaInicio + "</LI>");
@@ -505,9 +505,9 @@ public class SeleccionarSalaPrueba : PageBase
 
             if (!this.txtHoraInicio.Hora.HasValue)
             {
-                if (!valido)
+                if (!hayErrores)
                 {
-                    valido = true;
+                    hayErrores = true;
                     errorValidacion.Append("<UL>");
                 }
                 errorValidacion.Append("<LI>" + Resources.Resource.Val_HoraInicio + "</LI>");
@@ -515,9 +515,9 @@ public class SeleccionarSalaPrueba : PageBase
 
             if (!this.txtHoraFin.Hora.HasValue)
             {
-                if (!valido)
+                if (!hayErrores)
                 {
-                    valido = true;
+                    hayErrores = true;
                     errorValidacion.Append("<UL>");
                 }
                 errorValidacion.Append("<LI>" + Resources.Resource.Val_HoraFin + "</LI>");
@@ -529,9 +529,9 @@ public class SeleccionarSalaPrueba : PageBase
                 {
                     if (this.txtHoraInicio.Hora > this.txtHoraFin.Hora)
                     {
-                        if (!valido)
+                        if (!hayErrores)
                         {
-                            valido = true;
+                            hayErrores = true;
                             errorValidacion.Append("<UL>");
                         }
                         errorValidacion.Append("<LI>" + Resources.Resource.Val_HoraInicioMayorHoraFin + "</LI>");
@@ -539,9 +539,9 @@ public class SeleccionarSalaPrueba : PageBase
                 }
             }
 
-            if (valido) errorValidacion.Append("</UL>");
+            if (hayErrores) errorValidacion.Append("</UL>");
 
-            if (valido)
+            if (hayErrores)
                 throw new Ralsara.ExceptionManagement.BusinessException(errorValidacion.ToString());
 
             return true;
@@ -571,14 +571,14 @@ public class SeleccionarSalaPrueba : PageBase
                     TimeSpan maxCelda;
 
                     TimeSpan minInicioReserva = TimeSpan.Parse(horaIni);
-                    TimeSpan maxInicioReserva = TimeSpan.Parse(horaFin);
+                    TimeSpan maxFinReserva = TimeSpan.Parse(horaFin);
 
                     minCelda = TimeSpan.Parse(arrHora.Split('/').ElementAt(0).ToString());
                     maxCelda = TimeSpan.Parse(arrHora.Split('/').ElementAt(1).ToString());
 
-                    if (((minCelda >= minInicioReserva) && (minCelda < maxInicioReserva)) ||
-                        (maxCelda > minInicioReserva) && (maxCelda <= maxInicioReserva) ||
-                        (minCelda <= minInicioReserva) && (maxCelda >= maxInicioReserva))
+                    if (((minCelda >= minInicioReserva) && (minCelda < maxFinReserva)) ||
+                        (maxCelda > minInicioReserva) && (maxCelda <= maxFinReserva) ||
+                        (minCelda <= minInicioReserva) && (maxCelda >= maxFinReserva))
                     {
                         ((System.Web.UI.WebControls.Panel)e.Item.FindControl("pnl")).BackColor = System.Drawing.Color.Red;
                         ((System.Web.UI.WebControls.Label)e.Item.FindControl("lbl")).BackColor = System.Drawing.Color.Red;
@@ -603,8 +603,8 @@ public class SeleccionarSalaPrueba : PageBase
                 ((System.Web.UI.WebControls.Panel)e.Item.FindControl("pnl")).Attributes.Add("onmouseup", "Final('" + ((System.Web.UI.WebControls.Panel)e.Item.FindControl("pnl")).ClientID.ToString() + "');");
                 ((System.Web.UI.WebControls.Panel)e.Item.FindControl("pnl")).Attributes.Add("onmouseover", "marcarCelda('" + ((System.Web.UI.WebControls.Panel)e.Item.FindControl("pnl")).ClientID.ToString() + "');");
 
-                int i = int.Parse(System.Configuration.ConfigurationManager.AppSettings["IntervaloMinutos"].ToString()); ;
-                switch (i)
+                int mins = int.Parse(System.Configuration.ConfigurationManager.AppSettings["IntervaloMinutos"].ToString());
+                switch (mins)
                 {
                     case 15:
                         DataList parent = (DataList)e.Item.Parent.FindControl("dtlHoras");
