@@ -238,7 +238,7 @@ public class BuscarUsuario : PageBase, System.Web.SessionState.IRequiresSessionS
             SetSessionObject("IsAscending", " asc");
             SetSessionObject("OrdenadoPorAnterior", "");
 
-            IQueryable ListadoUsuario = USUARIO.Listar(txtNombre.Text, txtApellidos.Text, txtEmail.Text, (bool)chkActivo.Checked, OrdenadoPor);
+            IQueryable ListadoUsuario = USUARIO.Listar(txtNombre.Text, txtApellidos.Text, txtEmail.Text, chkActivo.Checked, OrdenadoPor);
             grdBuscar.DataSource = ListadoUsuario;
             Session["ListadoUsuario"] = ListadoUsuario;
             if (grdBuscar.PageCount > 0) { grdBuscar.PageIndex = 0; }
@@ -338,7 +338,7 @@ public class BuscarUsuario : PageBase, System.Web.SessionState.IRequiresSessionS
             Filtro.NOMBRE = this.txtNombre.Text;
             Filtro.APELLIDOS = this.txtApellidos.Text;
             Filtro.EMAIL = this.txtEmail.Text;
-            Filtro.ACTIVO = (bool)chkActivo.Checked;
+            Filtro.ACTIVO = chkActivo.Checked;
 
             if (GetSessionObject("OrdenadoPorAnterior") != null)
             {
@@ -475,7 +475,7 @@ public class BuscarUsuario : PageBase, System.Web.SessionState.IRequiresSessionS
             SetSessionObject("OrdenadoPorAnterior", sOrderColumn);
         }
 
-        IQueryable ListadoUsuario = USUARIO.Listar(txtNombre.Text, txtApellidos.Text, txtEmail.Text, (bool)chkActivo.Checked, txtOrdenadoPor);
+        IQueryable ListadoUsuario = USUARIO.Listar(txtNombre.Text, txtApellidos.Text, txtEmail.Text, chkActivo.Checked, txtOrdenadoPor);
         grdBuscar.DataSource = ListadoUsuario;
         Session["ListadoUsuario"] = ListadoUsuario;
         grdBuscar.DataBind();

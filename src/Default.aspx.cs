@@ -205,7 +205,7 @@ public partial class _Default : PageBase, IRequiresSessionState
             foreach (GridViewRow row in grd.Rows)
             {
                 CheckBox cbox = (CheckBox)row.FindControl("chkSeleccionar");
-                if ((bool)cbox.Checked)
+                if (cbox.Checked)
                 {
                     string selIdReserva = ((Includes_Controles_RalsaraTexto)row.FindControl("txtReserva")).Text;
                     string selIdRepeticion = ((Includes_Controles_RalsaraTexto)row.FindControl("txtRepeticion")).Text;
@@ -252,7 +252,7 @@ public partial class _Default : PageBase, IRequiresSessionState
             foreach (GridViewRow row in grd.Rows)
             {
                 CheckBox cbox = (CheckBox)row.FindControl("chkSeleccionar");
-                if ((bool)cbox.Checked)
+                if (cbox.Checked)
                 {
                     string selIdReserva = ((Includes_Controles_RalsaraTexto)row.FindControl("txtReserva")).Text;
                     string selIdRepeticion = ((Includes_Controles_RalsaraTexto)row.FindControl("txtRepeticion")).Text;
@@ -297,7 +297,7 @@ public partial class _Default : PageBase, IRequiresSessionState
             foreach (GridViewRow row in grdMisRecursos.Rows)
             {
                 CheckBox cbox = (CheckBox)row.FindControl("chkSeleccionar");
-                if ((bool)cbox.Checked)
+                if (cbox.Checked)
                 {
                     string selIdReserva = ((Includes_Controles_RalsaraTexto)row.FindControl("txtReserva")).Text;
                     string selIdRepeticion = ((Includes_Controles_RalsaraTexto)row.FindControl("txtRepeticion")).Text;
