@@ -138,15 +138,15 @@ public partial class Error : PageBase
         string sBody = "";
         string sUsuario = "";
         string sIdUsuario = "";
-        RALVAVEX.GRSalas.BC.USUARIO itmIdUsuario;
+        RALVAVEX.GRSalas.BC.USUARIO itmUsuario;
 
         try
         {
-            itmIdUsuario = (RALVAVEX.GRSalas.BC.USUARIO)System.Web.HttpContext.Current.Session["USUARIO_SESION"];
-            if (itmIdUsuario != null)
+            itmUsuario = (RALVAVEX.GRSalas.BC.USUARIO)System.Web.HttpContext.Current.Session["USUARIO_SESION"];
+            if (itmUsuario != null)
             {
-                 sUsuario = itmIdUsuario.NOMBRE + " " + itmIdUsuario.APELLIDO1 + " " + itmIdUsuario.APELLIDO2;
-                sIdUsuario = itmIdUsuario.ID_USUARIO.ToString();                
+                 sUsuario = itmUsuario.NOMBRE + " " + itmUsuario.APELLIDO1 + " " + itmUsuario.APELLIDO2;
+                sIdUsuario = itmUsuario.ID_USUARIO.ToString();                
             }
 
             //para mostrar el información del error

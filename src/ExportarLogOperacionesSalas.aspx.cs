@@ -115,8 +115,8 @@ public partial class ExportarLogOperacionesSalas : PageBase
 
         GenerarExcelLogOperacionesSalas(fechaInicio, fechaFin);
 
-        EnumReport.Report rdi = EnumReport.Report.LogOperacionesSalasExcel;
-        this.Session.Add("Report", rdi);
+        EnumReport.Report report = EnumReport.Report.LogOperacionesSalasExcel;
+        this.Session.Add("Report", report);
 
         string js = "window.open('Includes/ExcelTable.aspx', 'ExcelTable', 'titlebar=yes,status=yes, resizable=yes,scrollbars=yes,top=1000,left=1000, menubar=yes, height=50px,width=50px,target=_blank')";
 
@@ -184,7 +184,7 @@ public partial class ExportarLogOperacionesSalas : PageBase
             string PaisEdificio = SacoPais(paises, registroEdificio.ID_PAIS);
             string Edificio = registroEdificio.DESC_EDIFICIO;
             string DireccionEdificio = registroEdificio.DIRECCION;
-            string ZonaHoraiaEdificio = timeZone.DESC_TIME_ZONE;
+            string ZonaHorariaEdificio = timeZone.DESC_TIME_ZONE;
             string Sala = registroSala.DESC_SALA;
             string UbicacionSala = registroSala.UBICACION;
             string TipoSala = registroSala.TIPO_SALA.ToString();
@@ -221,7 +221,7 @@ public partial class ExportarLogOperacionesSalas : PageBase
                 Pais = PaisEdificio != null ? PaisEdificio : string.Empty,
                 Edificio = Edificio != null ? Edificio : string.Empty,
                 Direccion = DireccionEdificio != null ? DireccionEdificio : string.Empty,
-                ZonaHoraria = ZonaHoraiaEdificio != null ? ZonaHoraiaEdificio : string.Empty,
+                ZonaHoraria = ZonaHorariaEdificio != null ? ZonaHorariaEdificio : string.Empty,
                 Sala = Sala != null ? Sala : string.Empty,
                 Ubicacion = UbicacionSala != null ? UbicacionSala : string.Empty,
                 Tipo = TipoSala != null ? TipoSala : string.Empty,

@@ -30,7 +30,6 @@ namespace RALVAVEX_GRSalas.UI.Includes
                 switch (eventTarget)
                 {
                     case "filaSeleccionada":
-                        string id = eventArg;
                         this.SeleccionRegistro(eventArg);
                         break;
                 }
@@ -144,11 +143,11 @@ namespace RALVAVEX_GRSalas.UI.Includes
                                 foreach (var item in EmpresasUsuario.PERSONA_PUESTO)
                                 {
                                     empr = item.ID_EMPRESA.ToString();
-                                    WsPersona[] Competencias = WS.Persona_Lista(tok, empr, txtNombre.Text, txtApellido1.Text, txtApellido2.Text, "", "", "", "");
+                                    WsPersona[] personasEmpresa = WS.Persona_Lista(tok, empr, txtNombre.Text, txtApellido1.Text, txtApellido2.Text, "", "", "", "");
                                     if (_Resultado != null)
-                                        _Resultado = _Resultado.Union(Competencias).ToArray();// recorremos los resultados por empresa
+                                        _Resultado = _Resultado.Union(personasEmpresa).ToArray();// recorremos los resultados por empresa
                                     else
-                                        _Resultado = Competencias;
+                                        _Resultado = personasEmpresa;
                                 }
                             }
                             this.Session["ListadoUsuario"] = _Resultado;// dejamos en Session el listado
