@@ -98,12 +98,12 @@ public partial class BuscarEdificio : PageBase
             this.cboZonaHoraria.Items.Insert(0, new ListItem(Resources.Resource.Todas.ToString(), ""));
                         
 
-            var pais = (WsPais[])GetSessionObject("PAISES_SESION");
-            if (pais != null)
+            var paises = (WsPais[])GetSessionObject("PAISES_SESION");
+            if (paises != null)
             {
                 cboPais.Items.Clear();
 
-                cboPais.DataSource = (from R in pais
+                cboPais.DataSource = (from R in paises
                                       where R.DESC_PAIS.Trim() != string.Empty
                                       select R);
 
@@ -558,8 +558,8 @@ public partial class BuscarEdificio : PageBase
                         string idPais = ((TextBox)e.Row.FindControl("txtIdPais")).Text;
                         if (idPais != string.Empty)
                         {                            
-                            var pais = (WsPais[])GetSessionObject("PAISES_SESION");
-                            var descPais = pais == null ? null : pais.Where(r => r.ID_PAIS == int.Parse(idPais)).Select(r => r.DESC_PAIS).FirstOrDefault();
+                            var paises = (WsPais[])GetSessionObject("PAISES_SESION");
+                            var descPais = paises == null ? null : paises.Where(r => r.ID_PAIS == int.Parse(idPais)).Select(r => r.DESC_PAIS).FirstOrDefault();
                             ((TextBox)e.Row.FindControl("txtDescPais")).Text = "[" + idPais + "]  " + descPais;                          
                         }
                         break;

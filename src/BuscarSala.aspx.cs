@@ -679,9 +679,9 @@ public partial class BuscarSala : PageBase
                         {//Asignamos a la columna seleccionada su clase correspondiente (arriba o abajo)
                             for (int i = 0; i <= e.Row.Cells.Count - 1; i++)
                             {
-                                string lb = ((LinkButton)e.Row.Cells[i].Controls[1]).CommandName;
+                                string commandName = ((LinkButton)e.Row.Cells[i].Controls[1]).CommandName;
 
-                                if (lb.Contains(GetSessionObject("OrdenadoPorAnterior").ToString()))
+                                if (commandName.Contains(GetSessionObject("OrdenadoPorAnterior").ToString()))
                                 {
                                     if (GetSessionObject("IsAscending").ToString().Trim().ToLower() == "asc")
                                     {

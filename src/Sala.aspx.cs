@@ -160,9 +160,9 @@ public class Sala : PageBase
                 ToolbarEdicion.Eliminar = false;
             }
         }
-        catch (System.Exception argEx)
+        catch (System.Exception ex)
         {
-            throw new System.Exception(argEx.Message);
+            throw new System.Exception(ex.Message);
         }
     }
 
@@ -381,8 +381,7 @@ public class Sala : PageBase
         }
         else
         {
-            EDIFICIO edificio = null;
-            obj.EDIFICIO = edificio;
+            obj.EDIFICIO = null;
         }
         if (GetSessionObject("FicheroSubido") != null)
         {
