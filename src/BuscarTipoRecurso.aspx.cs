@@ -412,9 +412,9 @@ public partial class BuscarTipoRecurso : PageBase
         else
             SetSessionObject("OrdenadoPorAnterior", ordenadoPor);
         
-        var Listar = RALVAVEX.GRSalas.BC.TIPO_RECURSO.Listar(txtDescripcion.Text, chkBaja.Checked, idIdioma,m_orden);
-        grdBuscar.DataSource = Listar;
-        Session["ListadoTipoRecurso"] = Listar;
+        var m_listado = RALVAVEX.GRSalas.BC.TIPO_RECURSO.Listar(txtDescripcion.Text, chkBaja.Checked, idIdioma,m_orden);
+        grdBuscar.DataSource = m_listado;
+        Session["ListadoTipoRecurso"] = m_listado;
         grdBuscar.DataBind();
     }
 

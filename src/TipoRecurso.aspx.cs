@@ -200,13 +200,13 @@ public partial class TipoRecurso : PageBase
                     List<IDIOMA> listIDIOMA = IDIOMA.ListaByID();
                     foreach (IDIOMA idi in listIDIOMA)
                     {
-                        TIPO_RECURSO_IDIOMA idioma = new TIPO_RECURSO_IDIOMA();
-                        idioma.ID_IDIOMA = idi.ID_IDIOMA;
-                        idioma.ID_TIPO_RECURSO = objTIPO_RECURSO.ID_TIPO_RECURSO;
-                        idioma.DESC_TIPO_RECURSO = string.Empty;
-                        idioma.IDIOMA = idi;
+                        TIPO_RECURSO_IDIOMA item = new TIPO_RECURSO_IDIOMA();
+                        item.ID_IDIOMA = idi.ID_IDIOMA;
+                        item.ID_TIPO_RECURSO = objTIPO_RECURSO.ID_TIPO_RECURSO;
+                        item.DESC_TIPO_RECURSO = string.Empty;
+                        item.IDIOMA = idi;
 
-                        objTIPO_RECURSO.TIPO_RECURSO_IDIOMA.Add(idioma);
+                        objTIPO_RECURSO.TIPO_RECURSO_IDIOMA.Add(item);
                     }
 
                     grdDescripcion.DataSource = objTIPO_RECURSO.TIPO_RECURSO_IDIOMA;
