@@ -88,7 +88,7 @@ namespace RALVAVEX.GraphService
                         new XAttribute("Dias", string.Join(",", evento.patronRecurrencia.daysOfWeek ?? new List<string>())),
                         new XAttribute("DiaMes", evento.patronRecurrencia.DiaMes)));
 
-                XElement calendario = Calendarios().FirstOrDefault(c => Es((string)c.Attribute("Buzon"), evento.EmailSala))
+                XElement calendario = Calendarios().FirstOrDefault(c => MismoBuzon((string)c.Attribute("Buzon"), evento.EmailSala))
                     ?? new XElement("Calendario", new XAttribute("Buzon", evento.EmailSala.Trim().ToLowerInvariant()));
                 calendario.Add(nuevo);
                 Grabar(calendario);
@@ -104,7 +104,7 @@ namespace RALVAVEX.GraphService
             lock (bloqueo)
             {
                 XElement evento = Buscar(buzon, idEvento);
-                if (!Es((string)evento.Attribute("Organizador"), buzon) && !Es((string)evento.Parent.Attribute("Buzon"), buzon))
+                if (!MismoBuzon((string)evento.Attribute("Organizador"), buzon) && !MismoBuzon((string)evento.Parent.Attribute("Buzon"), buzon))
                     throw new InvalidOperationException("ErrorAccessDenied: " + buzon + " no puede borrar el evento.");
                 Quitar(evento);
             }
@@ -148,7 +148,7 @@ namespace RALVAVEX.GraphService
         {
             List<ReservasDTO> repeticiones = new List<ReservasDTO>();
             lock (bloqueo)
-                foreach (XElement evento in Calendarios().Where(c => salas.Any(s => Es(s, (string)c.Attribute("Buzon")))).Elements("Evento"))
+                foreach (XElement evento in Calendarios().Where(c => salas.Any(s => MismoBuzon(s, (string)c.Attribute("Buzon")))).Elements("Evento"))
                     foreach (DateTime fecha in Ocurrencias(evento).Where(f => f >= desde.Date && f <= hasta.Date))
                     {
                         ReservasDTO repeticion = Dto(evento);
@@ -158,15 +158,15 @@ namespace RALVAVEX.GraphService
             return repeticiones.OrderBy(r => r.Fecha).ThenBy(r => r.HoraInicio).ToList();
         }
 
-        private static bool Es(string buzon, string otro)
+        private static bool MismoBuzon(string buzon, string otro)
         {
             return string.Equals((buzon ?? string.Empty).Trim(), (otro ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase);
         }
 
         private static bool Participa(XElement evento, string buzon)
         {
-            return Es((string)evento.Attribute("Organizador"), buzon) || Es((string)evento.Parent.Attribute("Buzon"), buzon)
-                || evento.Elements("Asistente").Any(a => Es((string)a.Attribute("Email"), buzon));
+            return MismoBuzon((string)evento.Attribute("Organizador"), buzon) || MismoBuzon((string)evento.Parent.Attribute("Buzon"), buzon)
+                || evento.Elements("Asistente").Any(a => MismoBuzon((string)a.Attribute("Email"), buzon));
         }
 
         private static string Carpeta()
